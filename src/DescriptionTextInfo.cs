@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Adds only a label reference to UIInfoBase.
+/// </summary>
+public class DescriptionTextInfo : UIInfoBase
+{
+    public Text _LabelText;
+}

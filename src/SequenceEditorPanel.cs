@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component. It derives from MonoBehaviour, so it has no theme overrides.
+/// </summary>
+public class SequenceEditorPanel : MonoBehaviour
+{
+}

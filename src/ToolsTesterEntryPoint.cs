@@ -1,0 +1,13 @@
+using UnityEngine;
+#if ENABLE_INPUT_SYSTEM
+using UnityEngine.InputSystem.UI;
+using UnityEngine.InputSystem;
+using UnityEngine.EventSystems;
+#endif
+using LanteMex.Tools;
+using LanteMex.Anatomy;
+using LanteMex.Scheduling.Features;
+
+public class ToolsTesterEntryPoint : MonoBehaviour
+{
+}
