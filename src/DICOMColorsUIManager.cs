@@ -408,7 +408,7 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
         AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _DICOMColorizePanel._MaximumHUVisibleRect.parent, MathF.Round(HUScaleTransform.ReverseNormalization(1, DICOMConstants._HUSCALEMIN, DICOMConstants._HUSCALEMAX)).ToString(), AppManager.Instance._UIData._HeaderTextSettings, _DICOMColorizePanel._MaximumHUVisibleRect, "", (textInfo) => { _maximumHUVisible = textInfo._LabelText; _ColorsColoredElements.Add(textInfo); });
     }
     #region BaseMethods
-    public IEnumerator InitializeFeature(Action<DICOMColorsUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<DICOMColorsUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // SetupUI must run first, because it assigns the panel and toggle that the desktop and VR
         // setups use.

@@ -617,7 +617,7 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
         };
     }
 
-    public IEnumerator InitializeFeature(Action<DICOMLibraryUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<DICOMLibraryUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // SetupUI must run first: it assigns DICOMLibraryManager and _DICOMLibraryPanel, which
         // button creation relies on.

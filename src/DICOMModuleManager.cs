@@ -7,7 +7,6 @@ using LanteMex.Tools;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Utilities.Web;
 using System;
-using LanteMex.Utilities.WriteRead;
 
 /// <summary>
 /// Starts and stops the DICOM parts in a fixed order, and restores the platform controllers
@@ -81,7 +80,7 @@ public class DICOMModuleManager : ModuleManager, IFeature
             _DICOMModules++;
             // Passes GetScaleModifier as a method group, which reads _GetScaleModifier when
             // called. That delegate is set before this method runs.
-            CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(DICOMToolsManager.InitializeFeature(new DICOMToolsManagerDependencies(_toolSettings, _toolsProfile, _toolsProfile.GetModule(AppModule.Dicom), GetScaleModifier)), onSuccess: () =>
+            CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(DICOMToolsManager.InitializeFeature(new DICOMToolsManagerDependencies(_toolSettings, _toolsProfile, _toolsProfile.GetModule(AppModule.Dicom), GetScaleModifier)), onFeatureComplete: () =>
             {
                 // Replaces the ScaleUpdated handler given to the holder at startup.
                 DICOMInfoHolder.UpdateScale = DICOMToolsManager.UpdateScale;
@@ -197,7 +196,7 @@ public class DICOMModuleManager : ModuleManager, IFeature
         CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(DICOMScenesManager.DestroyFeature()));
         CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(CloudManager.DestroyFeature()));
         CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(ShareHashManager.DestroyFeature()));
-        CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(DICOMInfoHolder.DestroyFeature(), onSuccess: () =>
+        CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(DICOMInfoHolder.DestroyFeature(), onFeatureComplete: () =>
         {
             if (!AppManager.Instance._IsVR)
             {

@@ -1734,7 +1734,7 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
     /// are set up before the platform buttons, and the storage fields before the preset pass. The
     /// storage event is hooked last.
     /// </summary>
-    public IEnumerator InitializeFeature(Action<DICOMScenesUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<DICOMScenesUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // Get the required features
         this.DICOMInfoHolder = DICOMModuleManager.Instance.DICOMInfoHolder;

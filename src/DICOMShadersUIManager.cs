@@ -339,7 +339,7 @@ public class DICOMShadersUIManager : IFeature<DICOMShadersUIManager>
     /// parameters must hold the DICOMShadersPanel at index 0 and the toggle that opens this panel
     /// at index 1; SetupUI casts them without checks.
     /// </summary>
-    public IEnumerator InitializeFeature(System.Action<DICOMShadersUIManager> actionOnSelf = null, System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(System.Action<DICOMShadersUIManager> actionOnSelf = null, System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null, params object[] parameters)
     {
         // Shared UI is built first; the close button differs by platform and is added afterwards.
         SetupUI(parameters);

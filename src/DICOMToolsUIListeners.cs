@@ -1337,7 +1337,7 @@ public class DICOMToolsUIListeners : IFeature<DICOMToolsUIListeners>
     #endregion
 
     #region INIT FEATURE
-    public IEnumerator InitializeFeature(Action<DICOMToolsUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<DICOMToolsUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // SetupUI runs first because it fills in the managers, the panels and the toggle lookups
         // that both platform setups use.

@@ -1,7 +1,5 @@
 using LanteMex;
-using LanteMex.Configuration;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.UI;
 using Languages;
 using System;
 using System.Collections;

@@ -789,12 +789,12 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
 
     public void ResetModelHolder()
     {
-        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpWorldPosition(_modelHolder.transform, Vector3.zero));
+        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpWorldPosition(_modelHolder.transform, Vector3.zero, 1));
 
-        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpWorldRotation(_modelHolder.transform, Quaternion.identity));
+        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpWorldRotation(_modelHolder.transform, Quaternion.identity, 1));
         // On non-VR platforms the camera is reset on every scale step, not only at the end of the
         // lerp.
-        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpVector3(_modelHolder.transform.localScale, Vector3.one, OnUpdate: (Vector3 scale) =>
+        CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpVector3(_modelHolder.transform.localScale, Vector3.one, 1, actionOnVector3: (Vector3 scale) =>
         {
             _modelHolder.transform.localScale = scale;
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Languages;
 using LanteMex;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,6 +68,53 @@ public class LanguageUIItem : MonoBehaviour
     public void SetIsOnWithoutNotifySecondary(bool status)
     {
         _secondaryToggle.GetComponent<MenuToggleInfo>().SetIsOnWithoutNotify(status);
+    }
+
+    /// <summary>
+    /// Builds the item: the language's own name, its download toggle, and the primary and
+    /// secondary toggles, which joinPrimaryGroup and joinSecondaryGroup put in the panel's groups.
+    /// Only a downloaded language can be chosen, and language 0 can't be removed.
+    /// </summary>
+    public void Initialise(Language language, bool isPrimary, bool isSecondary, Action<bool> onDownload, Action<bool> onPrimary, Action<bool> onSecondary,
+        Action<Toggle> joinPrimaryGroup, Action<Toggle> joinSecondaryGroup)
+    {
+        _uiElements = new List<UIInfoBase>();
+        UIInitializationSettings uiData = AppManager.Instance._UIData;
+        int index = Convert.ToInt16(language.LanguageIndex);
+        string header = index < _languagesTranslatedHeaders.Count ? _languagesTranslatedHeaders[index] : language.LanguageName;
+
+        AppUIManager.Instance.CreateTextLabel(uiData._LabelPrefab, _languageTextRectTransform.parent, header, uiData._BodyTextSettings,
+            _languageTextRectTransform, "", text => _uiElements.Add(text));
+
+        AppUIManager.Instance.CreateMenuToggle(uiData._MenuTogglePrefab, _downLoadToggleRectTransform.parent, "I0096", "", ItemStatus.Active,
+            status => onDownload?.Invoke(status), _downLoadToggleRectTransform, toggleInfo =>
+            {
+                _downLoadToggle = toggleInfo._Toggle;
+                toggleInfo.SetIsOnWithoutNotify(language.IsDownloaded);
+                _downLoadToggle.interactable = index != 0;
+                _uiElements.Add(toggleInfo);
+            });
+
+        AppUIManager.Instance.CreateMenuToggle(uiData._MenuTogglePrefab, _primaryToggleRectTransform.parent, "I0026", "", ItemStatus.Active,
+            status => onPrimary?.Invoke(status), _primaryToggleRectTransform, toggleInfo =>
+            {
+                _primaryToggle = toggleInfo._Toggle;
+                joinPrimaryGroup?.Invoke(_primaryToggle);
+                toggleInfo.SetIsOnWithoutNotify(isPrimary);
+                _uiElements.Add(toggleInfo);
+            });
+
+        AppUIManager.Instance.CreateMenuToggle(uiData._MenuTogglePrefab, _secondaryToggleRectTransform.parent, "I0026", "", ItemStatus.Active,
+            status => onSecondary?.Invoke(status), _secondaryToggleRectTransform, toggleInfo =>
+            {
+                _secondaryToggle = toggleInfo._Toggle;
+                joinSecondaryGroup?.Invoke(_secondaryToggle);
+                toggleInfo.SetIsOnWithoutNotify(isSecondary);
+                _uiElements.Add(toggleInfo);
+            });
+
+        SetInteractable(language.IsDownloaded);
+        IntializeUITheme(ThemeManager.Instance._CurrentTheme);
     }
 
     #region UI Functions

@@ -31,7 +31,7 @@ public class LeftPanelVRUIManager : MonoBehaviour, IFeature<LeftPanelVRUIManager
     yield return null;
   }
 
-  public IEnumerator InitializeFeature(Action<LeftPanelVRUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+  public IEnumerator InitializeFeature(Action<LeftPanelVRUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
   {
     // parameters must hold a Toggle at index 0; a null array or another type throws here.
     _VrMainPanelToggle = (Toggle)parameters[0];

@@ -4,10 +4,8 @@ using LanteMex;
 using TMPro;
 using UnityEngine.XR.Interaction.Toolkit.UI;
 using static LanteMex.AppUIManager;
-using LanteMex.Scheduling.Job;
 using UnityEngine.Events;
 
-using LanteMex.InputSystems;
 
 /// <summary>
 /// Inspector-filled references only; with no logic here, an unassigned field stays null until some

@@ -386,7 +386,7 @@ public class LobbyUIManager : IFeature
 
                 // Only runs when the licence includes Anatomy, after the tile's handler and
                 // shimmer are set up.
-                yield return (NetworkUIManager.InitializeFeatureLobby(null,null,null,null, _lobbyCanvasRefereces._networkUIPanel, _lobbyCanvasRefereces._networkInfoPanel));
+                yield return (NetworkUIManager.InitializeFeatureLobby(null,null,null,null, new object[]{_lobbyCanvasRefereces._networkUIPanel, _lobbyCanvasRefereces._networkInfoPanel}));
             }
             else
             {

@@ -87,15 +87,15 @@ public class LoginManager : IFeature<LoginManager>
     public void Login()
     { 
         Tester.Log(message: "Login: " + _selectedDomain);
-        LoadingUIManager.Instance.OpenLoadingScreen(openDelay: false);
+        LoadingUIManager.Instance.OpenLoadingScreen(informMaster: false);
         if (AppManager.Instance.Internet)
         {
             PlayerRegistry.SetEmail(Email);
             PlayerRegistry.SetPassword(Password);
             PlayerRegistry.SetLicense(LicenseKey);
             
-            CoroutineInvoker.Instance.StartCoroutine(WebUtilities.MakeLoginRequest(url: _loginURL, onSuccess: OnSuccessfullResponse, onErrorCode: LoginByResponceCode,
-            onError: OnUnSuccessfullLogin, onServerError: OnUnSuccessfullResponse, onComplete: LoadingUIManager.Instance.CloseLoadingScreen));
+            CoroutineInvoker.Instance.StartCoroutine(WebUtilities.MakeLoginRequest(url: _loginURL, onSuccess: OnSuccessfullResponse, onLoginByResponceCode: LoginByResponceCode,
+            onLoginError: OnUnSuccessfullLogin, onServerError: OnUnSuccessfullResponse, onComplete: LoadingUIManager.Instance.CloseLoadingScreen));
         }
         else
         {
@@ -180,13 +180,13 @@ public class LoginManager : IFeature<LoginManager>
             if(loginResponse.data.igloo == 0)
             {
                 PlayerRegistry.ResetExpirationDate();
-                DialogueUIManager.Instance.OpenOkDialogue(messageKey: "MM0600");
+                DialogueUIManager.Instance.OpenOkDialogue(message: "MM0600");
             }
             else
             {
-                AppLicenceType newLicense = new AppLicenceType(licence: loginResponse.data.version, eduVision: loginResponse.data.xrimagingpro, assetManagment: loginResponse.data.assetmanagment, examVerse: loginResponse.data.examverse);
+                AppLicenceType newLicense = new AppLicenceType(licence: loginResponse.data.version, xrimagingpro: loginResponse.data.xrimagingpro, assetmanagment: loginResponse.data.assetmanagment, examverse: loginResponse.data.examverse);
                 PlayerRegistry.SetLicenseType(appLicenceType: newLicense);
-                AppManager.Instance.SetLicenceType(newLicenceType:newLicense);
+                AppManager.Instance.SetLicenceType(appLicenceType:newLicense);
                 OpenLobby();
             }
         }
@@ -199,18 +199,18 @@ public class LoginManager : IFeature<LoginManager>
 		    }
             else if(loginResponse.code.ToLower().Contains("already"))
             {
-                DialogueUIManager.Instance.OpenOkDialogue(messageKey: "LS07");
+                DialogueUIManager.Instance.OpenOkDialogue(message: "LS07");
             }
             else
             {
-                DialogueUIManager.Instance.OpenOkDialogue(messageKey: "LS09");
+                DialogueUIManager.Instance.OpenOkDialogue(message: "LS09");
             }
         }
     }
 
     private void OnUnSuccessfullLogin(string message)
     {
-        DialogueUIManager.Instance.OpenOkDialogue(messageKey: message);
+        DialogueUIManager.Instance.OpenOkDialogue(message: message);
         PlayerRegistry.ResetExpirationDate();
     }
 
@@ -222,15 +222,15 @@ public class LoginManager : IFeature<LoginManager>
             message = "LS09";
         }
 
-        DialogueUIManager.Instance.OpenOkDialogue(messageKey: message, onCompleteAction: LoginOffline);
+        DialogueUIManager.Instance.OpenOkDialogue(message: message, onOkClicked: LoginOffline);
     }
 
     private void ExpiredLisence(LoginAllData loginData)
     {
         if(loginData.language.Contains("CN"))
 		{
-            DialogueUIManager.Instance.OpenOkDialogue("LS06", onCompleteAction: () => {
-                    AppManager.Instance.SetGuestCNLicenceType(loginData: loginData ); 
+            DialogueUIManager.Instance.OpenOkDialogue("LS06", onOkClicked: () => {
+                    AppManager.Instance.SetGuestCNLicenceType(loginAllData: loginData ); 
                     OpenLobby();
                 });
         }
@@ -244,12 +244,12 @@ public class LoginManager : IFeature<LoginManager>
     {
         yield return new WaitForSeconds(600f);
 
-        yield return WebUtilities.MakeLoginRequest(url: _loginURL, onSuccess: loginResponse =>
+        yield return WebUtilities.MakeLoginRequest(url: _loginURL, onLoginByResponceCode: null, onSuccess: loginResponse =>
         {
             KeepConectionAlive = CoroutineInvoker.Instance.StartCoroutine(LoginSeatLicence());
-        }, onError: error =>
+        }, onLoginError: error =>
         {
-            DialogueUIManager.Instance.OpenOkDialogue(messageKey: error, onCompleteAction: () => { Tester.Log(message: "log out?"); });
+            DialogueUIManager.Instance.OpenOkDialogue(message: error, onOkClicked: () => { Tester.Log(message: "log out?"); });
         }, onServerError: serverError => { }, onComplete: () => {Tester.Log(message: "run");});
     }
 
@@ -304,7 +304,7 @@ public class LoginManager : IFeature<LoginManager>
 
     private void OpenLobby()
     {
-        LoadingUIManager.Instance.OpenLoadingScreen(openDelay: false);
+        LoadingUIManager.Instance.OpenLoadingScreen(informMaster: false);
             AppManager.Instance.InitializeUserPath(PlayerRegistry.GetEmail());
             AppManager.Instance._UserAssetsManager.Initialize(onComplete: () => 
             {
@@ -389,7 +389,7 @@ public class LoginManager : IFeature<LoginManager>
 
     private void LoginForAssetManagment()
     {
-        TesterLogger.Log(message: "LoginForAssetManagment");
+        TesterLogger.Log(value: "LoginForAssetManagment");
 
         AppLicenceType appLicence = new AppLicenceType("AssetManagment", 0, 1, "no");
         PlayerRegistry.ResetExpirationDate();
@@ -400,13 +400,13 @@ public class LoginManager : IFeature<LoginManager>
 
     private void LoginForExamverse()
     {
-        TesterLogger.Log(message: "LoginForExamverse");
+        TesterLogger.Log(value: "LoginForExamverse");
 
         AppLicenceType appLicence = new AppLicenceType("Examverse", 0, 0, "user");
         PlayerRegistry.ResetExpirationDate();
         PlayerRegistry.SetLicenseType(appLicenceType: appLicence);
         AppManager.Instance.SetLicenceType(appLicence);
-        TesterLogger.Log(message: "ENTER EXAMES!!!");
+        TesterLogger.Log(value: "ENTER EXAMES!!!");
         OpenLobby();
     }
 }

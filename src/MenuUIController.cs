@@ -92,7 +92,7 @@ public class MenuUIController : InactivableGOPanel, IFeature<MenuUIController>
     /// Initializes its subpanels and their content accordingly.
     /// </summary>
     /// <param name="parameters">0 will be a string with the id of the module, and 1 will be the rect transform of the parent canvas.</param>
-    public IEnumerator InitializeFeature(Action<MenuUIController> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<MenuUIController> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // Runs before any UI is built, so the caller sees the panel before its header, buttons and
         // tabs exist.

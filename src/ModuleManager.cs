@@ -1,7 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Engine.Tester;
-using LanteMex.Generic;
 using LanteMex.Scheduling.Coroutines;
 using UnityEngine;
 using UnityEngine.UI;

@@ -77,7 +77,7 @@ public class NetworkUIManager : IFeature<NetworkUIManager>
     {
     }
 
-    public IEnumerator InitializeFeature(Action<NetworkUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<NetworkUIManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         RoomsCount = 0;
         if (AppManager.Instance._LoginManager.NetworkTier != null)

@@ -1,6 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Annotations;
 using LanteMex.Scheduling.Coroutines;
 using System.Collections;
 using System.Collections.Generic;

@@ -278,7 +278,7 @@ public class QuizModuleManager : MonoBehaviour, IFeature<QuizModuleManager>
     private IEnumerator FinishLoading()
     {
         LoadingUIManager.Instance.CloseLoadingScreen();
-        ScreenTransitionUIManager.Instance.TurnScreenOn();
+        ScreenTransitionUIManager.Instance.TurnScreenOn(1);
         yield return null;
     }
     /// <summary>

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 #endif
 using LanteMex.Tools;
 using LanteMex.Anatomy;
-using LanteMex.Scheduling.Features;
 
 public class ToolsTesterEntryPoint : MonoBehaviour
 {

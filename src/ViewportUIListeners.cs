@@ -311,7 +311,7 @@ public class ViewportUIListeners : MonoBehaviour, IFeature<ViewportUIListeners>
     /// parameters must be [ViewportPanel, target Transform, canvas RectTransform]. A null or
     /// shorter array, or a wrong type, throws before any button exists.
     /// </summary>
-    public IEnumerator InitializeFeature(Action<ViewportUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+    public IEnumerator InitializeFeature(Action<ViewportUIListeners> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
     {
         // Assigned first because every Setup method below reads _viewportPanel.
         _viewportPanel = (ViewportPanel)parameters[0];

@@ -124,7 +124,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         System.Action onComplete = null,
         System.Action onSuccess = null,
         System.Action onError = null,
-        object[] parameters = null)
+        params object[] parameters)
     {
         // parameters must be AnatomyModuleManager, AnatomyScenesPanel and bool, in that order. A
         // null array or a wrong type throws before anything is set up.

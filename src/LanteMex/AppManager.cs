@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using Photon.Pun;
-using Photon.Realtime;
 using LanteMex.Input;
 using LanteMex.Scheduling;
 using LanteMex.Anatomy;
 using LanteMex.Ultrasound;
-using LanteMex.Scheduling.Schedulers;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Utilities.Web;
 using LanteMex.RTI.Settings;
@@ -328,7 +325,7 @@ namespace LanteMex
 
                         // The network manager object is created before any feature runs, but its
                         // initialization waits until the first module has loaded.
-                        CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(NetworkManager.GetComponent<LanteMex.NetworkManager>().InitializeFeature()));
+                        CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(NetworkManager.GetComponent<global::NetworkManager>().InitializeFeature()));
                         if(!_IsWeb)
                             CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(FinishInitialization(), () => _LoginManager.StartAutoLogin()));
                         else
@@ -378,7 +375,7 @@ namespace LanteMex
                 ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0370");
             }
 
-            ScreenTransitionUIManager.Instance.TurnScreenOn();
+            ScreenTransitionUIManager.Instance.TurnScreenOn(1);
         }
 
         private void CheckForInternetAndUpdates(DynamicSetting[] dynamicSettings)

@@ -112,7 +112,7 @@ namespace LanteMex.Anatomy
             get { return _nonVrCameraPosition; }
         }
 
-        public IEnumerator InitializeFeature(System.Action<AnatomyDataManager> actionOnSelf = null, System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null, object[] parameters = null)
+        public IEnumerator InitializeFeature(System.Action<AnatomyDataManager> actionOnSelf = null, System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null, params object[] parameters)
         {
             // parameters must hold a Transform at index 0. Every system object created below is
             // parented to it.

@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
-using Igloo.PC;
-using Igloo.ARAPC;
 using Igloo.Common;
-using Igloo.VR;
 using TreeDiagramAndTreeList;
 
 namespace LanteMex.Anatomy

@@ -152,7 +152,7 @@ namespace LanteMex.Input
 
             // The holder keeps the InputAction itself, so removal detaches from the same action it
             // was attached to.
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseTap"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseTap"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("LeftMouseTap").performed += actionHolder._GivenAction;
 
@@ -170,7 +170,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("MiddleMouseHold"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("MiddleMouseHold"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("MiddleMouseHold").performed += actionHolder._GivenAction;
 
@@ -207,7 +207,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftDoubleTap"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftDoubleTap"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("LeftDoubleTap").performed += actionHolder._GivenAction;
 
@@ -225,7 +225,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlLeftMousePressDown"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlLeftMousePressDown"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("CtrlLeftMousePressDown").performed += actionHolder._GivenAction;
 
@@ -243,7 +243,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlLeftMousePressUp"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlLeftMousePressUp"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("CtrlLeftMousePressUp").performed += actionHolder._GivenAction;
 
@@ -260,7 +260,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseDown"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseDown"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("LeftMouseDown").performed += actionHolder._GivenAction;
 
@@ -277,7 +277,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseUp"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseUp"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("LeftMouseUp").performed += actionHolder._GivenAction;
 
@@ -295,7 +295,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseHold"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("LeftMouseHold"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("LeftMouseHold").performed += actionHolder._GivenAction;
 
@@ -329,7 +329,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseDown"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseDown"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("RightMouseDown").performed += actionHolder._GivenAction;
 
@@ -346,7 +346,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseUp"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseUp"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("RightMouseUp").performed += actionHolder._GivenAction;
 
@@ -364,7 +364,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("DebugBypass"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("DebugBypass"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("DebugBypass").performed += actionHolder._GivenAction;
 
@@ -381,7 +381,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlHold"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("CtrlHold"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("CtrlHold").performed += actionHolder._GivenAction;
 
@@ -398,7 +398,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("DelDown"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("DelDown"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("DelDown").performed += actionHolder._GivenAction;
 
@@ -415,7 +415,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseHold"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("RightMouseHold"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("RightMouseHold").performed += actionHolder._GivenAction;
 
@@ -449,7 +449,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("WheelAxis"), action);
+            ActionHolder actionHolder = new ActionHolder(_mouseInputMap.FindAction("WheelAxis"), action, true);
             _actionsHolder.Add(actionHolder);
             _mouseInputMap.FindAction("WheelAxis").performed += actionHolder._GivenAction;
 
@@ -486,7 +486,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Thumbstick"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Thumbstick"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Thumbstick").performed += actionHolder._GivenAction;
 
@@ -520,7 +520,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Thumbstick"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Thumbstick"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Thumbstick").performed += actionHolder._GivenAction;
 
@@ -555,7 +555,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Hold"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Hold"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Trigger Hold").performed += actionHolder._GivenAction;
 
@@ -590,7 +590,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Down"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Down"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Trigger Down").performed += actionHolder._GivenAction;
 
@@ -607,7 +607,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Up"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Trigger Up"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Trigger Up").performed += actionHolder._GivenAction;
 
@@ -625,7 +625,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Down"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Down"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Select Down").performed += actionHolder._GivenAction;
 
@@ -643,7 +643,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Hold"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Hold"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Select Hold").performed += actionHolder._GivenAction;
 
@@ -660,7 +660,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Up"), action);
+            ActionHolder actionHolder = new ActionHolder(_LeftVRControllerInputMap.FindAction("Select Up"), action, true);
             _actionsHolder.Add(actionHolder);
             _LeftVRControllerInputMap.FindAction("Select Up").performed += actionHolder._GivenAction;
 
@@ -678,7 +678,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Hold"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Hold"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Trigger Hold").performed += actionHolder._GivenAction;
 
@@ -712,7 +712,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Down"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Down"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Trigger Down").performed += actionHolder._GivenAction;
 
@@ -729,7 +729,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Up"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Trigger Up"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Trigger Up").performed += actionHolder._GivenAction;
 
@@ -746,7 +746,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Down"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Down"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Select Down").performed += actionHolder._GivenAction;
 
@@ -763,7 +763,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Hold"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Hold"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Select Hold").performed += actionHolder._GivenAction;
 
@@ -780,7 +780,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Up"), action);
+            ActionHolder actionHolder = new ActionHolder(_RightVRControllerInputMap.FindAction("Select Up"), action, true);
             _actionsHolder.Add(actionHolder);
             _RightVRControllerInputMap.FindAction("Select Up").performed += actionHolder._GivenAction;
 
@@ -799,7 +799,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_XrTrackingMap.FindAction("Hand Tracked"), action);
+            ActionHolder actionHolder = new ActionHolder(_XrTrackingMap.FindAction("Hand Tracked"), action, true);
             _actionsHolder.Add(actionHolder);
             _XrTrackingMap.FindAction("Hand Tracked").performed += actionHolder._GivenAction;
 
@@ -816,7 +816,7 @@ namespace LanteMex.Input
                 return default(ActionHolder);
             }
 
-            ActionHolder actionHolder = new ActionHolder(_XrTrackingMap.FindAction("Controller Tracked"), action);
+            ActionHolder actionHolder = new ActionHolder(_XrTrackingMap.FindAction("Controller Tracked"), action, true);
             _actionsHolder.Add(actionHolder);
             _XrTrackingMap.FindAction("Controller Tracked").performed += actionHolder._GivenAction;
 

@@ -1,5 +1,4 @@
 using LanteMex.Input;
-using LanteMex.XR;
 using UnityEngine;
 
 namespace LanteMex.RTI.Settings

@@ -28,7 +28,7 @@ namespace LanteMex.Utilities.Web
         public DICOMLibraryManager _DICOMLibraryManager;
         public DICOMScenesManager _DICOMScenesManager;
         
-        public IEnumerator InitializeFeature(Action<ShareHashManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, object[] parameters = null)
+        public IEnumerator InitializeFeature(Action<ShareHashManager> actionOnSelf = null, Action onComplete = null, Action onSuccess = null, Action onError = null, params object[] parameters)
         {
             if (AppManager.Instance._AppModule == AppModule.Dicom)
             {

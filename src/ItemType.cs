@@ -1,0 +1,8 @@
+/// <summary>
+/// The control a menu function is shown as.
+/// </summary>
+public enum ItemType
+{
+    Toggle,
+    Button
+}

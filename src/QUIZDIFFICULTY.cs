@@ -1,0 +1,11 @@
+/// <summary>
+/// Quiz difficulty, in dropdown order. NONE means no filter.
+/// </summary>
+public enum QUIZDIFFICULTY
+{
+    NONE,
+    RANDOM,
+    EASY,
+    MODERATE,
+    HARD
+}

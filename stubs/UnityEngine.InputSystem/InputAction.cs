@@ -1,0 +1,79 @@
+// Stand-in for the Input System's InputAction and InputAction.CallbackContext: a named action whose phases
+// (started, performed, canceled) are raised by StandInPerform/StandInCancel; no device is read.
+using System;
+
+namespace UnityEngine.InputSystem
+{
+    [Serializable]
+    public class InputAction
+    {
+        public string name;
+        private object _value;
+        private bool _inProgress;
+
+        public event Action<CallbackContext> started;
+        public event Action<CallbackContext> performed;
+        public event Action<CallbackContext> canceled;
+
+        public bool enabled { get; private set; }
+
+        public void Enable()
+        {
+            enabled = true;
+        }
+
+        public void Disable()
+        {
+            StandInCancel();
+            enabled = false;
+        }
+
+        public TValue ReadValue<TValue>() where TValue : struct
+        {
+            return _value is TValue v ? v : default;
+        }
+
+        // Drives the action as a control actuated with `value`: started once, then performed (only while enabled).
+        public void StandInPerform(object value = null)
+        {
+            if (!enabled)
+            {
+                return;
+            }
+            _value = value;
+            if (!_inProgress)
+            {
+                _inProgress = true;
+                started?.Invoke(new CallbackContext(this));
+            }
+            performed?.Invoke(new CallbackContext(this));
+        }
+
+        // Releases the control: canceled, and the value goes back to default.
+        public void StandInCancel()
+        {
+            if (!enabled || !_inProgress)
+            {
+                return;
+            }
+            _inProgress = false;
+            _value = null;
+            canceled?.Invoke(new CallbackContext(this));
+        }
+
+        public struct CallbackContext
+        {
+            private readonly InputAction _action;
+
+            internal CallbackContext(InputAction action)
+            {
+                _action = action;
+            }
+
+            public TValue ReadValue<TValue>() where TValue : struct
+            {
+                return _action == null ? default : _action.ReadValue<TValue>();
+            }
+        }
+    }
+}
