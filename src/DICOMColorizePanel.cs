@@ -1,4 +1,3 @@
-using LanteMex.UI.Themes;
 using System.Collections.Generic;
 using TMPro;
 using Unity.VisualScripting;

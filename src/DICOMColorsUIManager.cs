@@ -2,18 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using IglooTKit;
 using LanteMex;
-using LanteMex.AppMenus.Configuration;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
 using TMPro;
-using UnityCalculatorDemo;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using XCharts.Runtime;
 using UnityVolumeRendering;
 
 public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>

@@ -1,4 +1,3 @@
-using IglooToolkit.DesktopTools.Interfaces;
 
 using System.IO;
 

@@ -11,17 +11,9 @@ using Debug = UnityEngine.Debug;
 using UnityVolumeRendering;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using IglooToolkit;
 using Exception = System.Exception;
 using Languages;
-using LanteMex.Scenes;
-using static InputManager;
 using static NetworkManager;
-using LanteMex.SpecificData;
-using static LanteMex.Main;
-using Voltstro.StaticFilesWebServer;
-using static LanteMex.DICOM.DICOMModule;
-using static LanteMex.DICOM.DICOMNetOperations;
 
 /// <summary>
 /// Static entry point for loading scan folders into the volume view, applying saved scenes and

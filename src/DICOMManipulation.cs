@@ -4,6 +4,7 @@ using LanteMex.Utilities.Web;
 using System;
 using System.Collections;
 using UnityEngine;
+using UnityVolumeRendering;
 
 /// <summary> Stores values for rotation and movent for manipulating the imported DICOM </summary>
 public class DICOMManipulation : MonoBehaviour, IFeature

@@ -18,7 +18,6 @@ using UnityEngine.UI;
 using UnityVolumeRendering;
 using VRKeyboard.Utils;
 using static LanteMex.AppManager;
-using static LanteMex.CoreController;
 using static AnalyticsManager;
 
 /// <summary>

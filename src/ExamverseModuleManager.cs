@@ -463,7 +463,7 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
                                 errorMessage = error;
                                 somethingWentWrong = true;
                             },
-                            progress: null, null);
+                            onComplete: null, null);
                         break;
                 }
             }
@@ -492,7 +492,7 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
                         errorMessage = error;
                         somethingWentWrong = true;
                     },
-                    progress: null, null);
+                    onComplete: null, null);
             }
         }
 

@@ -43,16 +43,14 @@ public class LoadingUIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens the screen with the given title and message and clears the progress. informMaster
-    /// is taken for the callers; nothing in this build listens for it.
+    /// Opens the screen with the given title and message. The progress texts stay as they are:
+    /// callers set and clear them. informMaster is taken for the callers; nothing in this build
+    /// listens for it.
     /// </summary>
     public void OpenLoadingScreen(bool informMaster = false, string title = "", string message = "")
     {
         SetText(_TitleText, title);
         SetText(_MessageText, message);
-        SetTotalProgress("");
-        SetProgressDescription("");
-        LoadingPercent(0f);
         EnableLoadingScreen(true);
     }
 

@@ -17,7 +17,7 @@ namespace UnityEngine.SceneManagement
     {
         private static Scene s_active = new Scene { name = "Main", buildIndex = 0 };
 
-        static SceneManager() { UnityPlayer.Resetting += () => s_active = new Scene { name = "Main", buildIndex = 0 }; }
+        internal static void ResetActive() => s_active = new Scene { name = "Main", buildIndex = 0 };
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;

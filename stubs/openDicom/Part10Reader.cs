@@ -14,7 +14,7 @@ namespace openDicom.IO.Reader
         {
             TransferSyntax transferSyntax = new TransferSyntax();
             byte[] preamble = new byte[132];
-            if (stream.Read(preamble, 0, 132) == 132 && System.Text.Encoding.ASCII.GetString(preamble, 128, 4) == "DICM")
+            if (stream.ReadAtLeast(preamble, 132, false) == 132 && System.Text.Encoding.ASCII.GetString(preamble, 128, 4) == "DICM")
             {
                 TransferSyntax meta = new TransferSyntax(TransferSyntax.ExplicitVRLittleEndian);
                 while (true)

@@ -113,7 +113,7 @@ namespace LanteMex.Anatomy
                     _SelectedObjectDataButtonsList.Add(anatomybuttoninfo);
                     // In a shared room the breadcrumb buttons are read-only.
                     anatomybuttoninfo._Button.interactable = !NetworkManager.Instance.CheckIfRoom();
-                },index:i);
+                },num:i);
                 // This forces the layout to update so the next iteration's sizeDelta check sees
                 // the button just added. Without it, the column width would stay stale until the
                 // end of the frame.

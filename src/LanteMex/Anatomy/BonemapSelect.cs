@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.SerializeJsonTypes;
-using Garviza.UI;
 using UnityEngine;
 
 namespace LanteMex.Anatomy

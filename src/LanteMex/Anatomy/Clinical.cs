@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.SerializeJsonTypes;
-using Garviza.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;

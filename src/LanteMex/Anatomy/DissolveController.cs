@@ -1,4 +1,3 @@
-using LanteMex.Cameras;
 using LanteMex.Networking;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools.Poolables;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 using Languages;
-using LanteMex.Anatomy.FeatureMapFiles;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Anatomy;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityExtensions;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
 using Newtonsoft.Json;

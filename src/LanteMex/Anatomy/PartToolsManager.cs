@@ -11,13 +11,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static LanteMex.Input.InputManager;
 using UnityEngine.XR.Interaction.Toolkit.UI;
-using static LanteMex.Scheduling.Coroutines.AsyncRunner;
 using UnityEngine.SceneManagement;
 
-using Network;
 using UnityEngine.InputSystem;
-using GenericMenu;
-using Saving;
 
 namespace LanteMex.Anatomy
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using XRTK.Executors;
 
 namespace LanteMex.Anatomy
 {

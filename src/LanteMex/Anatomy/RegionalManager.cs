@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LanteMex;
-using LanteMex.Menus.Anatomy.States;
 using LanteMex.Scheduling.Coroutines;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -13,9 +12,6 @@ using LanteMex.Utilities.Files;
 using SimpleFileBrowser;
 using System.Collections;
 using UnityEngine.UI;
-using LanteMex.Utilities.Structs;
-using LanteMex.Utilities.Log;
-using LanteMex.Utilities.Lib;
 
 namespace LanteMex.Anatomy
 {

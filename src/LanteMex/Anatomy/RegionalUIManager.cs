@@ -1,5 +1,4 @@
 using Languages;
-using LanteMex.Factory;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
 using System;

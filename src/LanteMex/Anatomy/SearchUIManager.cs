@@ -407,7 +407,7 @@ namespace LanteMex.Anatomy
                 item.IsPart() ? "" : "I0044",
                 null,
                 item.IsPart(),
-                partInfo: (partbuttoninfo) =>
+                callbackonparttoggle: (partbuttoninfo) =>
                 {
                     _ColoredElements.Add(partbuttoninfo);
                 });

@@ -9,7 +9,6 @@ using System.Reflection;
 
 
 
-using GenericMenu;
 
 
 

@@ -97,7 +97,7 @@ public class SliceDissolvePC : DissolveController
     {
         ResetDissolve
         (
-            startPos: new Vector3(0, 10, 0),
+            position: new Vector3(0, 10, 0),
             rotation: new Vector3(0, 90, -180),
             scale: new Vector3(0.01f, 0.03f, 1)
         );

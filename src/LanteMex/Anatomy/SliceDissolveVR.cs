@@ -64,7 +64,7 @@ public class SliceDissolveVR : DissolveController, IGrabbable
     {
         ResetDissolve
         (
-            startPos: new Vector3(0, 1f, 0), 
+            position: new Vector3(0, 1f, 0), 
             rotation: new Vector3(0, 0, -180), 
             scale: new Vector3(1, 0.03f, 1)
         );

@@ -90,7 +90,7 @@ namespace LanteMex.Anatomy
 
             SystemIndependentMovementGroupComponent groupInProximity = null;
             if(SystemIndependentMovementManager.s_Instance.IsGroupInProximityToOtherGroup(
-                                _ResponsibleGroup, out groupInProximity))
+                                _ResponsibleGroup, ref groupInProximity))
             {
                 SystemIndependentMovementManager.s_Instance.RessetSelectedGroups();
                 groupInProximity.SetSelected(value: true);

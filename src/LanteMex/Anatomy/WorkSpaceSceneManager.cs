@@ -4,7 +4,6 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using LanteMex.DataBaseManager;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Scheduling.Tasks;
 using UnityEngine;
@@ -12,7 +11,6 @@ using UnityEngine.SceneManagement;
 using LanteMex.Tools;
 using LanteMex.Utilities.Files;
 using LanteMex.Utilities.Web;
-using LanteMex.Utilities.Web.UnityWebRequestManager;
 using Newtonsoft.Json;
 
 namespace LanteMex.Anatomy

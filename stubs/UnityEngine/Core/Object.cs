@@ -71,8 +71,15 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => Enumerate(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Enumerate(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Enumerate(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Enumerate(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Enumerate(type, includeInactive).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
+        // As in Unity, the array is of the asked type, so callers may cast it.
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        {
+            var found = Enumerate(type, includeInactive).ToArray();
+            var typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
 
         static IEnumerable<Object> Enumerate(Type type, bool includeInactive)
         {
@@ -82,9 +89,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go._components)
                 {
-                    if (c._destroyed || !type.IsInstanceOfType(c)) continue;
-                    if (!includeInactive && c is Behaviour b && !b.enabled) continue;
-                    yield return c;
+                    if (!c._destroyed && type.IsInstanceOfType(c)) yield return c;
                 }
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAssignableFrom(typeof(ScriptableObject)))

@@ -60,7 +60,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            Resetting?.Invoke();
+            foreach (var h in Resetting?.GetInvocationList() ?? new Delegate[0]) Safe((Action)h);
             foreach (var go in GameObject.AllObjects())
                 if (!go._destroyed && go.transform.parent == null) Safe(go.DestroyNow);
             GameObject.ClearAll();
@@ -70,6 +70,7 @@ namespace UnityEngine
             _destroys.Clear();
             while (_posted.TryDequeue(out _)) { }
             Time.ResetClock();
+            StandIn.ResetSettings();
             Random.Reset();
             PlayerPrefs.Unload();
             StandInAssets.ClearCache();
@@ -86,18 +87,18 @@ namespace UnityEngine
         static void Step()
         {
             Time.Advance();
-            while (_posted.TryDequeue(out var a)) Safe(a);
+            for (int n = _posted.Count; n > 0 && _posted.TryDequeue(out var a); n--) Safe(a);
             foreach (var h in FrameStarted?.GetInvocationList() ?? new Delegate[0]) Safe((Action)h);
             RunStarts();
             Time._inFixed = true;
-            ForEachActive(mb => mb._started, "FixedUpdate");
+            ForEachStarted("FixedUpdate");
             Time._inFixed = false;
             StepCoroutines(Wait.Fixed);
             RunStarts();
-            ForEachActive(mb => mb._started, "Update");
+            ForEachStarted("Update");
             RunInvokes();
             StepCoroutines(Wait.Frame);
-            ForEachActive(mb => mb._started, "LateUpdate");
+            ForEachStarted("LateUpdate");
             StepCoroutines(Wait.EndOfFrame);
             RunDestroys();
         }
@@ -118,10 +119,10 @@ namespace UnityEngine
             }
         }
 
-        static void ForEachActive(Func<MonoBehaviour, bool> filter, string message)
+        static void ForEachStarted(string message)
         {
             foreach (var mb in _behaviours.ToArray())
-                if (!mb._destroyed && mb.isActiveAndEnabled && filter(mb) && FindMethod(mb.GetType(), message, 0) != null)
+                if (mb._started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), message, 0) != null)
                     CallMessage(mb, message);
         }
 

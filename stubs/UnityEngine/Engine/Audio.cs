@@ -60,7 +60,6 @@ namespace UnityEngine
         public void Play() { _playing = true; _pausedAt = -1f; _start = Time.time; }
         public void Stop() { _playing = false; _pausedAt = -1f; }
         public void Pause() { if (_playing && _pausedAt < 0) _pausedAt = Elapsed; }
-        public void UnPause() { if (_pausedAt >= 0) { _start = Time.time - _pausedAt; _pausedAt = -1f; } }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 }

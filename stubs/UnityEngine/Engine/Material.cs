@@ -32,16 +32,10 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 
-        public bool isEmpty => _props.Count == 0;
-        public void Clear() => _props.Clear();
         public void SetFloat(string name, float value) => _props[name] = value;
         public float GetFloat(string name) => _props.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => _props[name] = value;
         public Color GetColor(string name) => _props.TryGetValue(name, out object v) && v is Color c ? c : default;
-        public void SetVector(string name, Vector4 value) => _props[name] = value;
-        public Vector4 GetVector(string name) => _props.TryGetValue(name, out object v) && v is Vector4 c ? c : default;
-        public void SetTexture(string name, Texture value) => _props[name] = value;
-        public Texture GetTexture(string name) => _props.TryGetValue(name, out object v) ? v as Texture : null;
     }
 
     public class Material : Object
@@ -81,12 +75,12 @@ namespace UnityEngine
             set => SetTexture("_MainTex", value);
         }
 
-        public bool HasProperty(string name) => _props.ContainsKey(name);
+        // No shader source is here to list its properties: every name is taken as declared, so setting it keeps the value.
+        public bool HasProperty(string name) => true;
 
         public void SetFloat(string name, float value) => _props[name] = value;
         public float GetFloat(string name) => _props.TryGetValue(name, out object v) ? v is float f ? f : v is int i ? i : 0f : 0f;
         public void SetInt(string name, int value) => _props[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => _props[name] = value;
         public Color GetColor(string name) => _props.TryGetValue(name, out object v) && v is Color c ? c : default;
         public void SetVector(string name, Vector4 value) => _props[name] = value;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Screen, QualitySettings and SystemInfo (CoreModule): a fixed 1920x1080 window whose settings are kept; no display.
 using System;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -18,6 +19,28 @@ namespace UnityEngine
     {
         public const int NeverSleep = -1;
         public const int SystemSetting = -2;
+    }
+
+    // UnityPlayer.Reset puts the engine-wide settings below back to their start values.
+    internal static class EngineSettingsReset
+    {
+        [ModuleInitializer]
+        internal static void Init() => UnityPlayer.Resetting += Reset;
+
+        private static void Reset()
+        {
+            Screen.SetResolution(1920, 1080, false);
+            Screen.orientation = ScreenOrientation.LandscapeLeft;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
+            QualitySettings.vSyncCount = 1;
+            QualitySettings.globalTextureMipmapLimit = 0;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
+            GUIUtility.systemCopyBuffer = "";
+            Physics.queriesHitTriggers = true;
+            RenderTexture.ResetAll();
+            SceneManagement.SceneManager.ResetActive();
+        }
     }
 
     public static class Screen

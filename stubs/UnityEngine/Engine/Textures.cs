@@ -35,7 +35,7 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; } = 1;
+        private int mipmapCount = 1;
 
         private bool IsFloat => format == TextureFormat.RHalf || format == TextureFormat.RFloat || format == TextureFormat.RGFloat || format == TextureFormat.RGBAHalf || format == TextureFormat.RGBAFloat;
 
@@ -235,11 +235,8 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool IsCreated() => _created;
-        private bool _created;
-
-        public bool Create() => _created = true;
-        public void Release() { _created = false; _fill = Color.clear; }
+        public bool Create() => true;
+        public void Release() => _fill = Color.clear;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {
@@ -252,6 +249,12 @@ namespace UnityEngine
                 rt._fill = Color.clear;
                 return rt;
             }
+        }
+
+        internal static void ResetAll()
+        {
+            active = null;
+            lock (s_pool) s_pool.Clear();
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
