@@ -59,13 +59,13 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
     private DICOMColorsUIManager() { }
     private void SetupCloseColorSettingsWindow()
     {
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._CloseColorsButtonPosition.parent, "I0120", tooltipMessage: "", itemStatus: ItemStatus.Active, OnSubmit: () => _colorsToggleToClose.isOn = false, _rect: _DICOMColorizePanel._CloseColorsButtonPosition, (result) => _ColorsColoredElements.Add(result));
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._CloseColorsButtonPosition.parent, "I0120", "", ItemStatus.Active, () => _colorsToggleToClose.isOn = false, _DICOMColorizePanel._CloseColorsButtonPosition, (result) => _ColorsColoredElements.Add(result));
     }
     private void SetupAddingNodesModeToggle()
     {
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._AddingNodesModeTogglePosition.parent, "I0094", tooltipMessage: "", ItemStatus.Active,
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._AddingNodesModeTogglePosition.parent, "I0094", "", ItemStatus.Active,
             (bool toggleValue) => { DICOMColorManager.ToggleAddingNodesMode(toggleValue); },
-            _DICOMColorizePanel._AddingNodesModeTogglePosition, onComplete: delegate (MenuToggleInfo toggleinfo)
+            _DICOMColorizePanel._AddingNodesModeTogglePosition, delegate (MenuToggleInfo toggleinfo)
             {
                 // The add and remove toggles share the main window's ToggleGroup, so at most one
                 // node mode is on. The colour picker toggle is not grouped.
@@ -75,9 +75,9 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
     }
     private void SetupRemovingNodesModeToggle()
     {
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._RemovingNodesModeTogglePosition.parent, "I0095", tooltipMessage: "", ItemStatus.Active,
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._RemovingNodesModeTogglePosition.parent, "I0095", "", ItemStatus.Active,
             (toggleValue) => { DICOMColorManager.ToggleRemovingNodesMode(toggleValue); _DICOMColorizePanel._RemovingNodesPanel.SetActive(toggleValue); },
-            _DICOMColorizePanel._RemovingNodesModeTogglePosition, onComplete: delegate (MenuToggleInfo toggleinfo)
+            _DICOMColorizePanel._RemovingNodesModeTogglePosition, delegate (MenuToggleInfo toggleinfo)
             {
                 toggleinfo._Toggle.group = _DICOMColorizePanel._ColorsMainWindow.GetComponent<ToggleGroup>();
                 _ColorsColoredElements.Add(toggleinfo);
@@ -85,17 +85,17 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
     }
     private void SetupColorPickerToggle()
     {
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._ColorPickerTogglePosition.parent, "I0105", tooltipMessage: "", ItemStatus.Active,
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _DICOMColorizePanel._ColorPickerTogglePosition.parent, "I0105", "", ItemStatus.Active,
             (bool toggleValue) => { DICOMColorManager.ToggleColorPickerMode(toggleValue); },
-            _DICOMColorizePanel._ColorPickerTogglePosition, onComplete: delegate (MenuToggleInfo toggleInfo) { _ColorsColoredElements.Add(toggleInfo); });
+            _DICOMColorizePanel._ColorPickerTogglePosition, delegate (MenuToggleInfo toggleInfo) { _ColorsColoredElements.Add(toggleInfo); });
     }
     private void SetupSavingColorSchemeButton()
     {
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._ConfirmSavingColorSchemeButtonPosition.parent, "I0045", "MM0276", itemStatus: ItemStatus.Active,
-            OnSubmit: () =>
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._ConfirmSavingColorSchemeButtonPosition.parent, "I0045", "MM0276", ItemStatus.Active,
+            () =>
             {
                 DialogueUIManager.Instance.OpenUserInputDialogue("MM0058", // Please input new color scheme name
-                onYes: (newColorSchemeName) =>
+                (newColorSchemeName) =>
                 {
                     // An empty name stops here, before analytics are logged or any file is
                     // touched.
@@ -129,7 +129,7 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
                     }
                 });
             },
-            _rect: _DICOMColorizePanel._ConfirmSavingColorSchemeButtonPosition, (result) => _ColorsColoredElements.Add(result), scale: 1f
+            _DICOMColorizePanel._ConfirmSavingColorSchemeButtonPosition, (result) => _ColorsColoredElements.Add(result), pixelsPerUnitMod: 1f
         );
     }
     private void SetupConfirmationDialogue(bool deleting, string filePath)
@@ -166,10 +166,10 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
             {
                 _NewColorSchemeNameInput.text = null;
             }
-            ToastMessageUIManager.Instance.ShowToastMessage("Saved at: " + filePath, duration: 1f);
+            ToastMessageUIManager.Instance.ShowToastMessage("Saved at: " + filePath, timeOnScreen: 1f);
         };
 
-        DialogueUIManager.Instance.OpenYesNoDialogue(_message, onYes: onYesAction, keyWordReplace: Path.GetFileName(filePath));
+        DialogueUIManager.Instance.OpenYesNoDialogue(_message, onYesAction, replaceStringWith: Path.GetFileName(filePath));
     }
     /// <summary>
     /// This builds one list entry per scheme: an item button that applies the scheme and a nested
@@ -182,11 +182,11 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
         GameObject newColorSchemeItem = AppUIManager.Instance.CreateItemButton(
             AppManager.Instance._UIData._ItemButtonPrefab,
             _DICOMColorizePanel._TransferFunctionContainer,
-            tooltipMessage: "",
-            labelText: Path.GetFileName(filePath),
-            OnSubmit: () => DICOMColorManager.ApplyColorScheme(filePath, () => DialogueUIManager.Instance.OpenOkDialogue("MM0488")),
+            "",
+            Path.GetFileName(filePath),
+            () => DICOMColorManager.ApplyColorScheme(filePath, () => DialogueUIManager.Instance.OpenOkDialogue("MM0488")),
             _DICOMColorizePanel._ColorSchemeRect,
-            onComplete: (itemButtonInfo) =>
+            (itemButtonInfo) =>
             {
                 itemButtonInfo.ActivateBorderOnHover();
                 DICOMColorManager.ApplyColorVisuals(itemButtonInfo._Foreground.gameObject, newTransferFunction);
@@ -199,8 +199,8 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
                 _ColorsColoredElements.Add(itemButtonInfo);
             });
         _colorSchemesButtons[filePath] = newColorSchemeItem;
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, newColorSchemeItem.GetComponent<ItemButtonInfo>()._ButtonsLayout, "I0116", tooltipMessage: "", ItemStatus.Active,
-            OnSubmit: () =>
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, newColorSchemeItem.GetComponent<ItemButtonInfo>()._ButtonsLayout, "I0116", "", ItemStatus.Active,
+            () =>
             {
 
                 // The default check uses the file name, the same form the save path checks in
@@ -215,12 +215,12 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
                     DialogueUIManager.Instance.OpenOkDialogue("MM0378"); //Default color scheme cannot be deleted
                 }
             },
-            _rect: newColorSchemeItem.GetComponent<ItemButtonInfo>()._ButtonPosition, (result) =>
+            newColorSchemeItem.GetComponent<ItemButtonInfo>()._ButtonPosition, (result) =>
             {
                 var labelRect = result.GetComponent<RectTransform>();
                 labelRect.anchoredPosition3D = new Vector3(labelRect.anchoredPosition3D.x, labelRect.anchoredPosition3D.y, -0.05f);
                 _ColorsColoredElements.Add(result);
-            }, scale: 3f);
+            }, pixelsPerUnitMod: 3f);
         OnComplete?.Invoke();
     }
     public void SetupHistogramInteractions()
@@ -246,10 +246,10 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
             }
         }
 
-        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _DICOMColorizePanel._HUInputTitleRect.parent, "HU Value ", AppManager.Instance._UIData._BodyTextSettings, _DICOMColorizePanel._HUInputTitleRect, "MM0414", onComplete: (result) => _ColorsColoredElements.Add(result));
+        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _DICOMColorizePanel._HUInputTitleRect.parent, "HU Value ", AppManager.Instance._UIData._BodyTextSettings, _DICOMColorizePanel._HUInputTitleRect, "MM0414", (result) => _ColorsColoredElements.Add(result));
         // The change callback does nothing; the value is only applied when editing ends.
         AppUIManager.Instance.CreateInputfieldItem(AppManager.Instance._UIData._InputfieldPrefab, _DICOMColorizePanel._HUInputRect.parent, "0", (textValue) => { }, _DICOMColorizePanel._HUInputRect,
-            onComplete: delegate (InputFieldInfo valueinfo)
+            delegate (InputFieldInfo valueinfo)
             {
                 _currentNodeHU = valueinfo._InputField;
                 valueinfo._InputField.contentType = InputField.ContentType.IntegerNumber;
@@ -261,9 +261,9 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
                 _ColorsColoredElements.Add(valueinfo);
             }
         );
-        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _DICOMColorizePanel._AlphaInputTitleRect.parent, "Alpha Value % ", AppManager.Instance._UIData._BodyTextSettings, _DICOMColorizePanel._AlphaInputTitleRect, "MM0415", onComplete: (result) => _ColorsColoredElements.Add(result));
+        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _DICOMColorizePanel._AlphaInputTitleRect.parent, "Alpha Value % ", AppManager.Instance._UIData._BodyTextSettings, _DICOMColorizePanel._AlphaInputTitleRect, "MM0415", (result) => _ColorsColoredElements.Add(result));
         AppUIManager.Instance.CreateInputfieldItem(AppManager.Instance._UIData._InputfieldPrefab, _DICOMColorizePanel._AlphaInputRect.parent, "0", (textValue) => { }, _DICOMColorizePanel._AlphaInputRect,
-            onComplete: delegate (InputFieldInfo valueinfo)
+            delegate (InputFieldInfo valueinfo)
             {
                 _currentNodeAlpha = valueinfo._InputField;
                 valueinfo._InputField.contentType = InputField.ContentType.IntegerNumber;
@@ -301,13 +301,13 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
     }
     private void SetupResetColorSchemeButton()
     {
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._ResetColorSchemeButtonPosition.parent, "I0055", tooltipMessage: "", itemStatus: ItemStatus.Active,
-                 OnSubmit: () =>
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._ResetColorSchemeButtonPosition.parent, "I0055", "", ItemStatus.Active,
+                 () =>
                  {
                      AnalyticsManager.RegisterEntry("Dicom/Colors/Reset");
                      DICOMColorManager.ResetColorScheme();
                  },
-                 _rect: _DICOMColorizePanel._ResetColorSchemeButtonPosition, (result) => _ColorsColoredElements.Add(result));
+                 _DICOMColorizePanel._ResetColorSchemeButtonPosition, (result) => _ColorsColoredElements.Add(result));
     }
     private void SetupHUSlider()
     {
@@ -328,7 +328,7 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
             // the handle is set to 0.449.
             if (_DICOMColorizePanel._HUSlider.valueMax - (value + 0.001f) < 0.1f)
             {
-                _DICOMColorizePanel._HUSlider.Set(value - 0.001f);
+                _DICOMColorizePanel._HUSlider.Set(value - 0.001f, true);
             }
             else
             {
@@ -351,7 +351,7 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
             // resizing while the handles are within about 0.1.
             if (value - 0.001f - _DICOMColorizePanel._HUSlider.value < 0.1f)
             {
-                _DICOMColorizePanel._HUSlider.SetMax(value + 0.001f);
+                _DICOMColorizePanel._HUSlider.SetMax(value + 0.001f, true);
             }
             else
             {
@@ -464,15 +464,15 @@ public class DICOMColorsUIManager : IFeature<DICOMColorsUIManager>
     }
     private void SetupUI_VR()    //VR Function
     {
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._CloseColorsButtonPosition.parent, "I0005", tooltipMessage: "", itemStatus: ItemStatus.Active,
-           OnSubmit: () =>
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _DICOMColorizePanel._CloseColorsButtonPosition.parent, "I0005", "", ItemStatus.Active,
+           () =>
            {
                _colorsToggleToClose.isOn = false;
                // In VR, closing also switches back to the main menu panel.
-               DICOMUIManager.instance._DICOMMainMenuPanel.OpenPanel(omitAnimation: false);
-               DICOMUIManager.instance._DICOMColorizePanel.ClosePanel(omitAnimation: false);
+               DICOMUIManager.instance._DICOMMainMenuPanel.OpenPanel(false);
+               DICOMUIManager.instance._DICOMColorizePanel.ClosePanel(false);
            },
-           _rect: _DICOMColorizePanel._CloseColorsButtonPosition, (result) => _ColorsColoredElements.Add(result), scale: 1f);
+           _DICOMColorizePanel._CloseColorsButtonPosition, (result) => _ColorsColoredElements.Add(result), pixelsPerUnitMod: 1f);
     }
     private GameObject GetHistogram()
     {

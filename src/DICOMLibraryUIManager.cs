@@ -153,7 +153,7 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
                 HelperFunctions.CreateThumbnail(DICOMModuleManager.Instance.DICOMManipulation.GetTextureFromScreenshot());
         }
 
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, newDICOMButton.GetComponent<ItemButtonInfo>()._ButtonsLayout, "I0116", "", ItemStatus.Active, () => { ConfirmDICOMDeletion(assetFile._Name); }, newDICOMButton.GetComponent<ItemButtonInfo>()._ButtonPosition, (buttonInfo) => { _DICOMLibraryColoredElements.Add(buttonInfo); }, scaleMultiplier: 3);
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, newDICOMButton.GetComponent<ItemButtonInfo>()._ButtonsLayout, "I0116", "", ItemStatus.Active, () => { ConfirmDICOMDeletion(assetFile._Name); }, newDICOMButton.GetComponent<ItemButtonInfo>()._ButtonPosition, (buttonInfo) => { _DICOMLibraryColoredElements.Add(buttonInfo); }, pixelsPerUnitMod: 3);
 
         GameObject shareButton = null;
         GameObject toggle = AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, newDICOMButton.GetComponent<ItemButtonInfo>()._ButtonsLayout,
@@ -253,8 +253,8 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
                 });
                 _DICOMLibraryColoredElements.Add(toggleInfo);
             },
-            scaleMultiplier: 3, tooltipTranslationId: "I0132"
-            , statusColorOn: Color.green, statusColorOff: Color.red
+            pixelsPerUnitMod: 3, secondarySpriteId: "I0132"
+            , trueStatusIconColor: Color.green, falseStatusIconColor: Color.red
         );
         // The upload/unshare toggle is created in every case but is only visible with asset
         // management.
@@ -385,7 +385,7 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
                     {
                         buttonInfo._Icon.color = Color.red;
                         _DICOMLibraryColoredElements.Add(buttonInfo);
-                    }, scaleMultiplier: 3);
+                    }, pixelsPerUnitMod: 3);
 
                 // Add throws if a cloud-only button with this name already exists. Callers check
                 // _ServerOnlyButtons first.

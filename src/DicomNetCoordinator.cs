@@ -65,7 +65,7 @@ public class DicomNetCoordinator : MonoBehaviour
                             {
                                 LoadingUIManager.Instance.CloseLoadingScreen();
                             },
-                        OnFail: (string existingFileError) =>
+                        (string existingFileError) =>
                         {
                             LoadingUIManager.Instance.CloseLoadingScreen();
                         },
@@ -83,7 +83,7 @@ public class DicomNetCoordinator : MonoBehaviour
                             {
                                 LoadingUIManager.Instance.CloseLoadingScreen();
                             },
-                        OnFail: (string fileExisting) =>
+                        (string fileExisting) =>
                         {
                             LoadingUIManager.Instance.CloseLoadingScreen();
                         },
@@ -323,7 +323,7 @@ public class DicomNetCoordinator : MonoBehaviour
             Tester.Log("RESTORE SCENE UPLOADED");
             OnComplete(sceneUniqueHash);
         },
-        onError: () => 
+        () => 
         { 
             LoadingUIManager.Instance.CloseLoadingScreen();            
             DialogueUIManager.Instance.OpenOkDialogue("Something Went Wrong With Upload...");
@@ -357,7 +357,7 @@ public class DicomNetCoordinator : MonoBehaviour
         // Set before the download starts so a second load waits for this one.
         isLoadingHostsFile = true;
         DICOMLibraryManager.Instance.DownloadNetDICOM(UniqueHash,
-                onComplete: (dicomfile) => {
+                (dicomfile) => {
 
                     LoadingUIManager.Instance.CloseLoadingScreen();
                     LoadingUIManager.Instance.OpenLoadingScreen(false, "", LanguagesController.Instance.ReturnTranslationofId("MM0340"));
@@ -371,8 +371,8 @@ public class DicomNetCoordinator : MonoBehaviour
                     });
 
                 },
-                onTooManyRequests: null,
-                onProgress: null,
+                null,
+                null,
                 OnError: (a) => 
                 {
                     Tester.Log(a);
@@ -401,7 +401,7 @@ public class DicomNetCoordinator : MonoBehaviour
 
         isLoadingHostsScene = true;
         DICOMScenesManager.Instance.DownloadDICOMNetScenePreset(UniqueHash,
-                onComplete: (dicomscene) =>
+                (dicomscene) =>
                 {
                     LoadingUIManager.Instance.CloseLoadingScreen();
                     LoadingUIManager.Instance.OpenLoadingScreen(false, "", LanguagesController.Instance.ReturnTranslationofId("MM0340"));
@@ -411,7 +411,7 @@ public class DicomNetCoordinator : MonoBehaviour
                         isLoadingHostsScene = false;
                     });
                 },
-                onError: (a) => 
+                (a) => 
                 {
                     Tester.Log(a);
                     // Cleared on failure too, or queued loads would wait forever.

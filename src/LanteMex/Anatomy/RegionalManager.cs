@@ -510,7 +510,7 @@ public class RegionalManager : IFeature
             }
          }
 
-         AnatomyDataManager.Instance.DespawnParts(despawnParts);
+         AnatomyDataManager.Instance.DespawnParts(despawnParts, true);
 
          SpawnRegional(RegionalMode.MergeOnSystems, spawnParts, () =>
          {

@@ -553,8 +553,8 @@ namespace LanteMex.Anatomy
 
         public void DespawnAllSystems()
         {
-            // Only in the Shared model mode.
-            if (AnatomyModuleManager.Instance.ModelMode != ModelMode.Shared)
+            // Only in the Model mode.
+            if (AnatomyModuleManager.Instance.ModelMode != ModelModes.Model)
                 return;
             foreach (string systemId in _anatomyManager._SystemInfos.Keys)
             {

@@ -559,7 +559,7 @@ namespace LanteMex.Anatomy
         {
             // Male maps to on; any other gender maps to off.
             bool genderstate = true;
-            if(gender== Gender.Male) { genderstate = true; } else { genderstate = false; }
+            if(gender== Gender.MALE) { genderstate = true; } else { genderstate = false; }
             _genderToggle.GetComponent<MenuToggleInfo>().SetIsOnWithoutNotify(genderstate);
         }
 

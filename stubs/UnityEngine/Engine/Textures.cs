@@ -233,6 +233,8 @@ namespace UnityEngine
         }
 
         public static RenderTexture active { get; set; }
+        public new int width { get => _width; set => _width = value; }
+        public new int height { get => _height; set => _height = value; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool Create() => true;
