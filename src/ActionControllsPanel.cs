@@ -1,7 +1,4 @@
-using Dalteno.Anatomy;
-using Dalteno.Colors;
 using LanteMex.Anatomy;
-using LanteMex.UI.Themes;
 using System.Collections.Generic;
 using TMPro;
 using Unity.Linq;

@@ -1,8 +1,5 @@
-using Dalteno.Anatomy;
-using Dalteno.Colors;
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.UI.Themes;
 using TMPro;
 using TreeDiagramAndTreeList;
 using Unity.Linq;

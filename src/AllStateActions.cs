@@ -10,7 +10,6 @@ using LanteMex.Ultrasound;
 using LanteMex.Tools;
 using LanteMex.Scheduling.Coroutines;
 using System.Xml.Serialization;
-using ObserverPattern;
 
 
 public class AllStateactions : MonoBehaviour

@@ -258,7 +258,7 @@ public class AnatomyQuestionManager : IFeatureWithDependencies<AnatomyQuestionMa
     private AnatomyQuestionMetaData SaveAnatomyQuestionMetaData(string fileName)
     {
         Texture2D screenshotForDisplay = GetTextureImage();
-        AnatomyQuestionMetaData anatomyQuestionMetaData = new AnatomyQuestionMetaData(fileName, screenshotForDisplay);
+        AnatomyQuestionMetaData anatomyQuestionMetaData = new AnatomyQuestionMetaData(fileName, screenshotForDisplay, null);
         return anatomyQuestionMetaData;
     }
 

@@ -1,17 +1,5 @@
-using Anatomy;
-using Anatomy.UI;
-using Dalteno.Anatomy;
-using Dalteno.Colors;
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Loading;
-using LanteMex.Progress;
-using LanteMex.UI.Themes;
-using LanteMex.Voice;
-using LanteMex.Voice.Runtime_Audio;
-using LanteMex.Voice.Runtime_Transcribe;
-using LanteMex.Voice.Runtime_Transcribe.US_WIT;
-using Scriptables.Literature;
 using TMPro;
 using TreeDiagramAndTreeList;
 using Unity.Linq;

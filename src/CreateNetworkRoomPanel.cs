@@ -1,4 +1,3 @@
-using LanteMex.UI.Themes;
 using TMPro;
 using Unity.VisualScripting;
 using UnityEngine;

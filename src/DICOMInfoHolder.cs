@@ -375,10 +375,10 @@ public class DICOMInfoHolder : MonoBehaviour, IFeature<DICOMInfoHolder>
             LoadingUIManager.Instance._OnLoadingStarted -= DisableInteraction;
             LoadingUIManager.Instance._OnLoadingFinished -= EnableInteraction;
         }
-        else if (_VolumeObject.GetComponent<ModelTransformInteractionControllerPC>() != null)
+        else if (GetComponent<ModelTransformInteractionControllerPC>() != null)
         {
-            _VolumeObject.GetComponent<ModelTransformInteractionControllerPC>().OnObjectHold = null;
-            _VolumeObject.GetComponent<ModelTransformInteractionControllerPC>().OnObjectRelease = null;
+            GetComponent<ModelTransformInteractionControllerPC>().OnObjectHold = null;
+            GetComponent<ModelTransformInteractionControllerPC>().OnObjectRelease = null;
         }
         else
         {

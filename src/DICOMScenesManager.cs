@@ -192,8 +192,8 @@ public class DICOMScenesManager : IFeature
         PostFileForm postFileForm = new PostFileForm(fileToUpload.GetFileBytes(), fileToUpload._Name, fileToUpload.GetMetaDataBytes(), fileToUpload._FileType);
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddCloudFile(
-            postFileTestForm: postFileForm,
-            OnComplete: (FileData uploadedData) =>
+            postFileForm,
+            (FileData uploadedData) =>
             {
                 // Dictionary.Add throws on a duplicate key, so this name must not already be in
                 // _UploadedScenes. OverwriteAndUploadDICOMScene removes it first for this reason.
@@ -218,12 +218,12 @@ public class DICOMScenesManager : IFeature
                 OnError?.Invoke(errorUpload);
                 isUploadingDScene = false;
             },
-            OnFileExists: (string erronExistingFile, FileData filedata) =>
+            (string erronExistingFile, FileData filedata) =>
             {
                 OnFileExists?.Invoke(erronExistingFile);
                 isUploadingDScene = false;
             },
-            trackProgress: null)
+            null)
         );
     }
     public void UploadTempDICOMScene(AssetFile fileToUpload,
@@ -234,8 +234,8 @@ public class DICOMScenesManager : IFeature
         PostFileForm postFileForm = new PostFileForm(fileToUpload.GetFileBytes(), fileToUpload._Name, fileToUpload.GetMetaDataBytes(), AppManager.Instance._IsVR ? "dicom_restore_sceneVR" : "dicom_restore_scene");
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddTempCloudFile(
-            postFileTestForm: postFileForm,
-            OnComplete: (FileData uploadedData) =>
+            postFileForm,
+            (FileData uploadedData) =>
             {
                 // This adds the restore entry, which UploadResScene moves out again once the
                 // upload has finished.
@@ -249,11 +249,11 @@ public class DICOMScenesManager : IFeature
                 Tester.Error(errorUpload, "red");
                 OnError?.Invoke(errorUpload);
             },
-            OnFileExists: (string erronExistingFile) =>
+            (string erronExistingFile) =>
             {
                 OnFileExists?.Invoke(erronExistingFile);
             },
-            trackProgress: null)
+            null)
         );
     }
     public void UploadDICOMRestoreScene(Action<string> OnComplete, Action OnError)
@@ -377,8 +377,8 @@ public class DICOMScenesManager : IFeature
         PostFileForm postFileForm = new PostFileForm(presetAssetFile.GetFileBytes(), presetAssetFile._Name, presetAssetFile.GetMetaDataBytes(), presetAssetFile._FileType);
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddCloudFile(
-            postFileTestForm: postFileForm,
-            OnComplete: (FileData uploadedData) =>
+            postFileForm,
+            (FileData uploadedData) =>
             {
                 _UploadedPresets.Add(presetAssetFile._Name, uploadedData);
 
@@ -386,13 +386,13 @@ public class DICOMScenesManager : IFeature
             },
             OnError: (string existingFileError) =>
             {
-                OnFileExists?.Invoke(existingFileError);
+                OnError?.Invoke(existingFileError);
             },
-            OnFileExists: (string uploadingError, FileData filedata) =>
+            (string uploadingError, FileData filedata) =>
             {
-                OnError?.Invoke(uploadingError);
+                OnFileExists?.Invoke(uploadingError);
             },
-            trackProgress: null)
+            null)
         );
     }
     public void UploadTempDICOMPreset(AssetFile presetAssetFile, Action OnComplete, Action<string> OnFileExists, Action<string> OnError)
@@ -400,8 +400,8 @@ public class DICOMScenesManager : IFeature
         PostFileForm postFileForm = new PostFileForm(presetAssetFile.GetFileBytes(), presetAssetFile._Name, presetAssetFile.GetMetaDataBytes(), presetAssetFile._FileType);
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddTempCloudFile(
-            postFileTestForm: postFileForm,
-            OnComplete: (FileData uploadedData) =>
+            postFileForm,
+            (FileData uploadedData) =>
             {
                 _UploadedPresets.Add(presetAssetFile._Name, uploadedData);
 
@@ -409,13 +409,13 @@ public class DICOMScenesManager : IFeature
             },
             OnError: (string existingFileError) =>
             {
-                OnFileExists?.Invoke(existingFileError);
+                OnError?.Invoke(existingFileError);
             },
-            OnFileExists: (string uploadingError) =>
+            (string uploadingError) =>
             {
-                OnError?.Invoke(uploadingError);
+                OnFileExists?.Invoke(uploadingError);
             },
-            trackProgress: null)
+            null)
         );
     }
 
@@ -427,9 +427,9 @@ public class DICOMScenesManager : IFeature
     public void OverwriteAndUploadDICOMScene(AssetFile uploadedAssetFile, Action OnComplete, Action<string> OnError)
     {
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(
-            fileName: uploadedAssetFile._Name,
+            uploadedAssetFile._Name,
             fileType: uploadedAssetFile._FileType,
-            OnComplete: () =>
+            () =>
             {
                 if (_UploadedScenes.ContainsKey(uploadedAssetFile._Name))
                 {
@@ -445,15 +445,15 @@ public class DICOMScenesManager : IFeature
                     });
             },
             OnError: OnError,
-            trackProgress: null)
+            null)
         );
     }
     public void OverwriteAndUploadDICOMPreset(AssetFile uploadedAssetFile, Action OnComplete, Action<string> OnError)
     {
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(
-            fileName: uploadedAssetFile._Name,
+            uploadedAssetFile._Name,
             fileType: uploadedAssetFile._FileType,
-            OnComplete: () =>
+            () =>
             {
                 if (_UploadedPresets.ContainsKey(Path.GetFileName(uploadedAssetFile._Name)))
                 {
@@ -470,7 +470,7 @@ public class DICOMScenesManager : IFeature
                     });
             },
             OnError: OnError,
-            trackProgress: null)
+            null)
         );
     }
 
@@ -510,9 +510,9 @@ public class DICOMScenesManager : IFeature
     {
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(
-        fileName: fileName,
+        fileName,
         fileType: isRestore ? AppManager.Instance._IsVR ? "dicom_restore_sceneVR" : "dicom_restore_scene" : AppManager.Instance._IsVR ? "dicom_sceneVR" : "dicom_scene",
-        OnComplete: () =>
+        () =>
         {
             // If the deleted scene is the one this player has loaded, matched by hash against the
             // Photon "LoadedDicom" property, the player and room properties are cleared so nobody
@@ -529,22 +529,22 @@ public class DICOMScenesManager : IFeature
             OnComplete?.Invoke();
         },
         OnError: OnError,
-        trackProgress: null)
+        null)
         );
     }
     public void DeletePresetFromServer(string fileName, Action OnComplete, Action<string> OnError)
     {
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(
-        fileName: fileName,
+        fileName,
         fileType: "dicom_preset",
-        OnComplete: () =>
+        () =>
         {
             _UploadedPresets.Remove(fileName);
 
             OnComplete?.Invoke();
         },
         OnError: OnError,
-        trackProgress: null)
+        null)
         );
     }
 

@@ -153,7 +153,7 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
             {
                 _NewSceneNameInput = valueinfo._InputField;
 
-                Languages.TranslatedText panellocalizedScenesText = new Languages.TranslatedText();
+                TranslatedText panellocalizedScenesText = new TranslatedText();
                 panellocalizedScenesText._TextId = "MM0330";
                 panellocalizedScenesText._LabelText = valueinfo._PlaceHolderText;
                 Languages.LanguagesController.Instance._TextsToTranslate.Add(panellocalizedScenesText);
@@ -1281,7 +1281,7 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
             {
                 _NewPresetNameInput = valueinfo._InputField;
 
-                Languages.TranslatedText panellocalizedScenesText = new Languages.TranslatedText();
+                TranslatedText panellocalizedScenesText = new TranslatedText();
                 panellocalizedScenesText._TextId = "MM0335";
                 panellocalizedScenesText._LabelText = valueinfo._PlaceHolderText;
                 Languages.LanguagesController.Instance._TextsToTranslate.Add(panellocalizedScenesText);
@@ -1468,11 +1468,11 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
                         }, delegate (string error)
                         {
                             Tester.Error("DELETING RESTORE SCENE FAILED");
-                        }, quiet: false);
+                        }, false);
 
                         // When offline, or while joining a room from the lobby, its thumbnail
                         // request is skipped as well.
-                        if (!NetworkManager.Instance.CheckNet(showDialogue: false) || NetworkManager.JoinRoomFromLobby != null)
+                        if (!NetworkManager.Instance.CheckNet(false) || NetworkManager.JoinRoomFromLobby != null)
                         {
                             continue;
                         }

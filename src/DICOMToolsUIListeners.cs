@@ -1626,15 +1626,15 @@ public class DICOMToolsUIListeners : IFeature<DICOMToolsUIListeners>
             flashImage.color = new Color(tempColor.r, tempColor.g, tempColor.b, 0f);
             // The flash fades from alpha 0 up to 0.4 and back to 0, over 0.1 s each way. Only then
             // is the panel hidden and the save path shown. The colour's RGB values are kept.
-            CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpFloat(0f, 0.4f, 0.1f, onValueChanged: (alpha) =>
+            CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpFloat(0f, 0.4f, 0.1f, (alpha) =>
             {
                 flashImage.color = new Color(tempColor.r, tempColor.g, tempColor.b, alpha);
-            }, onComplete: () =>
+            }, () =>
             {
-                CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpFloat(0.4f, 0f, 0.1f, onValueChanged: (alpha) =>
+                CoroutineInvoker.Instance.StartCoroutine(LerpFunctions.LerpFloat(0.4f, 0f, 0.1f, (alpha) =>
                 {
                     flashImage.color = new Color(tempColor.r, tempColor.g, tempColor.b, alpha);
-                }, onComplete: () =>
+                }, () =>
                 {
                     _screenshotFlashPanel.SetActive(false);
                     ToastMessageUIManager.Instance.ShowToastMessage("Saved at: " + path, 1f);

@@ -250,7 +250,7 @@ public class DICOMUIManager : MonoBehaviour, IFeature
 
         yield return new WaitForEndOfFrame();
 		CoroutineInvoker.Instance.EnlistSequenceFeature(
-			new Feature(NetworkUIManager.InitializeFeatureDicom(null, null, null, null, _NetworkPanel, _LeftPanelToggles[DICOMFunctionsIds.Network.ToString()], _NetworkInfoPanel, _LeftPanelToggles[DICOMFunctionsIds.Network.ToString()], _NetworkChatPanel)));
+			new Feature(NetworkUIManager.InitializeFeatureDicom(null, null, null, null, new object[] { _NetworkPanel, _LeftPanelToggles[DICOMFunctionsIds.Network.ToString()], _NetworkInfoPanel, _LeftPanelToggles[DICOMFunctionsIds.Network.ToString()], _NetworkChatPanel })));
 		yield return new WaitForEndOfFrame();
 		// The join check is enlisted before the create check.
 		CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(NetworkUIManager.Instance.CheckForJoinLobbyRoom()));
@@ -743,7 +743,7 @@ public class DICOMUIManager : MonoBehaviour, IFeature
             ItemStatus itemStatus = data._FunctionStatus;
             if (itemStatus == ItemStatus.Inactive || itemStatus == ItemStatus.Active)
             {
-                if (data._ItemType == MenuItemType.Toggle)
+                if (data._ItemType == ItemType.Toggle)
                     AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, GetFunctionParent(data._FunctionPriority), data._IconID, data._Label, data._FunctionStatus, _menuToggleListeners[data._FunctionID], GetFunctionRect(data._FunctionPriority),
                         toggleinfo =>
                         {

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using LanteMex;
 using LanteMex.Tools;
-using LanteMex.Scheduling.Features;
 using LanteMex.Anatomy;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using I2.Loc;
-using IGT;
 using static LanteMex.Tools.ToolsUIManager;
 
 /// <summary>
@@ -35,7 +33,7 @@ public class DesktopToolsUIManager : ToolsUIManager
         );
         // Every subscription made here is removed in DestroyFeature. Keep the two lists matched,
         // or handlers keep firing after teardown.
-        AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager._DissolveManager.UpdateDissolveUIOnLoadScene += UpdateDissolveUIOnLoadScene;
+        ((SliceDissolvePC)AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager._DissolveManager).UpdateDissolveUIOnLoadScene += UpdateDissolveUIOnLoadScene;
         AnatomyModuleManager.Instance._OnModeChange += OnModeChanged;
 
         AnatomyModuleManager.Instance._ToolsManager.GetTool<Explode>().UpdateExplodeUIOnLoadScene += UpdateExplodeUIOnLoadScene;
@@ -51,7 +49,7 @@ public class DesktopToolsUIManager : ToolsUIManager
         yield return base.DestroyFeature();
         AnatomyModuleManager.Instance._OnModeChange -= OnModeChanged;
         AnatomyModuleManager.Instance._ToolsManager.GetTool<Explode>().UpdateExplodeUIOnLoadScene -= UpdateExplodeUIOnLoadScene;
-        AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager._DissolveManager.UpdateDissolveUIOnLoadScene -= UpdateDissolveUIOnLoadScene;
+        ((SliceDissolvePC)AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager._DissolveManager).UpdateDissolveUIOnLoadScene -= UpdateDissolveUIOnLoadScene;
         AnatomyModuleManager.Instance.WorkSpaceSceneManager.ResetToolsUI -= ResetToolsUI;
         AnatomyModuleManager.Instance.WorkSpaceSceneManager.OnSceneLoadedNotifyUI -= SceneLoaded;
     }
@@ -95,7 +93,7 @@ public class DesktopToolsUIManager : ToolsUIManager
     protected override void CreateMenuDivider()
     {
         AppUIManager.Instance.CreateMenuDivider(
-        AnatomyModuleManager.Instance.ModelUIManager._CanvasUIReferencesHolder._ToolsPanel._ToolsToggleContentHolder, additionalHorizontalDistance: 8);
+        AnatomyModuleManager.Instance.ModelUIManager._CanvasUIReferencesHolder._ToolsPanel._ToolsToggleContentHolder, 8);
     }
 
     protected override void CreateScreenshot()

@@ -1,7 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.UI.Themes;
-using LanteMexUI;
 using System.Collections.Generic;
 using TMPro;
 using TreeDiagramAndTreeList;

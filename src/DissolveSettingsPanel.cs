@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using LanteMex;
-using LanteMex.UI;
-using LanteMex.Scheduling.Coroutines.Features;
-using LanteMex.Configuration;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -648,7 +648,7 @@ public class ExamVerseUIController : PanelBase, IFeature<ExamVerseUIController>
                 LoadingUIManager.Instance.OpenLoadingScreen();
                 _examModuleManager.PreviousQuestion();
             },
-            "I0004", "MM0497", _ExamversePanel._PreviousQuestionRect, "", null, _ExamversePanel._PreviousQuestionRect,
+            "I0004", "MM0497", _ExamversePanel._PreviousQuestionRect, "", null, false,
             delegate (PartButtonInfo parttoolinfo)
             {
                 _ExamVerseMainPanel._ColoredElements.Add(parttoolinfo);
@@ -673,7 +673,7 @@ public class ExamVerseUIController : PanelBase, IFeature<ExamVerseUIController>
                 LoadingUIManager.Instance.OpenLoadingScreen();
                 _examModuleManager.NextQuestion();
             },
-            "I0004", "MM0129", _ExamversePanel._NextQuestionRect, "", AppManager.Instance._ThemeManager._CurrentTheme._SelectionColor, _ExamversePanel._NextQuestionRect,
+            "I0004", "MM0129", _ExamversePanel._NextQuestionRect, "", AppManager.Instance._ThemeManager._CurrentTheme._SelectionColor, false,
             delegate (ExamVerseButtonInfo examversebuttoninfo)
             {
                 _ExamVerseMainPanel._ColoredElements.Add(examversebuttoninfo);

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Vuplex.WebView;
 using LanteMex;
-using TestPlayerCode;
 
 public class ExamVersePanel : PanelBase
 {

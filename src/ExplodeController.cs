@@ -54,7 +54,7 @@ public class ExplodeController : IFeature<ExplodeController>
     /// startLocalPosition is the rest position recorded before any offset, and every move is
     /// measured from it.
     /// </summary>
-    struct Positions
+    public struct Positions
     {
         public Vector3 startLocalPosition;
         public Vector3 direction;

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
-using LanteMex.Workspace;
 using Newtonsoft.Json;
-using LanteMex.Configuration;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.Scheduling.Coroutines.Features;
 using LanteMex.UI;
 
 /// <summary>

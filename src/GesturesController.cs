@@ -1,3 +1,4 @@
+using LanteMex;
 using LanteMex.Input;
 using UnityEngine;
 using UnityEngine.XR.Hands;

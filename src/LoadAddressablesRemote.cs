@@ -8,9 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using TMPro;
-using SpawningHandling;
 using LanteMex.Anatomy;
-using DaltenoCore.ControlHolders;
 using System.Linq;
 using Newtonsoft.Json;
 using LanteMex.Scheduling.Coroutines;
@@ -411,7 +409,7 @@ public static class LoadAddressablesRemote
         }
     }
 
-    public static IEnumerator LoadAssetsFromRemoteAndInstantiateList<T>(string pathurltojson, List<string> addresstoassets, Action<T> loadasset) where T : class
+    public static IEnumerator LoadAssetsFromRemoteAndInstantiateList<T>(string pathurltojson, List<string> addresstoassets, Action<T> loadAsset) where T : class
     {
         // With auto-release off, the catalog handle stays alive after this method ends.
         AsyncOperationHandle<IResourceLocator> catalogHandle = Addressables.LoadContentCatalogAsync(pathurltojson, false);//remote path

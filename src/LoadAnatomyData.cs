@@ -8,7 +8,7 @@ using LanteMex.Anatomy;
 [XmlRoot("AddressablesPrecons")]
 public class LoadAnatomyData
 {
-    [SerializeField] public List<SystemInfo> _SystemInfos = new List<SystemInfo>();
+    [SerializeField] public List<LanteMex.Anatomy.SystemInfo> _SystemInfos = new List<LanteMex.Anatomy.SystemInfo>();
     [SerializeField] public List<SubSystemInfo> _SubSystemInfos = new List<SubSystemInfo>();
     [SerializeField] public List<PartInfo> _PartInfos = new List<PartInfo>();
     [SerializeField] public List<SubPartInfo> _SubPartInfos = new List<SubPartInfo>();

@@ -213,6 +213,7 @@ public class ModelTransformInteractionControllerMobile : ModelTransformInteracti
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         // Sends the full world rotation, not the delta, as mode action 600.
         parameters.Add("Rotation", this.transform.rotation);
+        parameters.Add("rotPosition", this.transform.position);
         parameters.Add("Order", NetworkManager.IncStateCounter());
         NetworkManager.OnModeAction?.Invoke(600, parameters, null);
         netcounter = 0;

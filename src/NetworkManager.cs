@@ -1,19 +1,20 @@
 using Newtonsoft.Json;
-using Photon.Voice.Unity;
 using LanteMex;
-using LanteMex.API;
-using LanteMex.API.Exam;
 using LanteMex.Anatomy;
 using ExitGames.Client.Photon.Chat;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using XRTools.Utils;
 using LanteMex.Scheduling.Coroutines;
 
 public class NetworkManager : Photon.MonoBehaviour, IFeature
 {
+    // Network codes: each is AllStateactions' handler index × 100 (MirrorStep calls ONetList[code / 100]).
+    public enum ActionMode { TopographicToggle = 1500, TopographicReset = 1600, TopographicLinesToggle = 1700 }
+    public enum Mode { MICROSCOPIC = 7200, PARTSRESET = 7500, RESETMICROSCOPIC = 7800, CLINICAL = 8000, CADAVER = 8300 }
+    public enum PacketType { SendNetAvatarRefresh = 7600, SendNetAvatar = 7700 }
+    public enum OnModeActions { PrivilegesLock = 6000, LocalMicStatusOwner = 6800, LocalMicStatus = 6900, PrivilegedUnLockClientUI = 10200, MasterClientPrivilegesLock = 10400 }
 
     public bool AutoJoinPhoton = true;
 

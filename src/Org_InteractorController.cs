@@ -1,6 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.AR.Development;
 using LanteMex.Input;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;

@@ -107,7 +107,7 @@ public class PartToolsUIManager : MonoBehaviour
             _partToolsPanel._SelectedSecondaryLanguageName = descriptiontextinfo._LabelText;
             _ColoredElements.Add(descriptiontextinfo);
 
-        }, isSecondaryLanguage: true);
+        }, secondarylang: true);
 
 
         // VR and phone get a menu toggle for dissect, other platforms get a labelled item toggle.
@@ -612,7 +612,7 @@ public class PartToolsUIManager : MonoBehaviour
     /// </summary>
     public void ResetDissectUI()
     {
-        _partToolsPanel._DissectToggle._Toggle.isOn = false;
+        _partToolsPanel._DissectToggle.GetComponentInChildren<Toggle>().isOn = false;
     }
 
     private void TurnOffHideToggleByPressingDelete()

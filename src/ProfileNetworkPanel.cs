@@ -1,4 +1,3 @@
-using LanteMex.Services.AnatomyCloud.Network;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,3 @@
-using Dalteno.Anatomy.Questions;
-using Dalteno.IO;
 using LanteMex;
 using LanteMex.Anatomy;
 using TreeDiagramAndTreeList;

@@ -1,4 +1,5 @@
 using LanteMex;
+using LanteMex.Scheduling.Coroutines;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

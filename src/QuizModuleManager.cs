@@ -29,7 +29,7 @@ public class QuizModuleManager : MonoBehaviour, IFeature<QuizModuleManager>
     private GameObject _controller;
     private AnatomyDataManager _anatomyDataManager;
     public RegionalManager _regionalManager;
-    public QuizXml _quiz;
+    public QuizXml.QuizXml _quiz;
     
     //Properties
     public AnatomyDataManager _AnatomyDataManager => _anatomyDataManager;
@@ -270,7 +270,7 @@ public class QuizModuleManager : MonoBehaviour, IFeature<QuizModuleManager>
     public IEnumerator LoadQuiz(string xmltext)
     {
         // Every load replaces _quiz with a new instance, discarding previously loaded questions.
-        _quiz = new QuizXml();
+        _quiz = new QuizXml.QuizXml();
         _quiz.LoadQuestionsXml(xmltext);
         Tester.PrintString("load quiz", "white");
         yield return null;

@@ -1,6 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Events;
 using LanteMex.Scheduling.Coroutines;
 using SimpleFileBrowser;
 using System;

@@ -1,6 +1,5 @@
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Events;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using LanteMex.Utilities.Web;
-using Med.XR.APICalls.Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

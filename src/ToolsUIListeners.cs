@@ -3,10 +3,8 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LanteMex.Collision;
 using LanteMex.Tools;
 using UnityEngine.XR;
-using LanteMex.RepresentationPlatformUI;
 using UnityEngine.XR.ARFoundation;
 using LanteMex.Scheduling.Coroutines;
 

@@ -145,21 +145,21 @@ public class UserAssetsUIManager : PanelBase
     {
         LoadingUIManager.Instance.OpenLoadingScreen();
 
-        CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(fileData.name, fileData.file_type, onsuccess: () =>
+        CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.DeleteCloudFile(fileData.name, fileData.file_type, OnSuccess: () =>
         {
             Tester.Log("success");
             LoadingUIManager.Instance.CloseLoadingScreen();
             ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0455");
             onComplete?.Invoke();
-        }, onerror: (error) =>
+        }, OnError: (error) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0456");
 
             Tester.Log(error);
-        }, onLoginRequired: () =>
+        }, OnComplete: () =>
         {
-            // When login is required, the only reaction here is to redraw the current page.
+            // When the delete has finished, the current page is redrawn.
             RefreshItems();
         }));
     }
@@ -170,15 +170,15 @@ public class UserAssetsUIManager : PanelBase
 
         PostFileForm sceneForm = new PostFileForm(assetFile.GetFileBytes(), assetFile._Name, assetFile.GetMetaDataBytes(), assetFile._FileType);
 
-        CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddCloudFile(sceneForm, onsuccess: (FileData filedata) =>
+        CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddCloudFile(sceneForm, OnSuccess: (FileData filedata) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0457");
-        }, onerror: (error) =>
+        }, OnError: (error) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             Tester.Log(error);
-        }, onsamename: (onsamename, filedata) =>
+        }, OnSameName: (onsamename, filedata) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             DialogueUIManager.Instance.OpenYesNoDialogue("MM0303", () =>
@@ -188,7 +188,7 @@ public class UserAssetsUIManager : PanelBase
                 // onComplete, so no second upload is tried.
                 DeleteCloudEntry(filedata, () => { UploadEntry(assetFile); });
             }, () => { });
-        }, onLoginRequired: () =>
+        }, OnComplete: () =>
         {
             RefreshItems();
         }));
@@ -198,18 +198,18 @@ public class UserAssetsUIManager : PanelBase
     {
         LoadingUIManager.Instance.OpenLoadingScreen();
 
-        AppManager.Instance._UserAssetsManager.DownloadFile(fileData, onsuccess: (assetfile) =>
+        AppManager.Instance._UserAssetsManager.DownloadFile(fileData, OnSuccess: (assetfile) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0447");
-        }, onerror: (error) =>
+        }, OnError: (error) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
             Tester.Log("error " + error);
-        }, onsameName: (samename) =>
+        }, OnNameExists: (samename) =>
         {
             LoadingUIManager.Instance.CloseLoadingScreen();
-            DialogueUIManager.Instance.OpenYesNoDialogue("MM0303", onYes: () =>
+            DialogueUIManager.Instance.OpenYesNoDialogue("MM0303", onButton0Clicked: () =>
             {
                 // Answering Yes re-downloads only when a local copy with that name and type is
                 // found. Otherwise nothing follows the dialogue.
@@ -225,7 +225,7 @@ public class UserAssetsUIManager : PanelBase
                     });
                 }
             });
-        }, onLoginRequired: () =>
+        }, OnComplete: () =>
         {
             RefreshItems();
         });
@@ -243,7 +243,7 @@ public class UserAssetsUIManager : PanelBase
         // visible tab.
         _tabHolderTransform.gameObject.AddComponent<ToggleGroup>().allowSwitchOff = false;
 
-        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _titleRect.parent, "", AppManager.Instance._UIData._HeaderTextSettings, rect: _titleRect, onComplete: (textinfo) =>
+        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _titleRect.parent, "", AppManager.Instance._UIData._HeaderTextSettings, positionInCanvas: _titleRect, callbackOnText: (textinfo) =>
         {
             textinfo._LabelText.alignment = TextAnchor.MiddleCenter;
             textinfo._LabelText.text = LanguagesController.Instance.ReturnTranslationofId("MM0459");
@@ -278,7 +278,7 @@ public class UserAssetsUIManager : PanelBase
                     _FileBrowserParent.SetActive(true);
                     OpenFileBrowser();
 
-                }, "I0019", "MM0460", _importRect, onComplete: (partbuttoninfo) =>
+                }, "I0019", "MM0460", _importRect, callbackonparttoggle: (partbuttoninfo) =>
                 {
                     // Hidden at creation. The DICOM tab toggle shows it only while that tab is on.
                     partbuttoninfo.gameObject.SetActive(false);
@@ -340,7 +340,7 @@ public class UserAssetsUIManager : PanelBase
             _ColoredElements.Add(menubuttoninfo);
         });
 
-        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _footerRect.parent, "", AppManager.Instance._UIData._BodyTextSettings, rect: _footerRect, onComplete: (textinfo) =>
+        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _footerRect.parent, "", AppManager.Instance._UIData._BodyTextSettings, positionInCanvas: _footerRect, callbackOnText: (textinfo) =>
         {
             textinfo._LabelText.alignment = TextAnchor.MiddleCenter;
             textinfo._LabelText.fontSize = AppManager.Instance._UIData._LoginFontSize;
@@ -348,7 +348,7 @@ public class UserAssetsUIManager : PanelBase
             _ColoredElements.Add(textinfo);
         });
 
-        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _sliderValueTextRect.parent, "", AppManager.Instance._UIData._BodyTextSettings, rect: _sliderValueTextRect, onComplete: (textinfo) =>
+        AppUIManager.Instance.CreateTextLabel(AppManager.Instance._UIData._LabelPrefab, _sliderValueTextRect.parent, "", AppManager.Instance._UIData._BodyTextSettings, positionInCanvas: _sliderValueTextRect, callbackOnText: (textinfo) =>
         {
             textinfo._LabelText.alignment = TextAnchor.MiddleRight;
             textinfo._LabelText.fontSize = AppManager.Instance._UIData._LoginFontSize;
@@ -534,12 +534,12 @@ public class UserAssetsUIManager : PanelBase
         }
         else
         {
-            AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, onsucces: (bytes) =>
+            AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, OnSuccess: (bytes) =>
             {
                 image.sprite = SerializeBytesToSprite(fileData.file_type, bytes, fileData);
                 _cachedRemoteThumbnails.Add(fileData.unique_hash, image.sprite);
             },
-            onerror: (error) =>
+            OnError: (error) =>
             {
                 // A failure to load the fallback icon is only logged, so a missing thumbnail never
                 // escapes this callback.
@@ -552,7 +552,7 @@ public class UserAssetsUIManager : PanelBase
                     Tester.Error("MPHKA " + e.Message);
                 }
             },
-            onLoginRequired: null);
+            OnComplete: null);
         }
     }
 
@@ -628,8 +628,8 @@ public class UserAssetsUIManager : PanelBase
 
             // Import order: load the slices from the chosen folder, build the volume, show its
             // mesh, queue the thumbnail capture, then store the asset and refresh the grid. The
-            // loading screen opened above closes only in the final callback or in onerror.
-            DICOMLoader.ImportDICOMSlices(paths[0], onsuccess: async (dataset) =>
+            // loading screen opened above closes only in the final callback or in OnError.
+            DICOMLoader.ImportDICOMSlices(paths[0], OnComplete: async (dataset) =>
             {
                 await _TempVolume.InitializeDataset(dataset, onComplete: () =>
                 {
@@ -654,7 +654,7 @@ public class UserAssetsUIManager : PanelBase
                     });
                 });
 
-            }, onerror:() =>
+            }, OnError:() =>
             {
                 LoadingUIManager.Instance.CloseLoadingScreen();
             });

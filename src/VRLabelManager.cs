@@ -4,7 +4,6 @@ using LanteMex.Scheduling.Coroutines;
 using System.Collections;
 using UnityEngine;
 using LanteMex.Anatomy;
-using LanteMex.Engine.Tester.Generics;
 
 /// <summary>
 /// Keeps one persistent label per part id plus one shared hover label.

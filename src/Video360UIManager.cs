@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using LanteMex;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.Settings;
 using UnityEngine;
 using UnityEngine.UI;
 using LanteMex.Anatomy;

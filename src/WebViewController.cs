@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using LanteMex;
 using LanteMex.Anatomy;
-using LanteMex.Dynamics;
 using UnityEngine;
 using UnityEngine.UI;
 using Timer = System.Timers.Timer;
@@ -525,24 +524,24 @@ public class WebViewController : PanelBase
         _rectTransform = GetComponent<RectTransform>();
 
 
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _forwardButtonPosition.parent, db_index: "I0004", display_name: "", status: ItemStatus.Active, action: () =>
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _forwardButtonPosition.parent, iconId: "I0004", label: "", functionStatus: ItemStatus.Active, buttonCall: () =>
         {
             mainWebViewPrefab.WebView.GoForward();
-        }, customTransformData: _forwardButtonPosition, saveAction: (buttoninfo) => { forwardButton = buttoninfo._Button; });
+        }, positionInCanvas: _forwardButtonPosition, callbackOnButton: (buttoninfo) => { forwardButton = buttoninfo._Button; });
 
-        // Uses the same db_index as the forward button, turned 180 degrees to point the other way.
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _backButtonPosition.parent, db_index: "I0004", display_name: "", status: ItemStatus.Active, action: () =>
+        // Uses the same iconId as the forward button, turned 180 degrees to point the other way.
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _backButtonPosition.parent, iconId: "I0004", label: "", functionStatus: ItemStatus.Active, buttonCall: () =>
         {
             mainWebViewPrefab.WebView.GoBack();
-        }, customTransformData: _backButtonPosition, saveAction: (buttoninfo) => { backButton = buttoninfo._Button; buttoninfo._Button.transform.Rotate(new Vector3(0, 0, 180f)); });
+        }, positionInCanvas: _backButtonPosition, callbackOnButton: (buttoninfo) => { backButton = buttoninfo._Button; buttoninfo._Button.transform.Rotate(new Vector3(0, 0, 180f)); });
 
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _favoriteButtonPosition.parent, db_index: "I0020", display_name: "", status: ItemStatus.Active, action: (bool status) =>
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _favoriteButtonPosition.parent, iconId: "I0020", label: "", functionStatus: ItemStatus.Active, toggleCall: (bool status) =>
         {
             Tester.PrintString("favorites web browser", "white");
             SetFavoriteLinkStatus(status);
-        }, customTransformData: _favoriteButtonPosition, saveAction: (toggleinfo) => { favoriteToggleInfo = toggleinfo; }, tokenAction: "I0021");
+        }, positionInCanvas: _favoriteButtonPosition, callbackOnToggle: (toggleinfo) => { favoriteToggleInfo = toggleinfo; }, secondarySpriteId: "I0021");
 
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _favoritePanelTogglePosition.parent, db_index: "I0019", display_name: "", status: ItemStatus.Active, action: (bool status) =>
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _favoritePanelTogglePosition.parent, iconId: "I0019", label: "", functionStatus: ItemStatus.Active, toggleCall: (bool status) =>
         {
             // A minimised panel is restored first and its toggle cleared, so the favourites list
             // has room to show.
@@ -552,16 +551,16 @@ public class WebViewController : PanelBase
                 AdjustMinimizeVisuals?.Invoke();
             }
             SetFavoritePanelStatus(status);
-        }, customTransformData: _favoritePanelTogglePosition, saveAction: (toggleinfo) =>
+        }, positionInCanvas: _favoritePanelTogglePosition, callbackOnToggle: (toggleinfo) =>
         {
             _favoritePanelToggle = toggleinfo;
             AdjustFavouritesVisuals = () =>
             {
                 toggleinfo.SetIsOnWithoutNotify(false);
             };
-        }, tokenAction: "I0019");
+        }, secondarySpriteId: "I0019");
 
-        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _minimizeTogglePosition.parent, db_index: "I0043", display_name: "", status: ItemStatus.Active, action: (bool status) =>
+        AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _minimizeTogglePosition.parent, iconId: "I0043", label: "", functionStatus: ItemStatus.Active, toggleCall: (bool status) =>
         {
             MinimizeBrowser(status);
             // Minimising closes the favourites panel and unticks its toggle without re-running it.
@@ -576,8 +575,8 @@ public class WebViewController : PanelBase
             _WebMainView.SetAllDirty();
             _WebTopControls.enabled = !status;
             _WebTopControls.SetAllDirty();
-        }, customTransformData: _minimizeTogglePosition,
-        saveAction: (toggleinfo) =>
+        }, positionInCanvas: _minimizeTogglePosition,
+        callbackOnToggle: (toggleinfo) =>
         {
             // Minimise and maximise share the top panel's ToggleGroup, so only one of them can be
             // on at a time.
@@ -587,16 +586,16 @@ public class WebViewController : PanelBase
                 toggleinfo.SetIsOnWithoutNotify(false);
             };
         }
-        , tokenAction: "I0043");
+        , secondarySpriteId: "I0043");
 
         // There is no maximise toggle in VR.
         if (!AppManager.Instance._IsVR)
         {
-            AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _maximizeTogglePosition.parent, db_index: "I0072", display_name: "", status: ItemStatus.Active, action: (bool status) => { MaximizeBrowser(status); }, customTransformData: _maximizeTogglePosition,
-                saveAction: (toggleinfo) => { toggleinfo._Toggle.group = _topButtonsPanel.GetComponent<ToggleGroup>(); }, tokenAction: "I0072");
+            AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab, _maximizeTogglePosition.parent, iconId: "I0072", label: "", functionStatus: ItemStatus.Active, toggleCall: (bool status) => { MaximizeBrowser(status); }, positionInCanvas: _maximizeTogglePosition,
+                callbackOnToggle: (toggleinfo) => { toggleinfo._Toggle.group = _topButtonsPanel.GetComponent<ToggleGroup>(); }, secondarySpriteId: "I0072");
         }
 
-        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _closeButtonPosition.parent, db_index: "I0120", display_name: "", status: ItemStatus.Active, action: () => { CloseBrowser(); }, customTransformData: _closeButtonPosition);
+        AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _closeButtonPosition.parent, iconId: "I0120", label: "", functionStatus: ItemStatus.Active, buttonCall: () => { CloseBrowser(); }, positionInCanvas: _closeButtonPosition);
 
         if (AppManager.Instance._IsPhone)
         {

@@ -5,7 +5,6 @@ using LanteMex.Anatomy;
 using LanteMex.Scheduling.Coroutines;
 using UnityEngine;
 using UnityEngine.UI;
-using static LanteMex.Anatomy.ItemAnimations;
 using static UnityEngine.GraphicsBuffer;
 
 /// <summary>

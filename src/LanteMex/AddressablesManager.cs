@@ -243,7 +243,7 @@ namespace LanteMex
             // VR only. VerifyBundles adds the same key under the same condition.
             if (AppManager.Instance._IsVR)
             {
-                yield return LoadAddressablesRemote.DownloadBundle(bundleName: "Assets/Environments/Scifi_Blue.prefab", UpdateLoadingScreen, SetTotalProgress);
+                yield return LoadAddressablesRemote.DownloadBundle("Assets/Environments/Scifi_Blue.prefab", UpdateLoadingScreen, SetTotalProgress);
             }
             yield return LoadAddressablesRemote.DownloadBundle("Assets/StaticModelMaterials.xml", UpdateLoadingScreen, SetTotalProgress);
 

@@ -534,7 +534,7 @@ namespace LanteMex
             DICOMModuleManager dicomModuleManager = Instantiate(_AppModules[3].GetComponent<DICOMModuleManager>());
 
             dicomModuleManager._PlatformController = _PlayerController;
-            InputManager.s_Instance.InitializeFeature();
+            yield return InputManager.s_Instance.InitializeFeature();
             // DICOM initialization is only enlisted, not awaited, so OnModuleChanged below fires
             // before it runs.
             CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(dicomModuleManager.InitializeFeature()));

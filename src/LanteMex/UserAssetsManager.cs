@@ -8,8 +8,6 @@ using LanteMex.Scheduling.Coroutines;
 using LanteMex.Utilities.Web;
 using LanteMex.Scheduling.Tasks;
 using System.Threading.Tasks;
-using LanteMex.Logs;
-using LanteMex.Scheduling.Helpers;
 using System.Linq;
 using UnityEngine;
 

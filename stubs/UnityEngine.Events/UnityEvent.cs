@@ -17,6 +17,11 @@ namespace UnityEngine.Events
             _calls.Add(call);
         }
 
+        public void RemoveListener(UnityAction call)
+        {
+            _calls.Remove(call);
+        }
+
         public void RemoveAllListeners()
         {
             _calls.Clear();

@@ -1043,7 +1043,7 @@ namespace LanteMex.Anatomy
                 if (action.name == scene._ActionId)
                 {
                     EnableAction(action, onComplete);
-                    break;
+                    return;
                 }
             }
 

@@ -330,7 +330,7 @@ namespace LanteMex.Anatomy
             
             foreach (UIInfoBase info in _microscopicButtonsList)
             {
-                UnityEngine.Object.Destroy(info);
+                UnityEngine.Object.Destroy(info.gameObject);
             }
             
             _microscopicButtonsList.Clear();

@@ -1,5 +1,4 @@
 using LanteMex.Anatomy;
-using LanteMex.Tools.Dissolve;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

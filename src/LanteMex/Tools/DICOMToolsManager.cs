@@ -1,15 +1,7 @@
 using SimpleFileBrowser;
-using LanteMex.Annotation;
-using LanteMex.Assets;
-using LanteMex.Collaboration;
-using LanteMex.DICOM;
-using LanteMex.GUI;
-using LanteMex.GUI.Panels;
 using LanteMex.Input;
-using LanteMex.Projects;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Utilities;
-using LanteMex.Utilities.Unity;
 using LanteMex.Utilities.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using LanteMex.Tools.Dissolve;
 using System;
 using TMPro;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using IglooToolkit;
 using LanteMex.Scheduling.Coroutines;
 
 using Newtonsoft.Json.Linq;
@@ -13,7 +12,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.XR.Interaction.Toolkit;
 
-using WindowsMRExperiences.Utilities;
 
 namespace LanteMex.Tools
 {

@@ -65,7 +65,7 @@ namespace LanteMex.Tools
         private bool _isExplosionToolEnabled;
         private GameObject _centerGameObject;
 
-        private Dictionary<Transform, Positions> transformExplodePositions = new Dictionary<Transform, Positions> { };
+        private Dictionary<Transform, ExplodeController.Positions> transformExplodePositions = new Dictionary<Transform, ExplodeController.Positions> { };
 
         public System.Action<float> UpdateExplodeUIOnLoadScene;
         public Action _ResetExplodeValue;
@@ -287,7 +287,7 @@ namespace LanteMex.Tools
                 dirFromCentralPoint = (transformChild.localPosition - _centerGameObject.transform.localPosition).normalized;
                 dirFromTransform = (transformChild.localPosition).normalized;
 
-                transformExplodePositions.Add(transformChild, new Positions()
+                transformExplodePositions.Add(transformChild, new ExplodeController.Positions()
                 {
                     startLocalPosition = transformChild.localPosition,
                     direction = (dirFromCentralPoint + dirFromTransform).normalized

@@ -1,6 +1,4 @@
 using LanteMex.Anatomy;
-using LanteMex.Communication;
-using IglooToolkit;
 using System.Collections.Generic;
 using UnityEngine;
 using LanteMex.Scheduling.Coroutines;

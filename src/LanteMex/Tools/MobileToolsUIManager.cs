@@ -1,13 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Pinstripe;
 using UnityEngine;
 using UnityEngine.UI;
-using utils;
-using static utils.TMPExtensions;
 using LanteMex.Anatomy;
-using LanteMex.File_System;
 
 namespace LanteMex.Tools
 {
@@ -73,8 +69,8 @@ namespace LanteMex.Tools
 
             var viewBrush = AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab,
                 toggle._OptionsHolder, "I0027", "",
-                OnValueChanged: HidePaintTool, ToolOptionRect: toggle._ToolOptionRect,
-                OnToggleCreation: (toggleinfo) =>
+                ItemStatus.Active, HidePaintTool, toggle._ToolOptionRect,
+                (toggleinfo) =>
                 {
                     // Starts on without notifying, so HidePaintTool is not called while the
                     // toolbar is being built.
@@ -169,8 +165,8 @@ namespace LanteMex.Tools
 
             AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab,
                 toggle._OptionsHolder, "I0052", "",
-                OnValueChanged: RecordingVideo, ToolOptionRect: toggle._ToolOptionRect,
-                OnToggleCreation: (toggleInfo) =>
+                ItemStatus.Active, RecordingVideo, toggle._ToolOptionRect,
+                (toggleInfo) =>
                 {
                     _recordCurrentToggle = toggleInfo._Toggle;
                     _ToolsColoredElements.Add(toggleInfo);
@@ -379,16 +375,16 @@ namespace LanteMex.Tools
                     _ToolsColoredElements.Add(textInfo);
                 }, false);
 
-                AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, buttonHolder: _explodeToolPanel._ResetRect.parent, "I0056", "", ItemStatus.Active, () =>
+                AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _explodeToolPanel._ResetRect.parent, "I0056", "", ItemStatus.Active, () =>
                 {
                     ResetExplodeTool();
-                }, optionRect: _explodeToolPanel._ResetRect, onButtonCreation: (button) =>
+                }, _explodeToolPanel._ResetRect, (button) =>
                 {
                     _ToolsColoredElements.Add(button);
                 });
 
                 //Decrease.
-                GameObject decreaseButton = AppUIManager.Instance.CreateIconButton(AppManager.Instance._UIData._MenuButtonPrefab, buttonHolder: _explodeToolPanel._DecreaseExplosionRect.parent, "I0004", "", ItemStatus.Active, () =>
+                GameObject decreaseButton = AppUIManager.Instance.CreateIconButton(AppManager.Instance._UIData._MenuButtonPrefab, _explodeToolPanel._DecreaseExplosionRect.parent, "I0004", "", ItemStatus.Active, () =>
                 {
                     // Both buttons are enabled first, and the bound check below disables only the
                     // one at its limit. Stepping down therefore always re-enables increase.
@@ -417,14 +413,14 @@ namespace LanteMex.Tools
                     _decreaseExplodingButton.interactable = AnatomyModuleManager.Instance._ToolsManager.GetTool<Explode>()._currentExplodeValue > _minExplodeValue;
                     
                     _ToolsColoredElements.Add(buttonInfo);
-                }), backGroundImage: _explodeToolPanel._DecreaseButtonBackground);
+                }), overrideTargetGraphic: _explodeToolPanel._DecreaseButtonBackground);
                 // Both buttons use icon I0004. Mirroring this one on x flips it around its pivot,
                 // so the pivot is centred first to keep it in place.
                 decreaseButton.GetComponent<RectTransform>().SetPivot(new Vector2(0.5f, 0.5f));
                 decreaseButton.transform.localScale = new(-1, 1, 1);
  
                 //Increase.
-                AppUIManager.Instance.CreateIconButton(AppManager.Instance._UIData._MenuButtonPrefab, buttonHolder: _explodeToolPanel._IncreaseExplosionRect.parent, "I0004", "", ItemStatus.Active, () =>
+                AppUIManager.Instance.CreateIconButton(AppManager.Instance._UIData._MenuButtonPrefab, _explodeToolPanel._IncreaseExplosionRect.parent, "I0004", "", ItemStatus.Active, () =>
                 {
                     _increaseExplodingButton.interactable = true;
                     _decreaseExplodingButton.interactable = true;
@@ -448,7 +444,7 @@ namespace LanteMex.Tools
                     _increaseExplodingButton.interactable = AnatomyModuleManager.Instance._ToolsManager.GetTool<Explode>()._currentExplodeValue < _maxExplodeValue;
                     
                     _ToolsColoredElements.Add(buttonInfo);
-                }), backGroundImage: _explodeToolPanel._IncreaseButtonBackground);
+                }), overrideTargetGraphic: _explodeToolPanel._IncreaseButtonBackground);
         }
 
         protected override void SetUpShareToolPanel()

@@ -313,7 +313,7 @@ namespace LanteMex.Tools
 
             if (AppManager.Instance._AppModule == AppModule.Anatomy)
             {
-                if (!NetworkManager.Instance.CheckNet(isInternetCheck: false)) 
+                if (!NetworkManager.Instance.CheckNet(false)) 
                     return;
 
                 var data = new System.Collections.Generic.Dictionary<string, object>
@@ -383,7 +383,7 @@ namespace LanteMex.Tools
 
             // The saved selected colour is restored only inside a Photon room when the
             // non-internet network check fails.
-            if(PhotonNetwork.inRoom && !NetworkManager.Instance.CheckNet(isInternetCheck: false) && toolSavedData.ContainsKey("_SelectedColor"))
+            if(PhotonNetwork.inRoom && !NetworkManager.Instance.CheckNet(false) && toolSavedData.ContainsKey("_SelectedColor"))
             {
                 _currentBrushColor = (Color)toolSavedData["_SelectedColor"].ToObject(typeof(Color));
             }

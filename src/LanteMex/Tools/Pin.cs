@@ -265,7 +265,7 @@ namespace LanteMex.Tools
         {
             foreach (Transform child in _pinsHolder)
             {
-                if (NetworkManager.Instance.CheckNet(isInternetCheck: false))
+                if (NetworkManager.Instance.CheckNet(false))
                 {
                     child.localPosition *= _pinDependencies._ScaleModifier.Invoke();
                 }
@@ -409,7 +409,7 @@ namespace LanteMex.Tools
                 pinData._Input.GetComponent<UnityEngine.UI.ContentSizeFitter>().SetLayoutHorizontal();
                 pinData._Input.GetComponent<UnityEngine.UI.ContentSizeFitter>().SetLayoutVertical();
 
-                if (!NetworkManager.Instance.CheckNet(isInternetCheck: false))
+                if (!NetworkManager.Instance.CheckNet(false))
                     return;
 
                 var data = new System.Collections.Generic.Dictionary<string, object>

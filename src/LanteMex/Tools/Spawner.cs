@@ -1,9 +1,6 @@
 using Igloo;
 using Igloo.Common;
-using LanteMex.Experience;
-using LanteMex.HLSTeqScripts;
 using LanteMex.Input;
-using LanteMex.Multimedia;
 using LanteMex.Scheduling.Coroutines;
 using System;
 using System.Collections;
@@ -15,7 +12,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using LanteMex.Tools.Poolables;
 using LanteMex.Anatomy;
-using LanteMex.SubscriptionAppearance;
 
 namespace LanteMex.Tools
 {

@@ -49,31 +49,31 @@ namespace LanteMex.Tools
             _ToolsWithSettingsWindow.Add(ToolsIds.Paint, paintToggleWithOptions);
 
             MenuToggleInfo lineToggle = AppUIManager.Instance.CreateMenuToggle(
-                    prefabToUse: AppManager.Instance._UIData._MenuTogglePrefab,
-                    parent: paintToggleWithOptions._OptionsHolder, label: "I0027",
-                    status: ItemStatus.Active,
-                    optionsRect: paintToggleWithOptions._ToolOptionRect, additionalFn: toggleinfo =>
+                    togglePrefab: AppManager.Instance._UIData._MenuTogglePrefab,
+                    parent: paintToggleWithOptions._OptionsHolder, iconId: "I0027", label: "",
+                    functionStatus: ItemStatus.Active,
+                    positionInCanvas: paintToggleWithOptions._ToolOptionRect, callbackOnToggle: toggleinfo =>
                     {
                         // Starts on without notifying, so HidePaintTool is not called while the
                         // menu is being built.
                         toggleinfo.SetIsOnWithoutNotify(true);
                         _ToolsColoredElements.Add(toggleinfo);
-                    }, callback: HidePaintTool)
+                    }, toggleCall: HidePaintTool)
                 .GetComponent<MenuToggleInfo>();
             MenuToggleInfo eraserToggle = AppUIManager.Instance.CreateMenuToggle(
                 AppManager.Instance._UIData._MenuTogglePrefab,
-                paintToggleWithOptions._OptionsHolder, callback: OpenPaintSettings, label: "I0065",
-                status: ItemStatus.Active,
-                optionsRect: paintToggleWithOptions._ToolOptionRect, additionalFn: toggleinfo =>
+                paintToggleWithOptions._OptionsHolder, toggleCall: OpenPaintSettings, iconId: "I0065", label: "",
+                functionStatus: ItemStatus.Active,
+                positionInCanvas: paintToggleWithOptions._ToolOptionRect, callbackOnToggle: toggleinfo =>
                 {
                     paintToggleWithOptions.SetSettingsToggle(toggleinfo._Toggle);
                     _ToolsColoredElements.Add(toggleinfo);
                 }).GetComponent<MenuToggleInfo>();
 
             GameObject clear = AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab,
-                paintToggleWithOptions._OptionsHolder, callback: _genericToolsManager.ClearPaintTool, label: "I0116",
-                status: ItemStatus.Active,
-                optionsRect: paintToggleWithOptions._ToolOptionRect, additionalFn: buttonInfo =>
+                paintToggleWithOptions._OptionsHolder, buttonCall: _genericToolsManager.ClearPaintTool, iconId: "I0116", label: "",
+                functionStatus: ItemStatus.Active,
+                positionInCanvas: paintToggleWithOptions._ToolOptionRect, callbackOnButton: buttonInfo =>
                 {
                     _ToolsColoredElements.Add(buttonInfo);
                 });

@@ -8,8 +8,6 @@ using System;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using System.Linq;
-using LanteMex.Tools.Video360;
-using IglooToolkit;
 using LanteMex.Tools;
 
 namespace LanteMex.Tools

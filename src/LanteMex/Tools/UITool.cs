@@ -1,6 +1,4 @@
 using LanteMex.Anatomy;
-using LanteMex.QuickAccess;
-using LanteMex.QuickAccess.MultiOption;
 
 namespace LanteMex.Tools
 {

@@ -1,5 +1,4 @@
 using LanteMex.Input;
-using LanteMex.XR;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -19,6 +19,9 @@ namespace LanteMex.Ultrasound
     /// </summary>
     public class UltrasoundManager : MonoBehaviour
     {
+        // Network codes: AllStateactions' handler index × 100.
+        public enum ActionTypesEnum { ProbeMove = 8400 }
+
         /// <summary>
         /// Set in Awake and cleared in DestroyFeature. The last instance to wake is the one kept.
         /// </summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using LanteMex.Languages;
+using Languages;
 using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
 
@@ -320,7 +320,7 @@ namespace LanteMex.Ultrasound
                 (bool state) =>
             {
                 // A true state means Male and false means Female.
-                UltrasoundManager.Instance._systemsManager.ChangeModelGender(state ? LanteMex.Anatomy.Gender.Male : LanteMex.Anatomy.Gender.Female);
+                UltrasoundManager.Instance._systemsManager.ChangeModelGender(state ? LanteMex.Anatomy.Gender.MALE : LanteMex.Anatomy.Gender.FEMALE);
 
                 if (!NetworkManager.Instance.CheckNet(false))
                     return;

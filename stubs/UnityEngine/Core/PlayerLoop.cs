@@ -35,6 +35,13 @@ namespace UnityEngine
 
         internal static void Post(Action a) => _posted.Enqueue(a);
 
+        // As in the player, an await in the project's code resumes on the main loop (the next frame).
+        sealed class MainThreadContext : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => UnityPlayer.Post(() => d(state));
+        }
+        static readonly MainThreadContext _context = new MainThreadContext();
+
         public static void RunFrames(int count)
         {
             for (int i = 0; i < count && !HasQuit; i++) Step();
@@ -86,6 +93,7 @@ namespace UnityEngine
 
         static void Step()
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(_context);
             Time.Advance();
             for (int n = _posted.Count; n > 0 && _posted.TryDequeue(out var a); n--) Safe(a);
             foreach (var h in FrameStarted?.GetInvocationList() ?? new Delegate[0]) Safe((Action)h);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LanteMex.Scheduling.Coroutines;
-using LanteMex.Scheduling.Coroutines.Simple;
 using Unity.VisualScripting;
 using UnityEngine;
 

@@ -206,7 +206,7 @@ namespace LanteMex.Utilities.Web
                                                                   "Unique Hash ", (textInfo) =>
                                                                   {
                                                                       _ShareHashColoredElements.Add(textInfo);
-                                                                  }, syncLocalization: true);
+                                                                  });
             AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab,
                                                            _sharePanel._CloseShareButtonPosition.parent,
                                                            "I0120",

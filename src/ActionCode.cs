@@ -1,0 +1,5 @@
+// Network codes of generic actions.
+public enum ActionCode
+{
+    VIEWPORT_BUTTONS = 5900
+}

@@ -1,0 +1,5 @@
+// Network code of DICOM tool changes (handler SetAdjustDicomTool).
+public enum GeneralProperty
+{
+    DISTANCE_CHANGE = 9900
+}

@@ -1,0 +1,10 @@
+namespace LanteMex
+{
+    public enum AssetFileTaskState
+    {
+        Success,
+        FileTypeError,
+        NameExistsError,
+        GenericError
+    }
+}

@@ -1,0 +1,5 @@
+// Network codes sent as ushort.
+public enum NetworkVariable
+{
+    Shader = 8900
+}
