@@ -603,7 +603,7 @@ public class AllStateactions : MonoBehaviour
         }
         if (AppManager.Instance._AppModule == AppModule.Ultrasound)
         {
-            UltrasoundManager.Instance._systemsManager.ChangeModelGender((Gender)(((bool)nv["GenderState"]) ? Gender.Male : Gender.Female)); 
+            UltrasoundManager.Instance._systemsManager.ChangeModelGender((Gender)(((bool)nv["GenderState"]) ? Gender.MALE : Gender.FEMALE)); 
             UltrasoundManager.Instance.ChangeShader();
         }
     }
@@ -720,7 +720,7 @@ public class AllStateactions : MonoBehaviour
             AnatomyModuleManager.Instance.FeatureMappingManager.DeleteAllFeatureMaps();
             AnatomyModuleManager.Instance._ToolsManager.ResetTools();
             AnatomyModuleManager.Instance._ResetToolsUI?.Invoke();
-            AnatomyModuleManager.Instance.ResetModelHolder(transform:null);
+            AnatomyModuleManager.Instance.ResetModelHolder();
             AnatomyModuleManager.Instance.SystemsManager.EnableSystem(true, "S01", delegate { AnatomyModuleManager.Instance.ModelUIManager.SetLoadingScreenActive(false); });
             AnatomyModuleManager.Instance.ModelUIManager.PartToolsUIManager.ClosePanelOnChangeMode();
         }
@@ -1020,7 +1020,7 @@ public class AllStateactions : MonoBehaviour
     {
         Tester.Log("SET MAP HIGHLIGHT", "white");
 
-        ModelUIManager.s_Instance.FeatureMappingUIManager.HighlightListener((string)nv["MapName"]);
+        ModelUIManager.s_Instance.FeatureMappingUIManager.HighlightListener((string)nv["MapID"]);
 
     }
 
@@ -1356,7 +1356,7 @@ public class AllStateactions : MonoBehaviour
     private void SetResetPartTool(Dictionary<string, object> nv)
     {
         Tester.Log("ON SET RESET PART TOOL", "white");
-        AnatomyModuleManager.Instance.ResetModelHolder(transform:null);
+        AnatomyModuleManager.Instance.ResetModelHolder();
 
         AnatomyModuleManager.Instance.ModelUIManager.PartToolsUIManager.ClosePanelOnChangeMode();
 
@@ -1721,16 +1721,16 @@ public class AllStateactions : MonoBehaviour
 
         if ((string)nv["UniqueHash"] == "")
             yield break;
-        DICOMLibraryManager.Instance.DownloadNetDICOM(uniqueHash: (string)nv["UniqueHash"],
-            onSuccess: dicomfile =>
+        DICOMLibraryManager.Instance.DownloadNetDICOM(hash: (string)nv["UniqueHash"],
+            OnCompleteFile: dicomfile =>
             {
                 LoadingUIManager.Instance.CloseLoadingScreen();
                 LoadingUIManager.Instance.OpenLoadingScreen(informMaster: false, "", Languages.LanguagesController.Instance.ReturnTranslationofId("MM0340"));
                 DICOMLibraryManager.Instance.LoadDICOMNetFile(dicomfile, () => { NetworkManager.UpdateDicomLoadedProperties((string)nv["UniqueHash"]); });
             },
-            onProgress: null,
-            onStatusChange: null,
-            onError: error =>
+            OnComplete: null,
+            OnThumbnailDownloaded: null,
+            OnError: error =>
             {
                 Tester.Log(error, "white");
                 LoadingUIManager.Instance.CloseLoadingScreen();
@@ -1805,7 +1805,7 @@ public class AllStateactions : MonoBehaviour
         {
             DICOMColorManager.Instance.ToggleInfoPanel?.Invoke(true);
             DICOMColorsUIManager.Instance._currentNodeAlpha.SetTextWithoutNotify(Mathf.Round((float)nv["NodeAlpha"] * 100).ToString());
-            DICOMColorsUIManager.Instance._currentNodeHU.SetTextWithoutNotify(Mathf.Round(HUScaleTransform.ReverseNormalization((float)nv["NodeHU"], min: DICOMConstants._HUSCALEMIN, max: DICOMConstants._HUSCALEMAX)).ToString());
+            DICOMColorsUIManager.Instance._currentNodeHU.SetTextWithoutNotify(Mathf.Round(HUScaleTransform.ReverseNormalization((float)nv["NodeHU"], minimum: DICOMConstants._HUSCALEMIN, maximum: DICOMConstants._HUSCALEMAX)).ToString());
             DICOMColorManager.Instance._CurrentNodeIndex = (int)nv["NodeIndex"];
             DICOMColorManager.Instance.SelectNewNode?.Invoke();
             DICOMColorManager.Instance._CurrentNode = DICOMColorManager.Instance._nodesRoot.transform.GetChild((int)nv["NodeIndex"]).GetComponent<ColorSchemeNode>();
@@ -1840,14 +1840,14 @@ public class AllStateactions : MonoBehaviour
         if (NetworkManager.ClientWithPrivileges)
             NetworkManager.LockNet = true;
 
-        DICOMScenesManager.Instance.DownloadDICOMNetScenePreset(uniqueHash: (string)nv["UniqueHash"],
-            onSuccess: dicomscene =>
+        DICOMScenesManager.Instance.DownloadDICOMNetScenePreset(hash: (string)nv["UniqueHash"],
+            OnCompleteFile: dicomscene =>
             {
                 LoadingUIManager.Instance.CloseLoadingScreen();
                 LoadingUIManager.Instance.OpenLoadingScreen(informMaster: false, "", Languages.LanguagesController.Instance.ReturnTranslationofId("MM0340"));
                 DICOMScenesManager.Instance.LoadSceneNetFile(dicomscene, () => { NetworkManager.UpdateDicomLoadedProperties((string)nv["UniqueHash"]); });
             },
-           onError: error =>
+           OnError: error =>
            {
                Tester.Log(error, "white");
                LoadingUIManager.Instance.CloseLoadingScreen();

@@ -63,12 +63,12 @@ public class LabelControllerPC : MonoBehaviour
     private void CheckRaycast()
     {
         //get the label panel to display
-        if (Melsarel_InteractorController.s_MouseRayHit.transform != null)
+        if (Org_InteractorController.s_MouseRayHit.transform != null)
         {
-            if (Melsarel_InteractorController.s_MouseRayHit.transform.GetComponent<IHoverable>() != null)
+            if (Org_InteractorController.s_MouseRayHit.transform.GetComponent<IHoverable>() != null)
             {
                 //Fully clear LN when collider is actually a LN denoted by the transform's name
-                if (Melsarel_InteractorController.s_MouseRayHit.transform.name.StartsWith("LN"))
+                if (Org_InteractorController.s_MouseRayHit.transform.name.StartsWith("LN"))
                 {
                     if (_labelPanel._IsActive)
                         _labelPanel.SetPanelActive(false, false);
@@ -80,24 +80,24 @@ public class LabelControllerPC : MonoBehaviour
 
                 // An object carrying both components ends with the BonemapSelect text, because
                 // that one is written second.
-                if (Melsarel_InteractorController.s_MouseRayHit.transform.gameObject
+                if (Org_InteractorController.s_MouseRayHit.transform.gameObject
                         .GetComponent<LanteMex.Anatomy.BonePartSelectableOnlyDemo>() != null)
                 {
                     _labelInScene.GetComponentInChildren<Text>().text =
-                        LanguagesController.Instance.ReturnTranslationofId(Melsarel_InteractorController.s_MouseRayHit
+                        LanguagesController.Instance.ReturnTranslationofId(Org_InteractorController.s_MouseRayHit
                             .transform.gameObject
                             .GetComponent<LanteMex.Anatomy.BonePartSelectableOnlyDemo>()._Id);
                 }
 
-                if (Melsarel_InteractorController.s_MouseRayHit.transform.gameObject
+                if (Org_InteractorController.s_MouseRayHit.transform.gameObject
                         .GetComponent<LanteMex.Anatomy.BonemapSelect>() != null)
                 {
                     // An "LN" subfeature leaves the panel visible but keeps the previous text.
-                    if (Melsarel_InteractorController.s_MouseRayHit.transform.gameObject
+                    if (Org_InteractorController.s_MouseRayHit.transform.gameObject
                             .GetComponent<LanteMex.Anatomy.BonemapSelect>()._SubfeatureId.StartsWith("LN")) return;
 
                     _labelInScene.GetComponentInChildren<Text>().text =
-                        LanguagesController.Instance.ReturnTranslationofId(Melsarel_InteractorController.s_MouseRayHit
+                        LanguagesController.Instance.ReturnTranslationofId(Org_InteractorController.s_MouseRayHit
                             .transform.gameObject.GetComponent<LanteMex.Anatomy.BonemapSelect>()._Id);
                 }
             }

@@ -447,7 +447,7 @@ public class UserAssetsUIManager : PanelBase
             int i = 0;
             // Assumes the enumeration yields at most _numberOfItems entries for a page. More
             // entries would index past the end of _items.
-            foreach (var entry in AppManager.Instance._UserAssetsManager.EnumerateAllFilesByType(_currentFileType, _currentPage, _numberOfItems))
+            foreach (CommonFile entry in AppManager.Instance._UserAssetsManager.EnumerateAllFilesByType(_currentFileType, _currentPage, _numberOfItems))
             {
                 if (entry._IsLocal)
                 {

@@ -39,7 +39,7 @@ namespace Servers
 
         public static void Map(WebApplication app, StandInServers s)
         {
-            string root = Path.Combine(s.StoreDir, "files");
+            string root = Path.GetFullPath(Path.Combine(s.StoreDir, "files"));
             string indexPath = Path.Combine(root, "index.json");
             Directory.CreateDirectory(root);
             var entries = File.Exists(indexPath) ? JsonSerializer.Deserialize<List<Entry>>(File.ReadAllText(indexPath)) : new List<Entry>();

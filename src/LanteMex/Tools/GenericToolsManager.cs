@@ -862,7 +862,7 @@ namespace LanteMex.Tools
             // The time part uses hyphens because colons are not allowed in Windows file names.
             string path = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "/3DORGANON_" + System.DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + ".png";
             if (AppManager.Instance._IsStandAloneBased)
-                HelperFunctions.GetScreenShot(Camera.main, 4096, 4096, TextureFormat.RGB24, false);
+                System.IO.File.WriteAllBytes(path, HelperFunctions.GetScreenShot(Camera.main, 4096, 4096, TextureFormat.RGB24, false).EncodeToPNG());
             else
                 ScreenCapture.CaptureScreenshot(path);
             // ScreenCapture.CaptureScreenshot writes the file later rather than before it returns,

@@ -682,7 +682,7 @@ namespace LanteMex.Tools
                 ActivePool.Spawned.Insert(ActivePool.Spawned.Count, tempArtifact);
                 ActivePool.Spawned.RemoveAt(0);
                 var newArtifactData = new ToolArtifact(AllPools.FindIndex(item => item == ActivePool), tempArtifact.transform.parent.name.Substring(0, 9),
-                    tempArtifact.transform, tempArtifact.GetComponent<Renderer>().material.GetColor("_BaseColor"), tempArtifact.GetComponent<Poolable>().Artid);
+                    tempArtifact.transform, tempArtifact.GetComponent<Renderer>().material.GetColor("_Color"), tempArtifact.GetComponent<Poolable>().Artid);
                 ActivePool.AllArtifacts.Add(newArtifactData);
             }
             else
@@ -702,7 +702,7 @@ namespace LanteMex.Tools
                 foreach (Poolable Spawn in tempGroup.Group)
                 {
                     ToolArtifact newArtifactData = new ToolArtifact(AllPools.FindIndex(item => item == ActivePool), Spawn.transform.parent.name.Substring(0, 9),
-                    Spawn.transform, Spawn.GetComponent<Renderer>().material.GetColor("_BaseColor"), Spawn.GetComponent<Poolable>().Artid, ActivePool.SpawnedGroups.Count.ToString());
+                    Spawn.transform, Spawn.GetComponent<Renderer>().material.GetColor("_Color"), Spawn.GetComponent<Poolable>().Artid, ActivePool.SpawnedGroups.Count.ToString());
                     ActivePool.AllArtifactGroups.Last().Group.Add(newArtifactData);
                 }
             }

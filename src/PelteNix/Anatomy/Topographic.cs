@@ -356,7 +356,7 @@ namespace PelteNix.Anatomy
                     // before this callback runs, otherwise the indexer throws.
                     AnatomyDataManager.Instance._SpawnedSubSystems[subsystemid].SetSubSystemActive(true);
                     ModelUIManager.s_Instance.SetLoadingScreenActive(false);
-                }, onMusclesLevel: () =>
+                }, updatemuscledata: () =>
                 {
                     var hitghestMusclesLevel = AnatomyModuleManager.Instance.SystemsManager.GetHighestIndexofMusclesLevel(AnatomyDataManager.Instance._SubSystemInfos[subsystemid]._PartListIds);
                 });
@@ -447,7 +447,7 @@ namespace PelteNix.Anatomy
                 // The keys are copied first, because enumerating the live key collection while
                 // entries are removed would throw.
                 spawnedparts = AnatomyDataManager.Instance._SpawnedParts.Keys.ToList();
-                AnatomyDataManager.Instance.DespawnParts(spawnedparts);
+                AnatomyDataManager.Instance.DespawnParts(spawnedparts, true);
             }
         }
         /// <summary>

@@ -69,23 +69,9 @@ namespace LanteMex.Tools.Poolables
         /// </summary>
         public void Clear()
         {
-            foreach (Poolable poolable in Spawned)
-            {
-                if (poolable != null)
-                {
-                    poolable.ReleaseObject();
-                }
-            }
-            foreach (SpawnGroup spawnGroup in SpawnedGroups)
-            {
-                foreach (Poolable poolable in spawnGroup.Group)
-                {
-                    if (poolable != null)
-                    {
-                        poolable.ReleaseObject();
-                    }
-                }
-            }
+            ClearMissingPoolables();
+            Spawned.ForEach(p => p.ReleaseObject());
+            SpawnedGroups.ForEach(g => g.Group.ForEach(p => p.ReleaseObject()));
             Spawned.Clear();
             SpawnedGroups.Clear();
         }
@@ -101,6 +87,7 @@ namespace LanteMex.Tools.Poolables
         /// </summary>
         public void ClearInactiveSpawns()
         {
+            ClearMissingPoolables();
             foreach (Poolable poolable in Spawned.FindAll(p => !p.gameObject.activeSelf))
             {
                 poolable.ReleaseObject();
@@ -110,7 +97,8 @@ namespace LanteMex.Tools.Poolables
 
         public void ClearInactiveGroups()
         {
-            foreach (SpawnGroup spawnGroup in SpawnedGroups.FindAll(g => g.Group.Count == 0 || !g.Group[0].gameObject.activeSelf))
+            ClearMissingPoolables();
+            foreach (SpawnGroup spawnGroup in SpawnedGroups.FindAll(g => !g.Group[0].gameObject.activeSelf))
             {
                 spawnGroup.Group.ForEach(p => p.ReleaseObject());
                 SpawnedGroups.Remove(spawnGroup);
@@ -133,6 +121,7 @@ namespace LanteMex.Tools.Poolables
 
         public void SetArtifactsActive(bool status)
         {
+            ClearMissingPoolables();
             foreach (Poolable poolable in Spawned)
             {
                 poolable.gameObject.SetActive(status);
@@ -145,7 +134,7 @@ namespace LanteMex.Tools.Poolables
 
         public bool HasArtifacts()
         {
-            return AllArtifacts.Count > 0 || AllArtifactGroups.Count > 0;
+            return Spawned.Count > 0 || SpawnedGroups.Count > 0;
         }
 
         /// <summary>
