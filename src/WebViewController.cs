@@ -205,8 +205,8 @@ public class WebViewController : PanelBase
 							</div>
                         </div>
                         <div class='buttons'>
-                            <button id='back-button' disabled='true' onclick='vuplex.postMessage(''GO_BACK'')'></button>
-                            <button id='forward-button' disabled='true' onclick='vuplex.postMessage(''GO_FORWARD'')'></button>
+                            <button id='back-button' disabled='true' onclick='vuplex.postMessage(""GO_BACK"")'></button>
+                            <button id='forward-button' disabled='true' onclick='vuplex.postMessage(""GO_FORWARD"")'></button>
                         </div>
                     </div>
                     <script>
