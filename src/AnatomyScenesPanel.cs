@@ -41,6 +41,10 @@ public class AnatomyScenesPanel : PanelBase
     public Transform _CategoryButtonHolder;
 	public Button _NewCategoryButton;
 	public RectTransform _CategoryButtonRect;
+	public Transform _CategoryHeaderHolder;
+	public RectTransform _ItemButtonSize;
+	public Color _Themecolour;
+	public Transform _ValueSearchHolder;
 	public GameObject _SelectedCatagoriesButtonHolder;
 	public RectTransform _SceneToggleRect;
 	public RectTransform _QuestionsToggleRect;

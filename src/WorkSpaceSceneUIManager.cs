@@ -141,12 +141,12 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         _UIInfoBases = new List<UIInfoBase>();
         yield return new WaitForEndOfFrame();
 
-        AppUIManager.Instance.CreateLabelButton(AppManager.Instance._UIData._InputButtonPrefab,
-             _scenePanel._CategoryHeaderHolder, "MM0407", CreateCategoryDialog, _scenePanel._Themecolour,
-             _scenePanel._ItemButtonSize, (ItemButtonInfo Toggle) => { _UIInfoBases.Add(Toggle); });
+        AppUIManager.Instance.CreateLabelButton(AppManager.Instance._UIData._ItemButtonPrefab,
+             _scenePanel._CategoryHeaderHolder, "MM0407", CreateCategoryDialog, 15f,
+             _scenePanel._ItemButtonSize, (ItemButtonInfo Toggle) => { _UIInfoBases.Add(Toggle); }, _scenePanel._Themecolour);
 
         AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab,
-            _scenePanel._CategoryButtonHolder, "I0094", "", ItemStatus.Active, () => { CreateCategoryDialog(); }, MenuButtonPosition.IconOnly,
+            _scenePanel._CategoryButtonHolder, "I0094", "", ItemStatus.Active, () => { CreateCategoryDialog(); }, null,
             (MenuButtonInfo button) => { _UIInfoBases.Add(button); button._Icon.transform.localScale *= 1.5f; }, new Color32(255,255,255,0));
 
 
@@ -167,7 +167,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
 
         _workSpaceSceneManager.InitTransformer(new System.Func<ModelModes, Transform>((modelMode) =>
         {
-            return parentModule.ModelUIManager.TransformeGameModel(modelMode);
+            return parentModule._ModelHolder.transform;
         }));
 
         _workSpaceSceneManager.InitFileManager(new System.Func<string, Object>((path) => 
@@ -177,8 +177,8 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
             return Resources.Load(path);
         }));
 
-        _workSpaceSceneManager.InitAnimationManager(parentModule.SystemsUIManager);
-        _workSpaceSceneManager.InitCameraManager(GameManager.Instance.Camera.transform);
+        _workSpaceSceneManager.InitAnimationManager(parentModule.ModelUIManager.SystemsUIManager);
+        _workSpaceSceneManager.InitCameraManager(CameraController.s_Instance._CameraRef.transform);
         
         _workSpaceSceneManager.InitThemeManager(new System.Action(() => 
         {
@@ -188,7 +188,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
 
         _workSpaceSceneManager.InitFindManager(new System.Action(() =>
         {
-            parentModule.SystemsUIManager.UnSelectAllSystemsAndtems();
+            parentModule.ModelUIManager.SystemsUIManager.UnSelectSystemButtons();
             _workSpaceSceneManager.FindOrgan(_workSpaceSceneManager._FoundOrganSystem.ToString(), _workSpaceSceneManager._FindName);
         }));
 
@@ -253,32 +253,32 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
 
 
         AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab,
-            _scenePanel._QuestionPanelToggle, "MM0273", "I0120", "I0120", (ItemToggleInfo menutoggleinfo) => {
+            _scenePanel._QuestionsToggleRect, "I0120", "MM0273", ItemStatus.Active, null, null, (MenuToggleInfo menutoggleinfo) => {
                 _UIInfoBases.Add(menutoggleinfo);
                 // Both menu toggles share the ToggleGroup of the selected-categories holder, so
                 // switching one on switches the other off. This one starts on without firing
                 // listeners.
                 menutoggleinfo._Toggle.group = _scenePanel._SelectedCatagoriesButtonHolder.GetComponent<ToggleGroup>();
                 menutoggleinfo.SetIsOnWithoutNotify(true);
-            }, _scenePanel._Themecolour);
+            }, _scenePanel._Themecolour, "I0120");
 
         AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab,
-            _scenePanel._CategoryHeaderHolder, "MM0269", "I0098", "I0099", (ItemToggleInfo menutoggleinfo) => {
+            _scenePanel._CategoryHeaderHolder, "I0098", "MM0269", ItemStatus.Active, null, null, (MenuToggleInfo menutoggleinfo) => {
                 _UIInfoBases.Add(menutoggleinfo);
                 menutoggleinfo._Toggle.group = _scenePanel._SelectedCatagoriesButtonHolder.GetComponent<ToggleGroup>();
-            }, _scenePanel._Themecolour);
+            }, _scenePanel._Themecolour, "I0099");
 
         // This is the same left-panel Scenes toggle. Turning it off after a scene loads runs its
         // listeners and so closes the panel.
         _toggleToClose = parentModule.ModelUIManager._LeftPanelToggles[FunctionsIds.Scenes.ToString()];
 
         AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab,
-            _scenePanel._UselessButtonHolder, "I00117", "MM0276", ItemStatus.Active, () => { SaveNewScene(); },
-            MenuButtonPosition.TextIconLeft, (MenuButtonInfo button) => { _UIInfoBases.Add(button); },
-            new Color32(75, 225, 135,0),new Vector2(200,50), _scenePanel._IconsColour);
+            _scenePanel._ControllButtonsHolder, "I00117", "MM0276", ItemStatus.Active, () => { SaveNewScene(); },
+            null, (MenuButtonInfo button) => { _UIInfoBases.Add(button); },
+            new Color32(75, 225, 135,0));
 
-        AppUIManager.Instance.CreateSearchInputField(AppManager.Instance._UIData._SearchFieldPrefab, _scenePanel._ValueSearchHolder, "MM0295",
-            delegate (string newValue) 
+        AppUIManager.Instance.CreateInputfieldItem(AppManager.Instance._UIData._InputfieldPrefab, _scenePanel._ValueSearchHolder, placeholderid: "MM0295",
+            textAction: delegate (string newValue) 
             {
                 // This is a case-insensitive substring match on the label, and empty input shows
                 // every button. Example: "hea" matches "Heart_1" and "HEAD". Buttons are only
@@ -288,17 +288,17 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                     if (sceneButton._SceneButton._LabelText.text.ToUpperInvariant().Contains(newValue.ToUpperInvariant()) 
                     || newValue.Equals(""))
                     {
-                        sceneButton._SceneButton._ItemButton.SetActive(true);
+                        sceneButton._SceneButton.gameObject.SetActive(true);
                     }
                     else
                     {
-                        sceneButton._SceneButton._ItemButton.SetActive(false);
+                        sceneButton._SceneButton.gameObject.SetActive(false);
                     }
                 }
             });
 
         // The panel starts hidden, and the Scenes toggle opens it.
-        _scenePanel._ScenesPanel.SetActive(false);
+        _scenePanel._ScenePanel.SetActive(false);
 
         yield return null;
     }
@@ -531,7 +531,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                             _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName, chosen);
                             }), new System.Action(() =>
                             {
-                            _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName);
+                            _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName, sceneMetadataXML._Categories);
                             }));
                         }), newSceneButton._SceneButton._ButtonPosition, (MenuButtonInfo categories) => { newSceneButton._CategoriesButton = categories; });
 
@@ -653,7 +653,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                         _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName, chosen);
                     }), new System.Action(() =>
                     {
-                        _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName);
+                        _workSpaceSceneManager.RefreshCategoriesOfScene(sceneName, sceneMetadataXML._Categories);
                     }));
             });
         }
@@ -717,7 +717,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         _sceneLoadButtons.Clear();
         _UIInfoBases.Clear();
 
-        _scenePanel._ScenesPanelTitle.GetComponentInChildren<Text>().name = "";
+        _scenePanel._ScenesPanelTitle.GetComponentInChildren<Text>().text = "";
 
         _workSpaceSceneManager.onNewFileCreated = null;
         // These are cleared so the scene manager no longer calls into this instance after

@@ -94,6 +94,9 @@ namespace LanteMex
         public UserAssetsManager _UserAssetsManager;
 
         public string _UserPath { get; private set; }
+        // The user's scene folder and remote-file cache (UserAssetsManager keeps its files there).
+        public string _LocalXMLCachePath => Path.Combine(_UserPath, UserAssetsManager.ANATOMY_SCENES_DIRECTORY);
+        public string _RemoteXMLCachePath => Path.Combine(_UserPath, UserAssetsManager.CACHE_DIRECTORY);
 
         /// <summary>
         /// The list of all licenses presets.

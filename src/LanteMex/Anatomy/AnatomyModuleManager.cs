@@ -640,6 +640,23 @@ namespace LanteMex.Anatomy
         /// scale. Outside VR the camera is reset on every scale step, and the interaction target is
         /// reset once all three lerps finish, just before onComplete.
         /// </summary>
+        // Theme hooks of the workspace scenes: re-colour the module's panels, then its menu functions.
+        public void InitEssentials()
+        {
+            foreach (PanelBase panel in ThemeManager.Instance._ModulePanelsReferencies["Anatomy"])
+            {
+                panel.SetUiTheme(ThemeManager.Instance._CurrentTheme);
+            }
+        }
+
+        public void InitMotherFunctions()
+        {
+            foreach (UIInfoBase element in ModelUIManager._ColoredElements)
+            {
+                element._OnChangeTheme?.Invoke();
+            }
+        }
+
         public void ResetModelHolder(bool isHardReset = false, System.Action onComplete = null)
         {
             CoroutineInvoker.Instance.RunConcurrentCoroutines(new List<IEnumerator>(){

@@ -241,7 +241,7 @@ namespace LanteMex.Anatomy
                 // This lookup, and the other _LeftPanelToggles lookups below, need the menu built
                 // above. Web builds never register Scenes or Network toggles, so these blocks are
                 // skipped there.
-                yield return WorkSpaceSceneUIManager.InitializeFeature(null, null, null, null, _LeftPanelToggles[FunctionsIds.Scenes.ToString()]);
+                yield return WorkSpaceSceneUIManager.InitializeFeature(null, null, null, null, AnatomyModuleManager.Instance, _CanvasUIReferencesHolder._ScenesPanel, AppManager.Instance._HasAssetManagement);
 
                 if (AppManager.Instance._ExamverseCanCreateQuestion && !AppManager.Instance._IsPhone)
                 {

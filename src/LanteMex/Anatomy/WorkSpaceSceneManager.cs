@@ -156,6 +156,61 @@ namespace LanteMex.Anatomy
             }
         }
 
+        // The set-up WorkSpaceSceneUIManager hands the scene manager: the scene folders, the remote
+        // session's refresh, and the module's hooks (this manager reaches the module through its
+        // singletons, so the hooks are only kept).
+        public string _FoundOrganSystem;
+        public string _FindName;
+
+        private Func<ModelModes, Transform> _modelTransformer;
+        private Func<string, UnityEngine.Object> _fileLoader;
+        private SystemsUIManager _animationUI;
+        private Transform _cameraTransform;
+        private Action _onThemeInit;
+        private Action _onFind;
+        private AnatomyScenesPanel _canvas;
+
+        // The file lists are read in InitializeFeature; the local folder is where SceneExists looks.
+        public void InitSceneManager(string localPath, string remotePath, CacheFileExtensions extension, Action onReady)
+        {
+            _scenesDirectory = localPath + "/";
+            onReady?.Invoke();
+        }
+
+        public void ReFindAllSceneFilesRemote()
+        {
+            AppManager.Instance._UserAssetsManager.RefreshFiles(() =>
+            {
+                _RemoteFiles.Clear();
+                foreach (FileData fileData in AppManager.Instance._UserAssetsManager.EnumarateCloudFilesByType(_currentFileType))
+                {
+                    _RemoteFiles[fileData.name] = fileData;
+                }
+            });
+        }
+
+        public void LogoutOfRemoteScenes()
+        {
+            _RemoteFiles.Clear();
+        }
+
+        public void InitTransformer(Func<ModelModes, Transform> transformer) { _modelTransformer = transformer; }
+        public void InitFileManager(Func<string, UnityEngine.Object> loader) { _fileLoader = loader; }
+        public void InitAnimationManager(SystemsUIManager systemsUI) { _animationUI = systemsUI; }
+        public void InitCameraManager(Transform cameraTransform) { _cameraTransform = cameraTransform; }
+        public void InitThemeManager(Action onThemeInit) { _onThemeInit = onThemeInit; }
+        public void InitFindManager(Action onFind) { _onFind = onFind; }
+        public void InitCanvasManager(AnatomyScenesPanel canvas) { _canvas = canvas; }
+
+        // Shows the parts whose name matches; with a system id, only that system's parts.
+        public void FindOrgan(string systemId, string name)
+        {
+            SearchManager.Instance.Search(name, out Dictionary<string, SearchItem> found);
+            List<string> ids = found.Keys.Where(id => string.IsNullOrEmpty(systemId)
+                || (AnatomyDataManager.Instance._PartInfos.TryGetValue(id, out PartInfo info) && info._SystemId == systemId)).ToList();
+            SearchManager.Instance.DisplayParts(ids, null, null);
+        }
+
         public void AddCategory(string category)
         {
             _categories?.AddElement(category);

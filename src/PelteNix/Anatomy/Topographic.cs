@@ -358,7 +358,7 @@ namespace PelteNix.Anatomy
                     ModelUIManager.s_Instance.SetLoadingScreenActive(false);
                 }, updatemuscledata: () =>
                 {
-                    var hitghestMusclesLevel = AnatomyModuleManager.Instance.SystemsManager.GetHighestIndexofMusclesLevel(AnatomyDataManager.Instance._SubSystemInfos[subsystemid]._PartListIds);
+                    AnatomyModuleManager.Instance.SystemsManager.GetHighestIndexofMusclesLevel(AnatomyDataManager.Instance._SubSystemInfos[subsystemid]._PartListIds);
                 });
             }
         }

@@ -1,0 +1,8 @@
+namespace LanteMex
+{
+    // Kinds of file the scene caches hold.
+    public enum CacheFileExtensions
+    {
+        Xml
+    }
+}
