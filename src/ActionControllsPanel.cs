@@ -1,8 +1,6 @@
 using LanteMex.Anatomy;
 using System.Collections.Generic;
 using TMPro;
-using Unity.Linq;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using LanteMex;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Unity.VisualScripting;
 using LanteMex.Anatomy;
 using LanteMex.Scheduling.Coroutines;
 using UnityEngine;

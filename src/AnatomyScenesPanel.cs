@@ -2,8 +2,6 @@ using LanteMex;
 using LanteMex.Anatomy;
 using TMPro;
 using TreeDiagramAndTreeList;
-using Unity.Linq;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -33,7 +33,6 @@ using UnityEngine.Android;
 using UnityVolumeRendering;
 using System.Security.Cryptography;
 using System.Text;
-using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using LanteMex;
 using LanteMex.Scheduling.Coroutines;

@@ -3,7 +3,6 @@ using LanteMex.Anatomy;
 using System.Collections.Generic;
 using TMPro;
 using TreeDiagramAndTreeList;
-using Unity.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using LanteMex;
 using TMPro;
-using UnityEngine.XR.Interaction.Toolkit.UI;
 using static LanteMex.AppUIManager;
 using UnityEngine.Events;
 

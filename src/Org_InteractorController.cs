@@ -5,8 +5,6 @@ using LanteMex.Scheduling.Coroutines;
 using LanteMex.Tools;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Users;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Shared base for the mouse and mobile interactors. s_MouseRayHit is static, so any instance's

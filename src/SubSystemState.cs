@@ -2,7 +2,6 @@ using LanteMex.Anatomy;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SubsystemsImplementation;
 
 public class SubSystemState
 {

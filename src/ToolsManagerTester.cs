@@ -5,8 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Unity.VisualScripting;
-using Unity.XR.CoreUtils;
 
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 // Stand-in for Unity's XR Hands package (Handedness, XRHandJointID, XRHand, XRHandJoint, XRHandSubsystem,
 // XRHandTrackingEvents, XRHandJointsUpdatedEventArgs): no hand is tracked, so no joint has a pose.
 using UnityEngine.Events;
-using UnityEngine.SubsystemsImplementation;
 
 namespace UnityEngine.XR.Hands
 {
@@ -50,7 +49,7 @@ namespace UnityEngine.XR.Hands
         }
     }
 
-    public class XRHandSubsystem : SubsystemWithProvider
+    public class XRHandSubsystem
     {
         public XRHand leftHand { get; }
         public XRHand rightHand { get; }

@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static LanteMex.Input.InputManager;
-using UnityEngine.XR.Interaction.Toolkit.UI;
 using UnityEngine.SceneManagement;
 
 using UnityEngine.InputSystem;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using LanteMex.Scheduling.Coroutines;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.XR;
 using UnityEngine.XR;
 using UnityEngine.XR.Hands;
 

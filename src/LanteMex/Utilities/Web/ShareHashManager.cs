@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LanteMex.Scheduling.Coroutines;
-using Unity.VisualScripting;
 using UnityEngine;
 
 

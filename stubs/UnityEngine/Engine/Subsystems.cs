@@ -1,4 +1,4 @@
-// Stand-in for Unity's subsystems (UnityEngine.SubsystemManager, SubsystemsImplementation.SubsystemWithProvider):
+// Stand-in for Unity's subsystems (UnityEngine.SubsystemManager):
 // no XR provider is loaded, so no subsystem is running and GetSubsystems finds none.
 using System.Collections.Generic;
 
@@ -10,12 +10,5 @@ namespace UnityEngine
         {
             subsystems.Clear();
         }
-    }
-}
-
-namespace UnityEngine.SubsystemsImplementation
-{
-    public abstract class SubsystemWithProvider
-    {
     }
 }
