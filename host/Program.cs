@@ -26,7 +26,9 @@ namespace Host
     {
         // Where stubs/Servers listens by default (first port 5080).
         public const string DefaultHosts =
-            "license.vendor.example=127.0.0.1:5080;license-cn.vendor.example=127.0.0.1:5080;download.example=127.0.0.1:5081";
+            "license.vendor.example=127.0.0.1:5080;license-cn.vendor.example=127.0.0.1:5080;download.example=127.0.0.1:5081;" +
+            "exam-api.example=127.0.0.1:5082;assets.exam-api.example=127.0.0.1:5082;" +
+            "license.files-service.example=127.0.0.1:5083;storage.files-service.example=127.0.0.1:5083;files.example=127.0.0.1:5083";
 
         static readonly List<Selectable> _listed = new List<Selectable>();
 
@@ -54,6 +56,8 @@ namespace Host
 
         public static void LoadScene()
         {
+            _ = typeof(LanteMex.AppManager).Assembly; // loads the project's scripts, whose types the scene names
+            UnityEngine.InputSystem.Pointer.StandInMoveTo(new Vector2(Screen.width / 2f, Screen.height / 2f)); // the desktop's mouse
             GameObject scene = StandInAssets.LoadPrefab("Assets/Scenes/Main.prefab");
             foreach (Transform root in scene.transform)
                 Object.Instantiate(root.gameObject).name = root.name;
