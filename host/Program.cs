@@ -3,10 +3,12 @@
 // carrying the values the scene holds), runs the player loop and, as the player's screen and input, reads commands:
 //   frames N              run N frames (1/60 s each)
 //   ui                    print the active UI: panels, labels, [n] buttons, toggles, input fields, dropdowns
-//   click X               click the button or toggle labelled X (or named X, or listed as #n by ui)
+//   click X               click the button or toggle labelled X (or named X, listed as #n or shown as (icon ...) by ui)
 //   type FIELD TEXT       type TEXT into the input field whose placeholder or name is FIELD (or #n)
 //   choose OPTION         pick OPTION in the dropdown that offers it
-//   call Type.Method      call a method with no arguments on the type's instance, as the code's own callers do
+//   slide SLIDER VALUE    drag the slider named SLIDER (or listed as #n by ui) to VALUE
+//   call Type.Method ARGS call a method on the type's instance, as the code's own callers do; ARGS are words parsed by
+//                         the parameter types, or given to the constructor of the method's one class-typed parameter
 //   quit                  quit the player (OnApplicationQuit)
 // The program's log is printed as it comes.
 using System;
@@ -42,7 +44,7 @@ namespace Host
             {
                 if (Console.IsInputRedirected) Console.WriteLine("> " + line);
                 try { Command(line.Trim()); }
-                catch (Exception e) { Console.WriteLine("! " + e.Message); }
+                catch (Exception e) { Console.WriteLine("! " + ((e as TargetInvocationException)?.InnerException ?? e).Message); }
             }
             UnityPlayer.Quit();
             Thread.Sleep(500); // lets the requests sent on quit reach the services
@@ -75,10 +77,11 @@ namespace Host
                 case "click": Click(rest); return;
                 case "type": TypeText(rest); return;
                 case "choose": Choose(rest); return;
+                case "slide": Slide(rest); return;
                 case "call": Call(rest); return;
                 case "quit": UnityPlayer.Quit(); return;
                 default:
-                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | call Type.Method | quit");
+                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | quit");
                     return;
             }
         }
@@ -99,29 +102,32 @@ namespace Host
             return sb.ToString();
         }
 
-        static void Walk(Transform t, StringBuilder sb, int depth)
+        // Inside a control only the controls it holds are listed (an item button's own delete button, say).
+        static void Walk(Transform t, StringBuilder sb, int depth, bool inControl = false)
         {
             var go = t.gameObject;
             if (Hidden(go)) return;
             string pad = new string(' ', 2 * depth);
             var control = go.GetComponent<Selectable>();
-            if (control != null && (control is Button || control is Toggle || control is InputField || control is Dropdown))
+            if (control != null && (control is Button || control is Toggle || control is InputField || control is Dropdown || control is Slider))
             {
                 _listed.Add(control);
                 string n = pad + "[" + _listed.Count + "] ", off = control.interactable ? "" : " (not interactable)";
                 if (control is InputField f) sb.Append(n + "field " + Quote(f.placeholder is Text p ? p.text : go.name) + " = " + Quote(f.text) + off + "\n");
+                else if (control is Slider sl) sb.Append(n + "slider " + go.name + " = " + sl.value + " of " + sl.minValue + ".." + sl.maxValue + off + "\n");
                 else if (control is Dropdown d) sb.Append(n + "dropdown " + Quote(d.captionText?.text) + " of " + string.Join(" | ", d.options.Select(o => o.text)) + off + "\n");
                 else sb.Append(n + (control is Toggle tg ? "toggle " : "button ") + Label(control) + (control is Toggle on ? on.isOn ? " on" : " off" : "") + off + "\n");
+                foreach (Transform child in t) Walk(child, sb, depth + 1, true);
                 return;
             }
-            if (go.GetComponent<CanvasGroup>() != null && t.parent != null)
+            if (!inControl && go.GetComponent<CanvasGroup>() != null && t.parent != null)
             {
                 sb.Append(pad + go.name + ":\n");
                 depth++;
             }
-            if (go.GetComponent<Text>() is Text text && text.enabled && !string.IsNullOrWhiteSpace(text.text))
+            if (!inControl && go.GetComponent<Text>() is Text text && text.enabled && !string.IsNullOrWhiteSpace(text.text))
                 sb.Append(new string(' ', 2 * depth) + Quote(text.text) + "\n");
-            foreach (Transform child in t) Walk(child, sb, depth);
+            foreach (Transform child in t) Walk(child, sb, depth, inControl);
         }
 
         static string Quote(string s) => "\"" + (s ?? "").Replace("\n", " ") + "\"";
@@ -146,7 +152,8 @@ namespace Host
             if (key.StartsWith("#") && int.TryParse(key.Substring(1), out int n) && n >= 1 && n <= _listed.Count) return _listed[n - 1] as T;
             var all = _listed.OfType<T>().ToList();
             return all.FirstOrDefault(c => string.Equals(label(c), key, StringComparison.OrdinalIgnoreCase))
-                ?? all.FirstOrDefault(c => string.Equals(c.name, key, StringComparison.OrdinalIgnoreCase));
+                ?? all.FirstOrDefault(c => string.Equals(c.name, key, StringComparison.OrdinalIgnoreCase))
+                ?? all.FirstOrDefault(c => Label(c) == key);
         }
 
         static void Click(string key)
@@ -184,11 +191,24 @@ namespace Host
             Console.WriteLine("! no dropdown offers " + option);
         }
 
+        static void Slide(string rest)
+        {
+            int sp = rest.LastIndexOf(' ');
+            var slider = sp < 0 ? null : Find<Slider>(rest.Substring(0, sp), s => s.name);
+            if (slider == null || !slider.IsInteractable()) { Console.WriteLine("! no slider to drag: " + rest); return; }
+            slider.value = float.Parse(rest.Substring(sp + 1), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // call Type.Method [ARG...]: the words are parsed by the parameter types (string, int, bool, enum; a missing optional
+        // one takes its default); a single parameter of a class is built by the constructor that takes the words. A result is printed.
         static void Call(string what)
         {
-            int dot = what.LastIndexOf('.');
-            var type = StandInAssets.FindType(what.Substring(0, dot));
-            var method = type?.GetMethod(what.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            string[] words = what.Split(' ', StringSplitOptions.RemoveEmptyEntries), args = words.Skip(1).ToArray();
+            int dot = words[0].LastIndexOf('.');
+            var type = StandInAssets.FindType(words[0].Substring(0, dot));
+            var found = type?.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance).Where(m => m.Name == words[0].Substring(dot + 1))
+                .Select(m => (m, values: Values(m.GetParameters(), args))).FirstOrDefault(x => x.values != null);
+            var method = found?.m;
             if (method == null) { Console.WriteLine("! no method " + what); return; }
             object target = null;
             if (!method.IsStatic)
@@ -198,7 +218,23 @@ namespace Host
                     .FirstOrDefault(o => o != null) ?? (typeof(Object).IsAssignableFrom(type) ? Object.FindObjectOfType(type) : null);
                 if (target == null || target is Object u && !u) { Console.WriteLine("! no instance of " + type.Name); return; }
             }
-            method.Invoke(target, null);
+            object result = method.Invoke(target, found.Value.values);
+            if (method.ReturnType != typeof(void)) Console.WriteLine("= " + result);
+        }
+
+        static object[] Values(ParameterInfo[] ps, string[] words)
+        {
+            Type one = ps.Length == 1 ? ps[0].ParameterType : null;
+            if (one != null && one.IsClass && one != typeof(string) && words.Length > 0)
+                return one.GetConstructors().Select(c => Values(c.GetParameters(), words)).Where(v => v != null)
+                    .Select(v => new[] { Activator.CreateInstance(one, v) }).FirstOrDefault();
+            if (words.Length > ps.Length || ps.Skip(words.Length).Any(p => !p.HasDefaultValue)) return null;
+            try
+            {
+                return ps.Select((p, i) => i >= words.Length ? p.DefaultValue : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, words[i], true)
+                    : Convert.ChangeType(words[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException) { return null; }
         }
     }
 }

@@ -189,7 +189,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
 			foreach (var v in _activeSlicingPlanes.Values)
 			{
 				v.GetComponent<SlicingPlane>().VolumeTranform = volume.transform;
-				v.GetComponentInChildren<CrossSectionPlane>().targetObject = volume;
+				v.GetComponentInChildren<CrossSectionPlane>(true).targetObject = volume;
 				// These are sharedMaterial calls, so every renderer using that material asset sees
 				// the new textures and matrices.
 				v.GetComponent<MeshRenderer>().sharedMaterial.SetTexture("_DataTex", volume._GlobalDataset.GetDataTexture());

@@ -705,10 +705,10 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
         }
 
         await Task.Delay(100);
-        await WebUtilities.AsyncMakeGenericPostRequest<string>(
+        await WebUtilities.AsyncMakeGenericPostRequest<GenericResponceData>(
              $"https://exam-api.example/api/examverse/quizzes/{AppManager.Instance._LoginManager.Email}/assessment/{_selectedQuiz._QuizData.assessment_id}/submit",
              new WWWForm(),
-          (string success) =>
+          (GenericResponceData success) =>
           {
               Tester.Log($"{_selectedQuiz._QuizData.assessment_id} registered successfully");
               onSuccess?.Invoke();
@@ -732,10 +732,10 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
         bool somethingWentWrong = false;
         string errorMessage = "";
         await Task.Delay(100);
-        await WebUtilities.AsyncMakeGenericPostRequest<string>(
+        await WebUtilities.AsyncMakeGenericPostRequest<GenericResponceData>(
              $"https://exam-api.example/api/examverse/quizzes/{AppManager.Instance._LoginManager.Email}/{_selectedQuiz._QuizData.assessment_id}/question/{question.id}/answer",
              question.ToWWWForm(),
-              (string success) =>
+              (GenericResponceData success) =>
               {
                   Tester.Log($"{question.id} uploaded successfully and removed from questionsDataToPost");
                   RemoveFromPendingPostList(question);

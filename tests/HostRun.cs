@@ -92,6 +92,13 @@ namespace Program.Tests
             return next < 0 ? screen : screen.Substring(0, next + 1);
         }
 
+        // Stops the services: the next Start finds the web hosts unreachable, as when the network goes away.
+        public async Task StopServices()
+        {
+            await _services.DisposeAsync();
+            _services = null;
+        }
+
         public async ValueTask DisposeAsync()
         {
             if (_services != null)

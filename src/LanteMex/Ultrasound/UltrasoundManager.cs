@@ -131,7 +131,7 @@ namespace LanteMex.Ultrasound
         public UltrasoundUIReferencies _ultrasoundReferencies;
 
 
-        public EnvironmentManager EnvironmentManager;
+        public EnvironmentManager EnvironmentManager = new EnvironmentManager();
 
         public int ln;
         public GameObject UltraEnvironment, UpperBed;
