@@ -15,6 +15,7 @@ namespace Program.Tests
     {
         public readonly string DataDir;
         private Servers.StandInServers _services;
+        public Servers.StandInServers Services => _services; // the local services the run's web hosts point at
 
         private HostRun(string dataDir)
         {

@@ -17,6 +17,7 @@ namespace Program.Tests
             DataDir = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("PROGRAM_DATA_DIR", DataDir);
+            Environment.SetEnvironmentVariable("PROGRAM_ASSETS_DIR", HostRun.AssetsDir); // not tests/Assets, found first walking up
             UnityEngine.UnityPlayer.Reset();
         }
 

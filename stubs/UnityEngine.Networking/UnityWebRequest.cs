@@ -30,13 +30,15 @@ namespace UnityEngine.Networking
         static readonly AutoResetEvent s_arrived = new AutoResetEvent(false);
         static int s_inFlight;
 
-        // Simulated frames take no time; while replies are awaited a frame lasts up to one real frame step, as in a player.
+        // Simulated frames take no time: a frame waits for the replies in flight (up to 10 s), so a run takes the same
+        // frames every time, however long the local services take to answer.
         static UnityWebRequest()
         {
             UnityPlayer.FrameStarted += () =>
             {
-                if (Volatile.Read(ref s_inFlight) > 0)
-                    s_arrived.WaitOne(TimeSpan.FromSeconds(UnityPlayer.FrameStep));
+                var until = DateTime.UtcNow.AddSeconds(10);
+                while (Volatile.Read(ref s_inFlight) > 0 && DateTime.UtcNow < until)
+                    s_arrived.WaitOne(TimeSpan.FromMilliseconds(50));
             };
         }
 

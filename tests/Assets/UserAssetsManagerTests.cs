@@ -25,13 +25,21 @@ namespace Program.Tests.Assets
         {
             _servers = await Servers.StandInServers.StartAsync(0, HostRun.AssetsDir, Path.Combine(DataDir, "store"));
             Environment.SetEnvironmentVariable("PROGRAM_HOSTS", _servers.Hosts);
-            AppManager app = new GameObject("AppManager").AddComponent<AppManager>();
+            GameObject scene = StandInAssets.LoadPrefab("Assets/Scenes/Main.prefab");
+            AppManager app = UnityEngine.Object.Instantiate(scene.transform.Find("AppManager").gameObject).GetComponent<AppManager>();
             app.enabled = false;
             AppManager.Instance = app;
-            app._LoginManager = new LoginManager { Email = "ann@example.com" };
-            app.InitializeUserPath(app._LoginManager.Email);
+            app._LoginManager = new LoginManager();
+            app.SetLicenceType(new AppLicenceType("Premium", 1, 1, "no"));
             new GameObject("CoroutineInvoker").AddComponent<CoroutineInvoker>();
             _assets = UserAssetsManager.Instance;
+            SignIn("ann@example.com");
+        }
+
+        private void SignIn(string email)
+        {
+            AppManager.Instance._LoginManager.Email = email;
+            AppManager.Instance.InitializeUserPath(email);
             Login();
         }
 
@@ -134,6 +142,41 @@ namespace Program.Tests.Assets
             {
                 _assets._CloudStorageSizeMax = max;
             }
+        }
+    
+        [Fact]
+        public void AFileSharedByItsHashDownloadsIntoAnotherUsersFiles()
+        {
+            _assets.AddLocalAssetFile("Heart", "dicom_file", Bytes("volume"), Bytes("{}"));
+            string hash = Upload("Heart").unique_hash;
+
+            SignIn("bob@example.com");
+            AssetFile received = null;
+            Run(OnLoop(() => _assets.DownloadFileFromHash(hash, a => received = a, f => _error = "exists", e => _error = e, e => _error = e)),
+                () => received != null);
+
+            Assert.Equal(Path.Combine(AppManager.Instance._UserPath, "DICOM", "DICOM Files", "Heart"), received._FilePath);
+            Assert.Equal("volume", File.ReadAllText(received._FilePath));
+        }
+
+        [Fact]
+        public void ASharedFileAlreadyHereOrOfAModuleTheLicenceLacksIsNotSaved()
+        {
+            _assets.AddLocalAssetFile("Heart", "dicom_file", Bytes("volume"), Bytes("{}"));
+            string hash = Upload("Heart").unique_hash;
+            ResultGetFileData existing = null;
+            Run(OnLoop(() => _assets.DownloadFileFromHash(hash, a => _error = "saved", f => existing = f, e => _error = e, e => _error = e)),
+                () => existing != null);
+            Assert.Equal("Heart", existing.name);
+
+            AppManager.Instance.SetLicenceType(new AppLicenceType("Guest", 0, 0, "no"));
+            SignIn("bob@example.com");
+            string refused = null;
+            Run(OnLoop(() => _assets.DownloadFileFromHash(hash, a => _error = "saved", f => _error = "exists", e => refused = e, e => _error = e)),
+                () => refused != null);
+
+            Assert.Equal("MM0505", refused);
+            Assert.False(_assets.LocalAssetFileExists("Heart", "dicom_file"));
         }
     }
 }
