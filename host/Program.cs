@@ -9,6 +9,7 @@
 //   slide SLIDER VALUE    drag the slider named SLIDER (or listed as #n by ui) to VALUE
 //   call Type.Method ARGS call a method on the type's instance, as the code's own callers do; ARGS are words parsed by
 //                         the parameter types, or given to the constructor of the method's one class-typed parameter
+//   pick PATH             choose PATH in the open file browser (no PATH: cancel it)
 //   quit                  quit the player (OnApplicationQuit)
 // The program's log is printed as it comes.
 using System;
@@ -79,9 +80,10 @@ namespace Host
                 case "choose": Choose(rest); return;
                 case "slide": Slide(rest); return;
                 case "call": Call(rest); return;
+                case "pick": SimpleFileBrowser.FileBrowser.StandInPick(rest == "" ? new string[0] : new[] { rest }); return;
                 case "quit": UnityPlayer.Quit(); return;
                 default:
-                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | quit");
+                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | pick PATH | quit");
                     return;
             }
         }

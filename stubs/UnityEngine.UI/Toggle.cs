@@ -86,9 +86,10 @@ namespace UnityEngine.UI
             SetGroup(m_Group);
         }
 
+        // A disabled toggle leaves its group's list but keeps its group, so it rejoins when enabled again.
         protected override void OnDisable()
         {
-            SetGroup(null);
+            m_Group?.UnregisterToggle(this);
             base.OnDisable();
         }
 

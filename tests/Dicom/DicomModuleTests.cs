@@ -20,6 +20,10 @@ namespace Program.Tests.Dicom
 
         private static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
 
+        // The library's browse button, then the folder chosen in the file browser.
+        private static string[] Import(string folder, params string[] commands) =>
+            After(new[] { "click Library", "frames 20", "click MM0295", "frames 5", "pick " + folder }.Concat(commands).ToArray());
+
         private static string[] OnSample(params string[] commands) =>
             After(new[] { "click Library", "frames 20", "click Phantom", "frames 200" }.Concat(commands).ToArray());
 
@@ -78,15 +82,13 @@ namespace Program.Tests.Dicom
             Assert.DoesNotContain("[Exception]", output);
         }
 
-        // The import is the library browser's: after the pick, its submit calls DICOMLoader.LoadDICOMSlices(folder) (the
-        // pick itself, FileBrowser.StandInPick, takes a params array that the host's call can't pass).
         [Fact]
         public async Task AnImportedSeriesIsKeptInTheLibraryAndOpensFromItAfterARestart()
         {
             await using HostRun run = await HostRun.Create(services: true);
             string folder = Path.Combine(run.DataDir, "Chest");
             DicomSeriesWriter.Write(folder, 4, 3, 3, 0.5, 2.0, 2.0, -1000.0, (x, y, z) => (short)(100 * z + 10 * y + x));
-            string first = run.Start(After("call DICOMLoader.LoadDICOMSlices " + folder, "frames 200", "click Library", "frames 20", "ui"));
+            string first = run.Start(Import(folder, "frames 200", "ui"));
             string second = run.Start(After("click Library", "frames 20", "ui", "click Chest", "frames 200", "call DICOMInfoHolder.IsDICOM_Visible"));
 
             Assert.Contains("button \"Chest\"", HostRun.Screen(first));
@@ -101,7 +103,7 @@ namespace Program.Tests.Dicom
             await using HostRun run = await HostRun.Create(services: true);
             string folder = Path.Combine(run.DataDir, "One");
             DicomSeriesWriter.Write(folder, 4, 3, 1, 0.5, 2.0, 1.0, 0.0, (x, y, z) => 0);
-            string output = run.Start(After("call DICOMLoader.LoadDICOMSlices " + folder, "frames 60", "ui", "call DICOMInfoHolder.IsDICOM_Visible"));
+            string output = run.Start(Import(folder, "frames 60", "ui", "call DICOMInfoHolder.IsDICOM_Visible"));
 
             Assert.Contains("\"MM0346\"", HostRun.Screen(output));
             Assert.Contains("IsDICOM_Visible\n= False", output);

@@ -62,6 +62,18 @@ namespace Program.Tests.Ultrasound
         }
 
         [Fact]
+        public async Task TheDrawingToolsStepTheLineWidthAndStopAtTheNarrowest()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            // MM0010 opens the screenshot tools; #16 and #17 are the line width's decrease and increase buttons.
+            string output = run.Start(After("click MM0010", "frames 10", "ui", "click #17", "ui", "click #16", "click #16", "click #16", "ui"));
+
+            Assert.Contains("button \"Save Screenshot\"", HostRun.Screen(output, 0));
+            Assert.Contains("\"3\"\n    [17]", HostRun.Screen(output, 1));
+            Assert.Contains("[16] button (icon I0004 beside \"MM193\") (not interactable)\n    \"1\"", HostRun.Screen(output, 2));
+        }
+
+        [Fact]
         public async Task ASavedProbePositionIsListedAgainAfterARestartUntilCleared()
         {
             await using HostRun run = await HostRun.Create(services: true);
