@@ -29,6 +29,7 @@ namespace Program.Tests.Network
                 sender.transform.SetPositionAndRotation(new Vector3(0.1f * i, 1f, 0.2f), Quaternion.Euler(0, 30 * i, 10));
                 UnityPlayer.RunFrames(1);
             }
+            NetworkManager.OnModeAction = null;
             var (code, values) = Assert.Single(sent);
             Assert.Equal((int)UltrasoundManager.ActionTypesEnum.ProbeMove, code);
 
