@@ -63,6 +63,8 @@ namespace Program.Tests
             info.Environment["PROGRAM_DATA_DIR"] = DataDir;
             info.Environment["PROGRAM_ASSETS_DIR"] = AssetsDir;
             info.Environment["PROGRAM_HOSTS"] = _services != null ? _services.Hosts : "none.example=127.0.0.1:9";
+            // The user's pictures folder (screenshots are written there) is DataDir/Pictures, not the real one.
+            info.Environment["XDG_PICTURES_DIR"] = Directory.CreateDirectory(Path.Combine(DataDir, "Pictures")).FullName;
             using Process p = Process.Start(info);
             StringBuilder output = new StringBuilder();
             p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };

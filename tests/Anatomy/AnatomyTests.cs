@@ -120,19 +120,34 @@ namespace Program.Tests.Anatomy
         [Fact]
         public async Task ARegionalPresetReplacesTheModel()
         {
-            XElement scene = await SavedAfter("click Regional", "frames 60", "click R0100001", "frames 60");
+            XElement scene = await SavedAfter("click Regional", "frames 60", "click R0100001", "frames 120");
 
             Assert.Equal("N01000001 N01000002", Parts(scene));
+            Assert.Equal("0 1.5 -3.2", string.Join(" ", scene.Element("_ModelCameraPosition").Elements().Select(e => e.Value)));
         }
 
+        [Fact]
+        public async Task AFavouriteRegionalIsRememberedInTheNextStart()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            // I0020 is the star beside the first preset, R0100001; on, it shows I0021.
+            run.Start(After("click Regional", "frames 60", "click I0020", "frames 10"));
+            string screen = HostRun.Screen(run.Start(After("click Regional", "frames 60", "ui")));
+
+            Assert.Contains("button \"R0100001\"\n      [2] toggle (icon I0021) on\n", screen);
+            Assert.Contains("button \"R0100002\"\n      [4] toggle (icon I0020) off\n", screen);
+        }
+
+        // MM0036 hide (twice: shown again), MM0042 isolate, MM0038 fade, MM0040 fade the others.
         [Theory]
         [InlineData("MM0036", "N01000001 N01000002 N01000004 N01000005")]
+        [InlineData("MM0036 MM0036", MaleSkeleton)]
         [InlineData("MM0042", "N01000003")]
         [InlineData("MM0038", "N01000001 N01000002 N01000003 faded N01000004 N01000005")]
         [InlineData("MM0040", "N01000001 faded N01000002 faded N01000003 N01000004 faded N01000005 faded")]
-        public async Task HideIsolateFadeAndFadeOthersActOnThePickedPart(string tool, string parts)
+        public async Task HideIsolateFadeAndFadeOthersActOnThePickedPart(string tools, string parts)
         {
-            XElement scene = await SavedAfter(PickSternum.Concat(new[] { "click " + tool, "frames 60" }).ToArray());
+            XElement scene = await SavedAfter(PickSternum.Concat(tools.Split(' ').SelectMany(t => new[] { "click " + t, "frames 60" })).ToArray());
 
             Assert.Equal(parts, Parts(scene));
         }
@@ -156,15 +171,20 @@ namespace Program.Tests.Anatomy
         }
 
         [Fact]
-        public async Task AnActionPlaysWithItsControls()
+        public async Task AnActionPlaysStopsAndPlaysAgain()
         {
             await using HostRun run = await HostRun.Create(services: true);
-            string output = run.Start(After("click Actions", "frames 60", "click AS0001", "frames 10", "click A0100001", "frames 5", "ui", "frames 60", "ui"));
+            // I0072 stops; I0049 is the play toggle (shown as I0048 while playing).
+            string output = run.Start(After("click Actions", "frames 60", "click AS0001", "frames 10", "click A0100001", "frames 5", "ui", "frames 60", "ui",
+                "click I0072", "frames 30", "ui", "click I0049", "frames 30", "ui"));
 
-            string started = HostRun.Screen(output, 0), later = HostRun.Screen(output, 1);
-            Assert.Contains("ActionControlsPanel:\n    \"A0100001\"", later);
-            double Time(string screen) => double.Parse(Regex.Match(screen, "slider _actionTimeSlider = ([0-9.E-]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-            Assert.True(Time(later) > Time(started));
+            double Time(int screen) => double.Parse(Regex.Match(HostRun.Screen(output, screen), "slider _actionTimeSlider = ([0-9.E-]+)").Groups[1].Value,
+                System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Contains("ActionControlsPanel:\n    \"A0100001\"", HostRun.Screen(output, 1));
+            Assert.True(Time(1) > Time(0));
+            Assert.Equal(0, Time(2));
+            Assert.Contains("toggle (icon I0049) off", HostRun.Screen(output, 2));
+            Assert.True(Time(3) > 0);
             Assert.DoesNotContain("[Exception]", output);
         }
 
@@ -202,6 +222,15 @@ namespace Program.Tests.Anatomy
             Assert.Matches("toggle \"MM212\" on\n.*toggle \"L0100001\" off\n.*toggle \"L0100002\" off", HostRun.Screen(output));
             XElement cranium = Scene(run, "S").Elements("_PartStateData").Single(p => (string)p.Element("_Id") == "N01000001");
             Assert.Equal("true", (string)cranium.Element("_IsFeatureMap"));
+        }
+
+        [Fact]
+        public async Task AViewButtonTurnsTheModel()
+        {
+            XElement scene = await SavedAfter("click Views", "frames 10", "click I0088", "frames 120");
+
+            XElement turn = scene.Element("_ModelHolderValues").Element("_Rotation").Element("eulerAngles");
+            Assert.Equal(180, double.Parse((string)turn.Element("y"), System.Globalization.CultureInfo.InvariantCulture), 3);
         }
 
         [Fact]
@@ -255,6 +284,16 @@ namespace Program.Tests.Anatomy
 
             Assert.Equal(MaleSkeleton + " N03000001 N03000002", Parts(scene).Replace(" faded", ""));
             Assert.Contains("N01000001 faded", Parts(scene));
+        }
+
+        [Theory]
+        [InlineData(false, "")]
+        [InlineData(true, MaleSkeleton)]
+        public async Task ASystemToggledOffLeavesTheModelUnlessTheSystemsAreLocked(bool locked, string parts)
+        {
+            XElement scene = await SavedAfter(locked ? "click MM0390" : "frames 1", "frames 10", "click S01", "frames 60");
+
+            Assert.Equal(parts, Parts(scene));
         }
 
         [Fact]

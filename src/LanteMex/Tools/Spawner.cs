@@ -659,7 +659,7 @@ namespace LanteMex.Tools
                     Spawn.gameObject.SetActive(false);
                     Tester.Log(Spawn.Artid, "white");
                 }
-                ActivePool.RemoveToolArtifact(ActivePool.SpawnedGroups.Last().Group.First());
+                ActivePool.SpawnedGroups.Last().Group.ForEach(ActivePool.RemoveToolArtifact);
                 var tempGroup = ActivePool.SpawnedGroups.Last();
                 ActivePool.SpawnedGroups.Insert(0, tempGroup);
                 ActivePool.SpawnedGroups.RemoveAt(ActivePool.SpawnedGroups.Count - 1);

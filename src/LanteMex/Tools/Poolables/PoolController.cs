@@ -159,13 +159,15 @@ namespace LanteMex.Tools.Poolables
         }
 
         /// <summary>
-        /// Releases, with their records, the markers on parts of a system: part ids start with
-        /// the system id (e.g. "S01").
+        /// Releases, with their records, the markers on parts of a system: the part sits under the
+        /// system's object (e.g. "S01", above its subsystem "S0101").
         /// </summary>
         public void ClearPoolablesInSystem(string system)
         {
-            RemoveWhere(p => p.transform.parent != null && p.transform.parent.name.StartsWith(system));
+            RemoveWhere(p => InSystem(p.transform.parent, system));
         }
+
+        private static bool InSystem(Transform t, string system) => t != null && (t.name == system || InSystem(t.parent, system));
 
         private void RemoveWhere(System.Predicate<Poolable> match)
         {
