@@ -108,17 +108,24 @@ public static class PhotonNetwork
             UnityPlayer.Post(() => Send("OnPhotonCreateRoomFailed", new object[] { (short)32766, "A room with this name exists" }));
             return true;
         }
-        // The server makes the room at once (lobby lists show it); this client enters it on the next frame.
+        // The server makes the room at once (lobby lists show it); this client enters it after the round trip to the
+        // game server, two frames later, and stays in the lobby until then.
         var created = new Room(roomName, roomOptions ?? new RoomOptions());
         Rooms.Add(created);
         _busy = true;
-        UnityPlayer.Post(() =>
+        int frames = 2;
+        Action enter = null;
+        enter = () =>
         {
+            if (--frames > 0) return;
+            UnityPlayer.FrameStarted -= enter;
+            if (!_busy) return;
             _busy = false;
             Enter(created);
             Send("OnCreatedRoom");
             Send("OnJoinedRoom");
-        });
+        };
+        UnityPlayer.FrameStarted += enter;
         return true;
     }
 

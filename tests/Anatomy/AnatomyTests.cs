@@ -214,6 +214,19 @@ namespace Program.Tests.Anatomy
         }
 
         [Fact]
+        public async Task ADeletedSceneLeavesTheListAndTheDisk()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            // #17 is the delete button (I0116) listed under the scene's own button.
+            string output = run.Start(After(SaveScene("S").Concat(new[] { "ui", "click #17", "frames 10", "ui" }).ToArray()));
+
+            Assert.Contains("button \"S\"\n      [17] button (icon I0116)", HostRun.Screen(output, 0));
+            Assert.Contains("\"MM0458\"", HostRun.Screen(output, 1));
+            Assert.DoesNotContain("button \"S\"", HostRun.Screen(output, 1));
+            Assert.Empty(Directory.GetFiles(Path.Combine(run.DataDir, "persistent", "User", "Scenes")));
+        }
+
+        [Fact]
         public async Task LandmarksReplaceThePickedPart()
         {
             await using HostRun run = await HostRun.Create(services: true);

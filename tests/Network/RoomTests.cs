@@ -17,6 +17,18 @@ namespace Program.Tests.Network
 
         static string[] Premium(params string[] commands) => UltrasoundTests.After(CreateAsAna.Concat(commands).ToArray());
 
+        // The room list refreshes every two seconds (NetworkManager.RefreshRoomInfo); here the code's own refresh runs
+        // right after the create, while the creator is still in the lobby.
+        [Fact]
+        public async Task ACreatedRoomIsListedWithItsTitleAndModule()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string screen = HostRun.Screen(run.Start(UltrasoundTests.After("click Network", "frames 10", "click +", "frames 10",
+                "type \"Type Room name\" Liver scan", "click MM0108", "call NetworkUIManager.RunRoomsRefresh", "frames 1", "ui")));
+
+            Assert.Matches(@"NetworkPanel:(.|\n)*""Liver scan""\n\s*""User\d+""\n\s*""Ultrasound""\n\s*""0/11""", screen);
+        }
+
         [Fact]
         public async Task ACreatedRoomShowsItsTitleAndItsHostByTheProfileName()
         {
