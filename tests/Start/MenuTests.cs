@@ -65,7 +65,12 @@ namespace Program.Tests.Start
             string output = run.Start(Menu.Concat(new[] { "click MM0034", "frames 30", "click MM0176", "ui" }).ToArray());
 
             Assert.DoesNotContain("> ui", output);
-            string[] posts = File.ReadAllLines(Path.Combine(run.DataDir, "store", "analytics", "guest.jsonl"));
+            string path = Path.Combine(run.DataDir, "store", "analytics", "guest.jsonl");
+            for (int i = 0; i < 100 && !File.Exists(path); i++)
+            {
+                await Task.Delay(100); // the services may still be writing the post that arrived just before the exit
+            }
+            string[] posts = File.ReadAllLines(path);
             Assert.Equal("{\"product_type\":\"windows\",\"functionalities\":{}}", Assert.Single(posts));
         }
     }
