@@ -242,7 +242,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                             { 
                                 // This turns the Scenes toggle back on without firing its
                                 // listeners, so confirming the dialogue does not run them again.
-                                sceneToggle.GetComponent<ItemToggleInfo>().SetIsOnWithoutNotify(true);
+                                sceneToggle.GetComponent<MenuToggleInfo>().SetIsOnWithoutNotify(true);
                             });
                         }
                         

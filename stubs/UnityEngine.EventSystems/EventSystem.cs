@@ -109,7 +109,9 @@ namespace UnityEngine.EventSystems
             List<T> handlers = Handlers<T>(target);
             foreach (T handler in handlers)
             {
-                call(handler);
+                // As the engine's event execution does: a handler's exception is logged and the event goes on.
+                try { call(handler); }
+                catch (Exception e) { Debug.LogException(e); }
             }
             return handlers.Count > 0;
         }
