@@ -8,12 +8,14 @@
 //   choose OPTION         pick OPTION in the dropdown that offers it
 //   slide SLIDER VALUE    drag the slider named SLIDER (or listed as #n by ui) to VALUE
 //   call Type.Method ARGS call a method on the type's instance, as the code's own callers do; ARGS are words parsed by
-//                         the parameter types, or given to the constructor of the method's one class-typed parameter
+//                         the parameter types, or given to the constructor of the method's one class-typed parameter;
+//                         a last Dictionary<string, object> parameter (a network message) takes the KEY=VALUE words left
 //   pick PATH             choose PATH in the open file browser (no PATH: cancel it)
 //   quit                  quit the player (OnApplicationQuit)
 // The program's log is printed as it comes.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -226,6 +228,11 @@ namespace Host
 
         static object[] Values(ParameterInfo[] ps, string[] words)
         {
+            if (ps.Length > 0 && ps[^1].ParameterType == typeof(Dictionary<string, object>) && words.Length >= ps.Length - 1)
+            {
+                var message = Message(words.Skip(ps.Length - 1));
+                return message == null ? null : Values(ps[..^1], words.Take(ps.Length - 1).ToArray())?.Append(message).ToArray();
+            }
             Type one = ps.Length == 1 ? ps[0].ParameterType : null;
             if (one != null && one.IsClass && one != typeof(string) && words.Length > 0)
                 return one.GetConstructors().Select(c => Values(c.GetParameters(), words)).Where(v => v != null)
@@ -237,6 +244,25 @@ namespace Host
                     : Convert.ChangeType(words[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             }
             catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException) { return null; }
+        }
+
+        // A network message's values as KEY=VALUE words: "text" (or a word that is no number), true/false, an int, a float
+        // (with a point), (x,y,z) a Vector3, (x,y,z,w) a Quaternion.
+        static Dictionary<string, object> Message(IEnumerable<string> words)
+        {
+            var message = new Dictionary<string, object>();
+            foreach (string word in words)
+            {
+                int eq = word.IndexOf('=');
+                if (eq <= 0) return null;
+                string v = word.Substring(eq + 1);
+                var inv = System.Globalization.CultureInfo.InvariantCulture;
+                float[] xs = v.StartsWith("(") ? v.Trim('(', ')').Split(',').Select(x => float.Parse(x, inv)).ToArray() : null;
+                message[word.Substring(0, eq)] = v.StartsWith("\"") ? v.Trim('"') : v == "true" || v == "false" ? v == "true"
+                    : int.TryParse(v, NumberStyles.Integer, inv, out int i) ? i : float.TryParse(v, NumberStyles.Float, inv, out float f) ? f
+                    : xs?.Length == 3 ? new Vector3(xs[0], xs[1], xs[2]) : xs?.Length == 4 ? new Quaternion(xs[0], xs[1], xs[2], xs[3]) : (object)v;
+            }
+            return message;
         }
     }
 }

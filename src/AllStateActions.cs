@@ -882,12 +882,23 @@ public class AllStateactions : MonoBehaviour
     private void SetToolBrushSize(Dictionary<string, object> nv)
     {
         Tester.Log("SET TOOL BRUSH SIZE", "white");
+        if (AppManager.Instance._AppModule == AppModule.Ultrasound)
+        {
+            UltrasoundUITools.CurrentLineWidth = (float)nv["value"];
+            return;
+        }
         GenericToolsManager.CurrentToolBrushSize = (float)nv["value"];
     }
 
     private void SetToolHue(Dictionary<string, object> nv)
     {
         Tester.Log("SET TOOL HUE", "white");
+        if (AppManager.Instance._AppModule == AppModule.Ultrasound)
+        {
+            Vector3 color = (Vector3)nv["value"];
+            UltrasoundUITools.CurrentLineColor = new Color(color.x, color.y, color.z);
+            return;
+        }
         ModelUIManager.s_Instance.ToolsUIManager.ColorSelectListener((Vector3)nv["value"]);
     }
 

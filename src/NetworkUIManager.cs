@@ -416,8 +416,13 @@ public class NetworkUIManager : IFeature<NetworkUIManager>
         AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab, _networkPanel._CreateNetworkRoomPanel._CreateRoomSessionButtonPosition.parent, "I0094", "MM0108", ItemStatus.Active, () =>
             {
                 ConfigureMicPermissions();
-                CreateRoom();
+                bool created = CreateRoom();
                 _networkPanel._CreateNetworkRoomPanel.ClosePanel();
+                if (!created)
+                {
+                    CreateRoomUIBtn.interactable = true;
+                    return;
+                }
                 _networkPanel.ClosePanel();
                 if (_toggleToOpen)
                 {
@@ -689,7 +694,7 @@ public class NetworkUIManager : IFeature<NetworkUIManager>
         yield return Application.RequestUserAuthorization(UserAuthorization.Microphone);
     }
 
-    public void CreateRoom()
+    public bool CreateRoom()
     {
         RoomData newRoom = new RoomData();
         newRoom.RoomTitle = RoomNameInput.text;
@@ -721,8 +726,8 @@ public class NetworkUIManager : IFeature<NetworkUIManager>
         newRoom.RoomPassword = PasswordInput.text;
         newRoom.RoomVR = AppManager.Instance._IsVR.ToString();
 
-        if (IsPrivate._Toggle.isOn && string.IsNullOrEmpty(newRoom.RoomPassword)) return;
-        if (!IsPrivate._Toggle.isOn && !string.IsNullOrEmpty(newRoom.RoomPassword)) return;
+        if (IsPrivate._Toggle.isOn && string.IsNullOrEmpty(newRoom.RoomPassword)) return false;
+        if (!IsPrivate._Toggle.isOn && !string.IsNullOrEmpty(newRoom.RoomPassword)) return false;
 
         if (string.IsNullOrEmpty(newRoom.RoomTitle))
         {
@@ -742,6 +747,7 @@ public class NetworkUIManager : IFeature<NetworkUIManager>
             Tester.Log(newRoom.RoomMaxClients, "white");
             NetworkManager.Instance.CreateRoom(newRoom);
         }
+        return true;
     }
 
     public void JoinRoom(RoomInfo room)

@@ -31,6 +31,10 @@ public class VRControllerManager : MonoBehaviour
         XRInputModalityManager.motionControllerModeStarted.AddListener(() => SetHandsTracked(false));
         Org_VRInteractorController.s_LeftHandInstance = LeftControllerOrg_VRInteractorController;
         Org_VRInteractorController.s_RightHandInstance = RightControllerOrg_VRInteractorController;
+        if (HasHandTracking)
+        {
+            GesturesController.Initialize();
+        }
     }
 
     private void SetHandsTracked(bool handsTracked)

@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN classic's PhotonNetwork (global namespace): the game service kept in process, not rebuilt.
-// Rooms and their properties live in a static registry shared by the process; the only client is this one.
+// Rooms and their properties live in a static registry shared by the process; the only client run here is this one
+// (a test may play another: StandInOtherClientCreatesRoom, StandInOtherClientJoins).
 // Connecting, joining and leaving complete on the next frame and call PUN's by-name callbacks on the active
 // MonoBehaviours (OnConnectedToPhoton, OnJoinedLobby, OnCreatedRoom, OnJoinedRoom, OnLeftRoom, ...).
 using System;
@@ -202,12 +203,52 @@ public static class PhotonNetwork
         return go;
     }
 
+    // Another client of the service, which this process doesn't run (a test plays it): it creates a room and stays in it
+    // as its master, or joins the room this client is in. The room (every property listed in the lobby) and the other
+    // client's player carry the given properties, as that client's program would set them.
+    public static void StandInOtherClientCreatesRoom(string nickName, int maxPlayers, Dictionary<string, object> properties)
+    {
+        var created = new Room(Guid.NewGuid().ToString(), new RoomOptions
+        {
+            MaxPlayers = (byte)maxPlayers, CustomRoomProperties = Table(properties), CustomRoomPropertiesForLobby = properties.Keys.ToArray(),
+        });
+        Rooms.Add(created);
+        Add(created, Other(nickName, properties));
+    }
+
+    public static void StandInOtherClientJoins(string nickName, Dictionary<string, object> properties)
+    {
+        if (!inRoom) return;
+        var other = Other(nickName, properties);
+        Add(room, other);
+        UnityPlayer.Post(() => Send("OnPhotonPlayerConnected", other));
+    }
+
+    static PhotonPlayer Other(string nickName, Dictionary<string, object> properties)
+    {
+        var other = new PhotonPlayer { NickName = nickName, UserId = nickName };
+        other.CustomProperties.Merge(Table(properties));
+        return other;
+    }
+
+    static Hashtable Table(Dictionary<string, object> properties)
+    {
+        var table = new Hashtable();
+        foreach (var kv in properties) table[kv.Key] = kv.Value;
+        return table;
+    }
+
+    static void Add(Room target, PhotonPlayer joining)
+    {
+        target.Players.Add(joining);
+        target.PlayerCount = target.Players.Count;
+        joining.ID = target.NextActor++;
+        target.Master ??= joining;
+    }
+
     static void Enter(Room target)
     {
-        target.Players.Add(player);
-        target.PlayerCount = target.Players.Count;
-        player.ID = target.NextActor++;
-        target.Master ??= player;
+        Add(target, player);
         room = target;
         insideLobby = false;
     }

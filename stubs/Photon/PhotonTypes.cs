@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN classic's players, rooms and views (global namespace, and Photon.MonoBehaviour):
 // PhotonView.RPC calls the [PunRPC] method on the views with that viewID that exist here, for the targets that
-// include this client; Others go nowhere (no other client in this process). Via-server targets go through
+// include this client. What goes to the room's other clients (played by a test, see PhotonNetwork) is printed, as
+// "[Photon] Method to #2 'Name': args", since no other client runs in this process. Via-server targets go through
 // Protocol.Serialize/Deserialize and arrive on the next frame.
 using System;
 using System.Collections.Generic;
@@ -106,6 +107,8 @@ public class PhotonView : UnityEngine.MonoBehaviour
             Debug.LogWarning("RPC " + methodName + " not sent: not in a room.");
             return;
         }
+        foreach (var other in PhotonNetwork.room.Players.Where(p => p != PhotonNetwork.player && (target != PhotonTargets.MasterClient || p == PhotonNetwork.room.Master)))
+            ToOther(methodName, other, parameters);
         switch (target)
         {
             case PhotonTargets.All:
@@ -124,7 +127,15 @@ public class PhotonView : UnityEngine.MonoBehaviour
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         if (PhotonNetwork.inRoom && targetPlayer == PhotonNetwork.player) Deliver(methodName, parameters);
+        else if (PhotonNetwork.inRoom && PhotonNetwork.room.Players.Contains(targetPlayer)) ToOther(methodName, targetPlayer, parameters);
     }
+
+    static void ToOther(string methodName, PhotonPlayer other, object[] parameters) =>
+        Console.WriteLine("[Photon] " + methodName + " to " + other + ": " + string.Join(", ", (parameters ?? new object[0]).Select(Show)));
+
+    static string Show(object value) => value is Dictionary<string, object> d
+        ? "{" + string.Join(", ", d.Select(kv => kv.Key + "=" + Show(kv.Value))) + "}"
+        : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 
     void Deliver(string methodName, object[] args)
     {

@@ -880,11 +880,10 @@ namespace LanteMex.Ultrasound
                 { {"ProbeMode", (int)CurrentProbeSettings.Probe }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
             NetworkManager.OnModeAction?.Invoke(8400, new Dictionary<string, object>()
             { {"ProbePos", ProbeHolder.transform.position }, { "ProbeRot", ProbeHolder.transform.rotation }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
-            // Model pose is read from the VR controller's static object on every platform.
             NetworkManager.OnModeAction?.Invoke(500, new Dictionary<string, object>()
-                { {"Position", ModelTransformInteractionControllerVR.s_MovableObject.position }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
+                { {"Position", _modelHolder.position }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
             NetworkManager.OnModeAction?.Invoke(600, new Dictionary<string, object>()
-                { {"Rotation", ModelTransformInteractionControllerVR.s_MovableObject.rotation }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
+                { {"Rotation", _modelHolder.rotation }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
             NetworkManager.OnModeAction?.Invoke(8600, new Dictionary<string, object>()
                 { {"ProbeSetting", 0 }, { "Value", _ultrasounduimanager.DepthSlider.value }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
             NetworkManager.OnModeAction?.Invoke(8600, new Dictionary<string, object>()

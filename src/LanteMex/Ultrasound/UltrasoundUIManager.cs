@@ -268,6 +268,10 @@ namespace LanteMex.Ultrasound
                 // CloseUltrasound runs only when the user confirms.
                 DialogueUIManager.Instance.OpenYesNoDialogue("Exit to Lobby?", () =>
                 {
+                    if (PhotonNetwork.inRoom)
+                    {
+                        NetworkManager.Instance.LeaveRoom();
+                    }
                     AppManager.Instance.CloseUltrasound();
                 });
             }, SecondaryFunctionsRect, (MenuButtonInfo buttoninfo) =>
@@ -530,7 +534,7 @@ namespace LanteMex.Ultrasound
 
                 Dictionary<string, object> channeldata = new Dictionary<string, object>
                 {
-                    {"value",GenericToolsManager.CurrentToolBrushSize },
+                    {"value",UltrasoundUITools.CurrentLineWidth },
                     {"Order", NetworkManager.IncStateCounter()}
                 };
 
