@@ -1,0 +1,176 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Program.Tests.Ultrasound;
+using Xunit;
+
+namespace Program.Tests.Network
+{
+    // Rooms with other players. The Photon stand-in runs this one client; the test plays the others: their rooms and
+    // joins through the stand-in's StandInOtherClient* calls, their messages given to NetworkManager.NetValuesTransfer
+    // as the network would, and what this client sends them read from the stand-in's "[Photon] ... to #2 'Dan'" lines.
+    public class RoomJobsTests
+    {
+        static readonly string[] Licensed = { "frames 400", "click LS26", "frames 300", "call LanteMex.AppManager.SetLicenceType Premium 1 0 user" };
+
+        // The anatomy's Network toggle starts non-interactable; leaving the diagram enables it.
+        static readonly string[] Anatomy = Licensed.Concat(new[] { "call LobbyManager.OpenAnatomy", "frames 600", "click Diagram", "frames 100", "click Systems", "frames 100" }).ToArray();
+
+        static readonly string[] Dicom = Licensed.Concat(new[] { "call LobbyManager.OpenDICOM", "frames 300" }).ToArray();
+
+        // Another player's room, as its program creates it (RoomModule: 3 anatomy, 4 DICOM).
+        static string OtherRoom(string host, string title, int module) =>
+            $"call PhotonNetwork.StandInOtherClientCreatesRoom {host} 11 RoomTitle=\"{title}\" RoomHostName=\"{host}\" RoomHostNameId=\"{host}\" " +
+            $"RoomPassword=\"\" RoomVR=\"False\" RoomModule=\"{module}\" MicIsOn=false ClientWithPrivileges=false";
+
+        const string DanJoins = "call PhotonNetwork.StandInOtherClientJoins Dan MicIsOn=true ClientWithPrivileges=false";
+
+        static readonly string[] CreateLiver = { "click +", "frames 10", "type \"Type Room name\" Liver", "click MM0108", "frames 30" };
+
+        static readonly string[] TwoMessages = { "type \"Enter Message\" hello", "click MM0137", "frames 5", "type \"Enter Message\" again", "click MM0137", "frames 5" };
+
+        // Two rooms listed, then as a participant in Bob's: the host and this player listed, two chat messages, and the
+        // host's privileges (6000) unlock the functions a participant is locked out of.
+        static string[] AsParticipant(string[] open, int module) => open.Concat(new[]
+        {
+            OtherRoom("Bob", "Heart", module), OtherRoom("Eve", "Lungs", module), "click Network", "frames 130", "ui",
+            "click MM0094", "frames 30", "ui",
+        }).Concat(TwoMessages).Concat(new[] { "ui", "call NetworkManager.NetValuesTransfer 6000 Order=1", "frames 5", "ui" }).ToArray();
+
+        static void AssertParticipant(string output, string[] functions)
+        {
+            Assert.Matches("\"Heart\"\n\\s*\"Bob\"\n(.|\n)*\"Lungs\"\n\\s*\"Eve\"", HostRun.Screen(output, 0));
+            string joined = HostRun.Screen(output, 1), chat = HostRun.Screen(output, 2), privileged = HostRun.Screen(output, 3);
+            Assert.Matches("\"Bob\"(.|\n)*\"User\\d+ \\(You\\)\"", joined);
+            Assert.Contains("\"<COLOR=BLUE>User", chat);
+            Assert.Matches(":</color> hello\"\n\\s*\"<COLOR=BLUE>User\\d+:</color> again\"", chat);
+            foreach (string function in functions)
+            {
+                Assert.Contains($"toggle \"{function}\" off (not interactable)", joined);
+                Assert.Matches($"toggle \"{function}\" (on|off)\n", privileged);
+            }
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        // As the host: the joiner's row offers the host's mic and privilege toggles (#mic, #privileges, on in the row under
+        // this player's own); switching them sends the joiner "mic off" (6800) and privileges (6000).
+        static string[] AsHost(string[] open, int mic, int privileges) => open.Concat(new[] { "click Network", "frames 10" }).Concat(CreateLiver)
+            .Concat(new[] { DanJoins, "frames 30", "ui", "click #" + mic, "click #" + privileges, "frames 5" }).ToArray();
+
+        static void AssertHost(string output)
+        {
+            Assert.Matches(@"\[Photon\] NetValuesTransfer to #2 'Dan': 6800, \{Status=False", output);
+            Assert.Matches(@"\[Photon\] NetValuesTransfer to #2 'Dan': 6000, \{Order=", output);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        [Fact]
+        public async Task InAnatomyTwoRoomsAreListedAndAParticipantChatsAndIsGivenPrivileges()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(AsParticipant(Anatomy, 3));
+
+            AssertParticipant(output, new[] { "Systems", "Diagram", "Tools", "Views" });
+            Assert.Contains("button \"Reset\" (not interactable)", HostRun.Screen(output, 1));
+            Assert.Contains("button \"Reset\"\n", HostRun.Screen(output, 3));
+        }
+
+        [Fact]
+        public async Task InAnatomyTheHostMutesAParticipantAndGivesItPrivileges()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(AsHost(Anatomy, 31, 32));
+
+            Assert.Matches(@"\[31\] toggle \(icon I0091\) on\n\s*\[32\] toggle \(icon I0077\) off\n\s*""Dan""", HostRun.Screen(output));
+            AssertHost(output);
+        }
+
+        [Fact]
+        public async Task InDicomTwoRoomsAreListedAndAParticipantChatsAndIsGivenPrivileges()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(AsParticipant(Dicom, 4));
+
+            AssertParticipant(output, new[] { "Library", "Colorize", "Slicing", "Views" });
+        }
+
+        // A scan is open, so the host's restore for the joiner has a dataset to send.
+        [Fact]
+        public async Task InDicomTheHostMutesAParticipantAndGivesItPrivileges()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(AsHost(Dicom.Concat(new[] { "click Library", "frames 20", "click Phantom", "frames 200" }).ToArray(), 22, 23));
+
+            Assert.Matches(@"\[22\] toggle \(icon I0091\) on\n\s*\[23\] toggle \(icon I0077\) off\n(.|\n)*""Dan""", HostRun.Screen(output));
+            AssertHost(output);
+        }
+
+        // #12 is the exit button (I0092); MM0176 confirms. The second create happens in a reopened module.
+        [Fact]
+        public async Task UltrasoundExitLeavesTheRoomAndANewRoomCanBeCreated()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(UltrasoundTests.After(new[] { "click Network", "frames 10" }.Concat(CreateLiver).Concat(new[]
+            {
+                "call NetworkManager.CheckIfRoom", "click #12", "frames 10", "click MM0176", "frames 300", "call NetworkManager.CheckIfRoom",
+                "call LobbyManager.OpenUltrasound", "frames 300", "click Network", "frames 10", "click +", "frames 10",
+                "type \"Type Room name\" Kidney", "click MM0108", "frames 30", "ui",
+            }).ToArray()));
+
+            Assert.Contains("> call NetworkManager.CheckIfRoom\n= True\n", output);
+            Assert.Contains("> call NetworkManager.CheckIfRoom\n= False\n", output);
+            Assert.Contains("NetworkInfoPanel:\n    Header:\n      \"Kidney\"", HostRun.Screen(output));
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        // MM0105 makes the room private; without a password the create is refused.
+        [Fact]
+        public async Task ARefusedCreateCanBeRetried()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(UltrasoundTests.After("click Network", "frames 10", "click +", "frames 10", "click MM0105",
+                "type \"Type Room name\" Liver", "click MM0108", "frames 30", "ui", "click +", "frames 10", "type \"Enter password\" pw",
+                "click MM0108", "frames 30", "ui"));
+
+            string refused = HostRun.Screen(output, 0);
+            Assert.Contains("[14] button \"+\"\n", refused);
+            Assert.DoesNotContain("CreateRoomPanel:", refused);
+            Assert.Contains("NetworkInfoPanel:\n    Header:\n      \"Liver\"", HostRun.Screen(output, 1));
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        // MM0010 opens the drawing tools: #17 widens the line by one step (width 20 -> 30, shown as 3), #20 is a colour.
+        // Then the other player's colour and width (50) arrive, and the next step goes on from 50.
+        [Fact]
+        public async Task ColourAndWidthReachTheOtherPlayerInUltrasound()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(UltrasoundTests.After(new[] { "click Network", "frames 10" }.Concat(CreateLiver).Concat(new[]
+            {
+                DanJoins, "frames 10", "click MM0010", "frames 10", "click #17", "click #20", "frames 5",
+                "call NetworkManager.NetValuesTransfer 3300 value=(1,0,0) Order=50", "call NetworkManager.NetValuesTransfer 3200 value=50.0 Order=51",
+                "click #17", "ui",
+            }).ToArray()));
+
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 3200, {value=30, Order=", output);
+            Assert.Matches(@"\[Photon\] NetValuesTransfer to #2 'Dan': 3300, \{value=\(", output);
+            Assert.Contains("\"MM193\"\n    [16] button (icon I0004 beside \"MM193\")\n    \"6\"", HostRun.Screen(output));
+            Assert.DoesNotContain("\n! ", output);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        // The host's restore for a player who joins later: probe pose, model pose and the depth set before.
+        [Fact]
+        public async Task ALateJoinerGetsTheDepthAndPoseInUltrasound()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(UltrasoundTests.After(new[] { "click Network", "frames 10" }.Concat(CreateLiver)
+                .Concat(new[] { "slide DepthSlider 0.15", DanJoins, "frames 10" }).ToArray()));
+
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 8400, {ProbePos=", output);
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 500, {Position=", output);
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 600, {Rotation=", output);
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 8600, {ProbeSetting=0, Value=0.15, Order=", output);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+    }
+}
