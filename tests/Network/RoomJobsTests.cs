@@ -42,7 +42,6 @@ namespace Program.Tests.Network
             Assert.Matches("\"Heart\"\n\\s*\"Bob\"\n(.|\n)*\"Lungs\"\n\\s*\"Eve\"", HostRun.Screen(output, 0));
             string joined = HostRun.Screen(output, 1), chat = HostRun.Screen(output, 2), privileged = HostRun.Screen(output, 3);
             Assert.Matches("\"Bob\"(.|\n)*\"User\\d+ \\(You\\)\"", joined);
-            Assert.Contains("\"<COLOR=BLUE>User", chat);
             Assert.Matches(":</color> hello\"\n\\s*\"<COLOR=BLUE>User\\d+:</color> again\"", chat);
             foreach (string function in functions)
             {
