@@ -10,6 +10,7 @@
 //   call Type.Method ARGS call a method on the type's instance, as the code's own callers do; ARGS are words parsed by
 //                         the parameter types, or given to the constructor of the method's one class-typed parameter
 //   pick PATH             choose PATH in the open file browser (no PATH: cancel it)
+//   press ACTION          press and release the key or button bound to the enabled input action named ACTION
 //   quit                  quit the player (OnApplicationQuit)
 // The program's log is printed as it comes.
 using System;
@@ -81,9 +82,10 @@ namespace Host
                 case "slide": Slide(rest); return;
                 case "call": Call(rest); return;
                 case "pick": SimpleFileBrowser.FileBrowser.StandInPick(rest == "" ? new string[0] : new[] { rest }); return;
+                case "press": Press(rest); return;
                 case "quit": UnityPlayer.Quit(); return;
                 default:
-                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | pick PATH | quit");
+                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | pick PATH | press ACTION | quit");
                     return;
             }
         }
@@ -199,6 +201,14 @@ namespace Host
             var slider = sp < 0 ? null : Find<Slider>(rest.Substring(0, sp), s => s.name);
             if (slider == null || !slider.IsInteractable()) { Console.WriteLine("! no slider to drag: " + rest); return; }
             slider.value = float.Parse(rest.Substring(sp + 1), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        static void Press(string name)
+        {
+            var action = UnityEngine.InputSystem.InputSystem.ListEnabledActions().FirstOrDefault(a => string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
+            if (action == null) { Console.WriteLine("! no enabled input action: " + name); return; }
+            action.StandInPerform();
+            action.StandInCancel();
         }
 
         // call Type.Method [ARG...]: the words are parsed by the parameter types (string, int, bool, enum; a missing optional

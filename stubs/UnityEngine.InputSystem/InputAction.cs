@@ -1,6 +1,8 @@
 // Stand-in for the Input System's InputAction and InputAction.CallbackContext: a named action whose phases
-// (started, performed, canceled) are raised by StandInPerform/StandInCancel; no device is read.
+// (started, performed, canceled) are raised by StandInPerform/StandInCancel; no device is read. InputSystem.ListEnabledActions
+// lists the actions enabled now (the player's input finds an action there by name).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem
 {
@@ -19,6 +21,10 @@ namespace UnityEngine.InputSystem
 
         public void Enable()
         {
+            if (!enabled)
+            {
+                InputSystem.s_Enabled.Add(this);
+            }
             enabled = true;
         }
 
@@ -26,6 +32,7 @@ namespace UnityEngine.InputSystem
         {
             StandInCancel();
             enabled = false;
+            InputSystem.s_Enabled.Remove(this);
         }
 
         public TValue ReadValue<TValue>() where TValue : struct
@@ -74,6 +81,16 @@ namespace UnityEngine.InputSystem
             {
                 return _action == null ? default : _action.ReadValue<TValue>();
             }
+        }
+    }
+
+    public static class InputSystem
+    {
+        internal static readonly List<InputAction> s_Enabled = new List<InputAction>();
+
+        public static List<InputAction> ListEnabledActions()
+        {
+            return new List<InputAction>(s_Enabled);
         }
     }
 }
