@@ -17,12 +17,21 @@ namespace UnityVolumeRendering
         public VolumeDataset _GlobalDataset;
         public VolumeDatasetMetaData _GlobalMetadata;
 
-        // Binds the dataset: the material (the renderer's, else a new one) gets _DataTex, _TFTex, the full
-        // 0..1 window and direct volume rendering; then onComplete runs. Done before the task returns.
+        // Binds the dataset: the metadata gets a thumbnail (the middle slice in grey), the material (the renderer's,
+        // else a new one) gets _DataTex, _TFTex, the full 0..1 window and direct volume rendering; then onComplete
+        // runs. Done before the task returns.
         public Task InitializeDataset(VolumeDataset dataset, Action onComplete)
         {
             _GlobalDataset = dataset;
             _GlobalMetadata = new VolumeDatasetMetaData { FileName = dataset.DatasetName };
+            Texture3D data = (Texture3D)dataset.GetDataTexture();
+            Texture2D thumbnail = new Texture2D(data.width, data.height, TextureFormat.RGB24, false);
+            for (int i = 0; i < data.width * data.height; i++)
+            {
+                float grey = data.GetPixel(i % data.width, i / data.width, data.depth / 2).r;
+                thumbnail.SetPixel(i % data.width, i / data.width, new Color(grey, grey, grey));
+            }
+            _GlobalMetadata.Thumbnail = thumbnail;
             if (transferFunction == null)
             {
                 transferFunction = TransferFunctionDatabase.CreateTransferFunction();
