@@ -168,7 +168,8 @@ public class UserAssetsUIManager : PanelBase
     {
         LoadingUIManager.Instance.OpenLoadingScreen(message: LanguagesController.Instance.ReturnTranslationofId("MM0338"));
 
-        PostFileForm sceneForm = new PostFileForm(assetFile.GetFileBytes(), assetFile._Name, assetFile.GetMetaDataBytes(), assetFile._FileType);
+        byte[] resources = assetFile.GetResoursesBytes();
+        PostFileForm sceneForm = new PostFileForm(assetFile.GetFileBytes(), assetFile._Name, assetFile.GetMetaDataBytes(), resources == null ? null : HelperFunctions.Zip(resources), assetFile._FileType);
 
         CoroutineInvoker.Instance.StartCoroutine(AppManager.Instance._UserAssetsManager.AddCloudFile(sceneForm, OnSuccess: (FileData filedata) =>
         {

@@ -95,6 +95,18 @@ namespace LanteMex
                 loadTask
             );
 
+            foreach (var fileType in _fileTypes)
+            {
+                _fileTypeIntersectingDictionaries[fileType].Clear();
+                foreach (AssetFile assetFile in _fileTypeLocalDictionaries[fileType].Values)
+                {
+                    if (_fileTypeRemoteDictionaries[fileType].ContainsKey(assetFile._Name))
+                    {
+                        _fileTypeIntersectingDictionaries[fileType].Add(assetFile._Name, new CommonFile(assetFile, _fileTypeRemoteDictionaries[fileType][assetFile._Name]));
+                    }
+                }
+            }
+
             onComplete?.Invoke();
             _Ready = true;
             HelperFunctions.InitializeTransferFunctions();
