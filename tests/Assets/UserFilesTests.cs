@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using LanteMex;
+using LanteMex.Utilities.Web;
 using Program.Tests.Dicom;
 using UnityEngine;
 using UnityVolumeRendering;
@@ -58,6 +59,109 @@ namespace Program.Tests.Assets
             Assert.Contains("button \"Chest\"", HostRun.Screen(opened));
             Assert.Contains("= True", opened);
             Assert.DoesNotContain("[Exception]", imported + opened);
+        }
+    }
+
+    // The cloud jobs need an account with an e-mail, and the licence service grants no e-mail login (by rule): so the run is
+    // host/'s player in this process, with the services, and after the guest lobby the account is signed in as a granted
+    // login does (as UserAssetsManagerTests do). One start: the engine's static caches outlive a scene in one process.
+    public class UserCloudFilesTests : PlayerTest, IAsyncLifetime
+    {
+        private const string Ann = "ann@example.com", Bob = "bob@example.com";
+        private Servers.StandInServers _servers;
+        private readonly TextWriter _console = Console.Out;
+
+        public async Task InitializeAsync()
+        {
+            _servers = await Servers.StandInServers.StartAsync(0, HostRun.AssetsDir, Path.Combine(DataDir, "store"));
+            Environment.SetEnvironmentVariable("PROGRAM_HOSTS", _servers.Hosts);
+        }
+
+        public async Task DisposeAsync() => await _servers.DisposeAsync();
+
+        // The files' singleton outlives the scene in this process: the asset panel's gauge no longer listens to it.
+        public override void Dispose()
+        {
+            Console.SetOut(_console);
+            UserAssetsManager.Instance.OnStorageUpdated = null;
+            base.Dispose();
+        }
+
+        private string Folder(string email, string type) => Directory.CreateDirectory(Path.Combine(DataDir, "persistent", HelperFunctions.ReplaceInvalidChars(email), type)).FullName;
+
+        private static void Frames(Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                UnityPlayer.RunFrames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+            Assert.True(done());
+        }
+
+        // What a granted login does before the lobby: the user's folder and files, local and in the cloud.
+        private static void SignIn(string email)
+        {
+            AppManager.Instance._LoginManager.Email = email;
+            AppManager.Instance.InitializeUserPath(email);
+            bool ready = false;
+            AppManager.Instance._UserAssetsManager.Initialize(() => ready = true);
+            Frames(() => ready);
+        }
+
+        private static string Run(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Host.Player.Command(command);
+            }
+            return Host.Player.Ui();
+        }
+
+        [Fact]
+        public void UploadedFilesAreListedOnceAtTheNextLoginAndSharedScenesArriveWithTheirNotes()
+        {
+            foreach (string name in new[] { "Chest", "Knee" })
+            {
+                File.WriteAllText(Path.Combine(Folder(Ann, "DICOM/DICOM Files"), name), "volume");
+                File.WriteAllText(Path.Combine(Folder(Ann, "DICOM/DICOM Files"), name + ".metadata"),
+                    JsonUtility.ToJson(new VolumeDatasetMetaData { FileName = name, Thumbnail = new Texture2D(2, 2) }));
+            }
+            foreach (string name in new[] { "Heart", "Lungs" })
+            {
+                File.WriteAllText(Path.Combine(Folder(Ann, "Scenes"), name), "<SceneXML />");
+                File.WriteAllText(Path.Combine(Folder(Ann, "Scenes"), name + ".metadata"), "<SceneMetadataXML><_SceneName>" + name + "</_SceneName></SceneMetadataXML>");
+                File.WriteAllText(Path.Combine(Folder(Ann, "Scenes"), name + ".res"), "<SceneImageData><_SceneName>" + name + " notes</_SceneName></SceneImageData>");
+            }
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            Host.Player.LoadScene();
+            Run("frames 400", "click LS26", "call LanteMex.AppManager.SetLicenceType Premium 1 1 user", "frames 600");
+            SignIn(Ann);
+            // The panel was filled at the lobby, before the sign-in: choosing a tab lists the files again (#8 is the DICOM files tab).
+            string[] uploadTwo = { "frames 60", "click (icon I0109)", "frames 60", "click (icon I0109)", "frames 60" };
+            Run(new[] { "click MM0459", "frames 60", "click MM0461" }.Concat(uploadTwo).Append("click #8").Concat(uploadTwo).ToArray());
+
+            SignIn(Ann);
+            string scans = Run("click MM0461", "frames 30", "click #8", "frames 60"), scenes = Run("click MM0461", "frames 60");
+            foreach ((string name, string screen) in new[] { ("Chest", scans), ("Knee", scans), ("Heart", scenes), ("Lungs", scenes) })
+            {
+                Assert.Single(Regex.Matches(screen, "button \"" + name + "\""));
+            }
+            Assert.Equal(2, Regex.Matches(scans, "icon I0131").Count);
+            Assert.Equal(2, Regex.Matches(scenes, "icon I0131").Count);
+
+            string[] hashes = AppManager.Instance._UserAssetsManager.EnumarateCloudFilesByType("anatomy_scene").Cast<FileData>().Select(f => f.unique_hash).ToArray();
+            SignIn(Bob);
+            foreach (string hash in hashes)
+            {
+                AssetFile received = null;
+                AppManager.Instance._UserAssetsManager.DownloadFileFromHash(hash, a => received = a);
+                Frames(() => received != null);
+                Assert.Equal("<SceneImageData><_SceneName>" + received._Name + " notes</_SceneName></SceneImageData>", File.ReadAllText(received._ResoursesPath));
+            }
+            Assert.Equal(2, hashes.Length);
+            Assert.DoesNotContain("[Exception]", log.ToString());
         }
     }
 }
