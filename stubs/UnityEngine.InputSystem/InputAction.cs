@@ -88,6 +88,11 @@ namespace UnityEngine.InputSystem
     {
         internal static readonly List<InputAction> s_Enabled = new List<InputAction>();
 
+        static InputSystem()
+        {
+            UnityPlayer.Resetting += s_Enabled.Clear;
+        }
+
         public static List<InputAction> ListEnabledActions()
         {
             return new List<InputAction>(s_Enabled);
