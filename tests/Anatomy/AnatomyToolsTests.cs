@@ -22,7 +22,7 @@ namespace Program.Tests.Anatomy
         private static string Parts(HostRun run) => string.Join(" ", XElement.Load(Path.Combine(run.DataDir, "persistent", "User", "Scenes", "S"))
             .Elements("_PartStateData").Select(p => (string)p.Element("_Id") + ((bool)p.Element("_IsFaded") ? " faded" : "")).OrderBy(p => p));
 
-        // MM0038 fades the picked part; on again, it fades it back in.
+        // MM0038 fades the picked part; clicked again (off), it fades it back in.
         [Fact]
         public async Task FadeAndUnfadeActOnEachPickedPart()
         {
