@@ -120,6 +120,7 @@ public class LoginManager : IFeature<LoginManager>
         PlayerRegistry.SetLicense(LicenseKey);
 
         PlayerRegistry.ResetExpirationDate();
+        AssetsAPIManager.Instance._SessionAPI.OnTokenRemoved?.Invoke();
 
         NotifyUICredentials?.Invoke(Email, Password, LicenseKey);
     }
@@ -310,6 +311,7 @@ public class LoginManager : IFeature<LoginManager>
             {
                 LoadingUIManager.Instance.CloseLoadingScreen();
                 Tester.Log(message: "asset ended");
+                AssetsAPIManager.Instance._SessionAPI.OnNewTokenSet?.Invoke();
             });
 
             CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(ScreenTransitionUIManager.Instance.TurnScreenOffEnumerator(1f)));

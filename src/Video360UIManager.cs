@@ -418,8 +418,8 @@ public class Video360UIManager : IFeature<Video360UIManager>
 
         InitializeUI();
 
-        // The dragger is added only when both flags are true.
-        if(AppManager.Instance._IsDesktop && AppManager.Instance._IsTablet)
+        // The dragger is added on desktop and tablet.
+        if(AppManager.Instance._IsDesktop || AppManager.Instance._IsTablet)
         {
             _videoPlayerPanel.gameObject.AddComponent<WindowDragger>().Initialize(ModelUIManager.s_Instance._Canvas.GetComponent<RectTransform>(), this._videoPlayerPanel._VideoPlayerWindow, false, true);
         }

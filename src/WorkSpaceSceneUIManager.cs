@@ -163,6 +163,11 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                 }
             }));
 
+        foreach (string category in _workSpaceSceneManager._Categories)
+        {
+            CreateCategoryToggle(category);
+        }
+
         yield return new WaitForEndOfFrame();
 
         _workSpaceSceneManager.InitTransformer(new System.Func<ModelModes, Transform>((modelMode) =>
@@ -471,17 +476,26 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                         { 
                             // The title and loading screen are set before LoadScene. The loading
                             // screen is hidden only in LoadScene's completion callback, so it
-                            // stays up until that callback runs.
+                            // stays up until that callback runs (or a download fails).
                             SetTitle(Languages.LanguagesController.Instance.ReturnTranslationofId("MM0270"));
                             ModelUIManager.s_Instance.SetLoadingScreenActive(true);
                             AnatomyModuleManager.Instance.ModelUIManager.SystemsUIManager.UnSelectSystemButtons();
-                            _workSpaceSceneManager.LoadScene(sceneFileName, new System.Action(()=> 
+                            System.Action load = () => _workSpaceSceneManager.LoadScene(sceneFileName, new System.Action(()=> 
                             {
                                 ModelUIManager.s_Instance.SetLoadingScreenActive(false);
                                 // Setting isOn (not SetIsOnWithoutNotify) runs the Scenes toggle
                                 // listeners, which close the panel.
                                 _toggleToClose.isOn = false;
                             }));
+                            // A scene kept only in the cloud is downloaded first.
+                            if (_workSpaceSceneManager.IsLocal(sceneFileName))
+                            {
+                                load();
+                            }
+                            else
+                            {
+                                _workSpaceSceneManager.DownLoadScene(sceneFileName, load, () => ModelUIManager.s_Instance.SetLoadingScreenActive(false));
+                            }
                         }), _scenePanel._SceneButtonSize,
                         (ItemButtonInfo buttonInfo) => 
                         {
@@ -509,7 +523,8 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                             _workSpaceSceneManager.DeleteLocalFile(sceneName, new System.Action(() =>
                             {
                                 // DeleteLocalOrRemote decides whether the button goes. When it
-                                // returns false, the button and its status stay.
+                                // returns false, the button stays, showing the scene as remote.
+                                _sceneButtonStatusDict[sceneName].SetStatus();
                                 DeleteButton(sceneName);
                                 ToastMessageUIManager.Instance.ShowToastTranslatedMessage("MM0458", 1);
                             }));
