@@ -418,7 +418,7 @@ public class Video360UIManager : IFeature<Video360UIManager>
 
         InitializeUI();
 
-        // The dragger is added on desktop and tablet.
+        // The dragger is added on a desktop or a tablet.
         if(AppManager.Instance._IsDesktop || AppManager.Instance._IsTablet)
         {
             _videoPlayerPanel.gameObject.AddComponent<WindowDragger>().Initialize(ModelUIManager.s_Instance._Canvas.GetComponent<RectTransform>(), this._videoPlayerPanel._VideoPlayerWindow, false, true);

@@ -494,7 +494,8 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
                             }
                             else
                             {
-                                _workSpaceSceneManager.DownLoadScene(sceneFileName, load, () => ModelUIManager.s_Instance.SetLoadingScreenActive(false));
+                                _workSpaceSceneManager.DownLoadScene(sceneFileName, () => { _sceneButtonStatusDict[sceneFileName].SetStatus(); load(); },
+                                    () => ModelUIManager.s_Instance.SetLoadingScreenActive(false));
                             }
                         }), _scenePanel._SceneButtonSize,
                         (ItemButtonInfo buttonInfo) => 

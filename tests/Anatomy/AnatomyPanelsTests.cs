@@ -86,7 +86,8 @@ namespace Program.Tests.Anatomy
         // login (so the offline path meets the expired default), and guest login clears the e-mail, so it is typed on the
         // login form while the guest login goes on. Asset management comes with the licence. Scene A is saved with the
         // muscles (S03) on, B without; each is uploaded (I0109) and deleted here (I0116): the list shows each as remote
-        // only (remote delete I0132, share I0066), and a click downloads and loads it.
+        // only (remote delete I0132, share I0066), and a click downloads and loads it, after which it is listed as both here
+        // and remote (local delete I0116, tags I0097).
         [Fact]
         public async Task TwoUploadedScenesDeletedHereAreListedAsRemoteAndEachLoads()
         {
@@ -96,12 +97,14 @@ namespace Program.Tests.Anatomy
                 .Concat(OpenScenes).Concat(SaveAs("A")).Concat(new[] { "click S03", "frames 60" }).Concat(SaveAs("B"))
                 .Concat(new[] { "click (icon I0109)", "frames 60", "click (icon I0109)", "frames 60", "click (icon I0116)", "frames 30",
                     "click (icon I0116)", "frames 30", "ui", "click A", "frames 200", "ui" })
-                .Concat(OpenScenes).Concat(new[] { "click B", "frames 200", "ui" }).ToArray());
+                .Concat(OpenScenes).Concat(new[] { "ui", "click B", "frames 200", "ui" }).ToArray());
 
             Assert.Contains("button \"A\"\n      button (icon I0132)\n      button (icon I0066)\n    button \"B\"\n      button (icon I0132)\n      button (icon I0066)\n",
                 SceneList(HostRun.Screen(output, 0)));
             Assert.Contains("toggle \"S03\" on", HostRun.Screen(output, 1));
-            Assert.Contains("toggle \"S03\" off", HostRun.Screen(output, 2));
+            Assert.Contains("button \"A\"\n      button (icon I0116)\n      button (icon I0097)\n      button (icon I0132)\n      button (icon I0066)\n    button \"B\"\n      button (icon I0132)\n",
+                SceneList(HostRun.Screen(output, 2)));
+            Assert.Contains("toggle \"S03\" off", HostRun.Screen(output, 3));
             Assert.True(File.Exists(Path.Combine(run.DataDir, "persistent", "User", "Scenes", "A")));
             Assert.True(File.Exists(Path.Combine(run.DataDir, "persistent", "User", "Scenes", "B")));
             Assert.DoesNotContain("[Exception]", output);
