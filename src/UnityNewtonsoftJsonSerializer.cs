@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// JSON through Newtonsoft.Json, for data JsonUtility can't hold (JArray, dictionaries).
 /// </summary>
+[System.Serializable]
 public class UnityNewtonsoftJsonSerializer
 {
     public string Serialize(object value)

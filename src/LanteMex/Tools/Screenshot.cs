@@ -81,7 +81,6 @@ namespace LanteMex.Tools
 
         public override void LoadTool(JObject toolSavedData)
         {
-            throw new NotImplementedException();
         }
 
         #endregion

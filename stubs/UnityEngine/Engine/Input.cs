@@ -1,4 +1,5 @@
-// Stand-in for Unity's legacy UnityEngine.Input, KeyCode and Cursor (InputLegacyModule): no device is attached, so no key, button or axis is ever active.
+// Stand-in for Unity's legacy UnityEngine.Input, KeyCode and Cursor (InputLegacyModule): no device is attached, so no key, button or axis is ever active;
+// the mouse position is the Input System pointer's, as both read the one mouse in the engine.
 namespace UnityEngine
 {
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, KeypadEnter = 271 }
@@ -6,7 +7,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => InputSystem.Pointer.current != null ? (Vector3)InputSystem.Pointer.current.position.value : Vector3.zero;
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetMouseButton(int button) => false;
