@@ -74,7 +74,7 @@ public class DICOMManipulation : MonoBehaviour, IFeature
             // preset's scale modifier is applied after that.
             DICOMInfoHolder._VolumeObject.transform.localScale = DICOMInfoHolder.GetStartingScale() * DICOMInfoHolder._ScaledDatasetRatio;
 
-            DICOMInfoHolder.SetScaleModifier(info._VolumePreset._ScaleModifier);
+            DICOMInfoHolder._CurrentScaleModifier = DICOMInfoHolder._CurrentDistanceModifier = info._VolumePreset._ScaleModifier;
 
             // In VR the preset's PC camera position is not applied.
             if (AppManager.Instance._IsVR == false)

@@ -377,7 +377,7 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
                     DicomNetCoordinator.UpdatePlayerLoadedDicom(sceneAssetFile);
 
                 });
-                TesterLogger.Log(sceneAssetFile._Name + " " + DICOMModuleManager.Instance.DICOMInfoHolder._Volume._GlobalDataset.DatasetName);
+                TesterLogger.Log(sceneAssetFile._Name + " " + DICOMModuleManager.Instance.DICOMInfoHolder._Volume._GlobalDataset?.DatasetName);
             },
             _DICOMScenesPanel._SceneButtonRect,
             delegate (ItemButtonInfo buttonInfo)

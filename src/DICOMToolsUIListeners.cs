@@ -593,6 +593,7 @@ public class DICOMToolsUIListeners : IFeature<DICOMToolsUIListeners>
     {
         ResetCutoffTool += () =>
         {
+            UpdateSliderLimits();
             _DICOMCutoffPanel._CutoffMoveAxisX.SetValueWithoutNotify(0f);
             // The Y axis returns to its lowest value, not to 0 like X and Z. With a limit of 0.5
             // it goes to -0.5. No value here fires a slider listener.

@@ -44,6 +44,8 @@ namespace UnityVolumeRendering
             _VolumeMaterial.EnableKeyword("MODE_DVR");
             _VolumeMaterial.DisableKeyword("MODE_MIP");
             _VolumeMaterial.DisableKeyword("MODE_SURF");
+            // Sized to the scan: the dataset's scale is in millimetres, the object's in metres.
+            transform.localScale = new Vector3(dataset.scaleX, dataset.scaleY, dataset.scaleZ) / 1000f;
             onComplete?.Invoke();
             return Task.CompletedTask;
         }
