@@ -4,11 +4,12 @@ using System.Text;
 
 namespace Program.Tests.Dicom
 {
-    // Writes a small DICOM series (Part-10, explicit VR little endian, 16-bit signed pixels) for the tests.
+    // Writes a small DICOM series (Part-10, explicit VR little endian, 16-bit signed pixels) for the tests; the rows are
+    // rowSpacing apart when given, else spacing as the columns.
     public static class DicomSeriesWriter
     {
         public static void Write(string folder, int columns, int rows, int slices, double spacing, double thickness,
-            double slope, double intercept, Func<int, int, int, short> raw)
+            double slope, double intercept, Func<int, int, int, short> raw, double rowSpacing = 0)
         {
             Directory.CreateDirectory(folder);
             for (int z = 0; z < slices; z++)
@@ -28,7 +29,7 @@ namespace Program.Tests.Dicom
                 w.Write(Element(0x0028, 0x0002, "US", BitConverter.GetBytes((ushort)1)));
                 w.Write(Element(0x0028, 0x0010, "US", BitConverter.GetBytes((ushort)rows)));
                 w.Write(Element(0x0028, 0x0011, "US", BitConverter.GetBytes((ushort)columns)));
-                w.Write(Element(0x0028, 0x0030, "DS", Text(Num(spacing) + "\\" + Num(spacing), false)));
+                w.Write(Element(0x0028, 0x0030, "DS", Text(Num(rowSpacing > 0 ? rowSpacing : spacing) + "\\" + Num(spacing), false)));
                 w.Write(Element(0x0028, 0x0100, "US", BitConverter.GetBytes((ushort)16)));
                 w.Write(Element(0x0028, 0x0101, "US", BitConverter.GetBytes((ushort)16)));
                 w.Write(Element(0x0028, 0x0103, "US", BitConverter.GetBytes((ushort)1)));
