@@ -593,7 +593,6 @@ public class DICOMToolsUIListeners : IFeature<DICOMToolsUIListeners>
     {
         ResetCutoffTool += () =>
         {
-            UpdateSliderLimits();
             _DICOMCutoffPanel._CutoffMoveAxisX.SetValueWithoutNotify(0f);
             // The Y axis returns to its lowest value, not to 0 like X and Z. With a limit of 0.5
             // it goes to -0.5. No value here fires a slider listener.
@@ -637,10 +636,13 @@ public class DICOMToolsUIListeners : IFeature<DICOMToolsUIListeners>
     /// <summary>
     /// This uses the same remapping as the slice sliders. X follows the negated box x, Y follows
     /// box z, and Z follows the negated box y. A box at (0.2, 0.1, -0.4) sets the sliders to X
-    /// -0.2, Y -0.4 and Z -0.1.
+    /// -0.2, Y -0.4 and Z -0.1. On desktop the sliders take the current limits first, so the
+    /// values are not clamped to the previous range.
     /// </summary>
     public void SetCutoffPositionSlider(Vector3 boxPosition)
     {
+        if (!AppManager.Instance._IsVR)
+            UpdateSliderLimits();
         _DICOMCutoffPanel._CutoffMoveAxisX.value = -boxPosition.x;
         _DICOMCutoffPanel._CutoffMoveAxisY.value = boxPosition.z;
         _DICOMCutoffPanel._CutoffMoveAxisZ.value = -boxPosition.y;
