@@ -273,7 +273,7 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         _toggleToClose = parentModule.ModelUIManager._LeftPanelToggles[FunctionsIds.Scenes.ToString()];
 
         AppUIManager.Instance.CreateMenuButton(AppManager.Instance._UIData._MenuButtonPrefab,
-            _scenePanel._ControllButtonsHolder, "I00117", "MM0276", ItemStatus.Active, () => { SaveNewScene(); },
+            _scenePanel._ControllButtonsHolder, "I0117", "MM0276", ItemStatus.Active, () => { SaveNewScene(); },
             null, (MenuButtonInfo button) => { _UIInfoBases.Add(button); },
             new Color32(75, 225, 135,0));
 

@@ -192,11 +192,11 @@ namespace Program.Tests.Anatomy
         public async Task AnExplodeStepRaisesTheExplosionLevel()
         {
             await using HostRun run = await HostRun.Create(services: true);
-            // #51 is the explode panel's increase button (both steppers are I0004); the first screen shows it there.
-            string output = run.Start(After(new[] { "click Tools", "frames 30", "click MM0402", "frames 30", "ui", "click #51", "frames 60", "ui" }
+            // #52 is the explode panel's increase button (both steppers are I0004); the first screen shows it there.
+            string output = run.Start(After(new[] { "click Tools", "frames 30", "click MM0402", "frames 30", "ui", "click #52", "frames 60", "ui" }
                 .Concat(SaveScene("S")).ToArray()));
 
-            Assert.Matches("\\[51\\] button \\(icon I0004\\)\n    \\[52\\] button \\(icon I0004\\) \\(not interactable\\)", HostRun.Screen(output, 0));
+            Assert.Matches("\\[52\\] button \\(icon I0004\\)\n    \\[53\\] button \\(icon I0004\\) \\(not interactable\\)", HostRun.Screen(output, 0));
             Assert.Contains("\"2\"", HostRun.Screen(output, 1));
             Assert.Equal("0.2", (string)Scene(run, "S").Element("_ExplosionLevel"));
         }
@@ -217,10 +217,10 @@ namespace Program.Tests.Anatomy
         public async Task ADeletedSceneLeavesTheListAndTheDisk()
         {
             await using HostRun run = await HostRun.Create(services: true);
-            // #17 is the delete button (I0116) listed under the scene's own button.
-            string output = run.Start(After(SaveScene("S").Concat(new[] { "ui", "click #17", "frames 10", "ui" }).ToArray()));
+            // (icon I0116) is the delete button listed under the scene's own button.
+            string output = run.Start(After(SaveScene("S").Concat(new[] { "ui", "click (icon I0116)", "frames 10", "ui" }).ToArray()));
 
-            Assert.Contains("button \"S\"\n      [17] button (icon I0116)", HostRun.Screen(output, 0));
+            Assert.Matches("button \"S\"\n      \\[\\d+\\] button \\(icon I0116\\)", HostRun.Screen(output, 0));
             Assert.Contains("\"MM0458\"", HostRun.Screen(output, 1));
             Assert.DoesNotContain("button \"S\"", HostRun.Screen(output, 1));
             Assert.Empty(Directory.GetFiles(Path.Combine(run.DataDir, "persistent", "User", "Scenes")));

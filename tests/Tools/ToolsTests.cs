@@ -121,18 +121,18 @@ namespace Program.Tests.Tools
         }
 
         // Growth sizes 0.01..0.05 in 2 steps (Assets/Prefabs/Modules/AnatomyToolsStartSettings.asset.json), shown as 1-based
-        // steps: 0.02 is "2". #24 is the size stepper's increase button once the settings panel is open.
+        // steps: 0.02 is "2". #25 is the size stepper's increase button once the settings panel is open.
         [Fact]
         public async Task TheGrowthSizeStopsAtItsMaximumAndIsKeptWhenAnotherToolWasUsed()
         {
             await using HostRun run = await HostRun.Create(services: true);
-            string output = run.Start(Run(OpenTools, new[] { "click MM198", "frames 5", "click (icon I0065)", "frames 5", "ui", "click #24", "click #24", "ui",
+            string output = run.Start(Run(OpenTools, new[] { "click MM198", "frames 5", "click (icon I0065)", "frames 5", "ui", "click #25", "click #25", "ui",
                 "click MM199", "frames 5", "click MM198", "frames 5", "ui" }));
 
-            static string Size(string screen) => Regex.Match(screen, "\"MM202\"\n +(\"\\d\"\n +\\[24\\] button \\(icon I0004\\).*)\n").Groups[1].Value;
-            Assert.Equal("\"2\"\n    [24] button (icon I0004)", Size(HostRun.Screen(output, 0)));
-            Assert.Equal("\"3\"\n    [24] button (icon I0004) (not interactable)", Size(HostRun.Screen(output, 1)));
-            Assert.Equal("\"3\"\n    [24] button (icon I0004) (not interactable)", Size(HostRun.Screen(output, 2)));
+            static string Size(string screen) => Regex.Match(screen, "\"MM202\"\n +(\"\\d\"\n +\\[25\\] button \\(icon I0004\\).*)\n").Groups[1].Value;
+            Assert.Equal("\"2\"\n    [25] button (icon I0004)", Size(HostRun.Screen(output, 0)));
+            Assert.Equal("\"3\"\n    [25] button (icon I0004) (not interactable)", Size(HostRun.Screen(output, 1)));
+            Assert.Equal("\"3\"\n    [25] button (icon I0004) (not interactable)", Size(HostRun.Screen(output, 2)));
         }
 
         // ---- rules ----
