@@ -1,8 +1,11 @@
 // Stand-in for the TreeDiagramAndTreeList asset: nothing drawn; the diagram's layers and items are kept as data.
 // DeleteAndCacheDiagramItem/SelectDiagramMode (project additions for its model modes) hide and show the items.
+// An item's pick (a click on it, or OnSelect) hands its id to the project's diagram UI manager, which shows the item's
+// title and description in the primary and secondary languages; the manager is the project's own code, reached by name.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TreeDiagramAndTreeList
@@ -61,16 +64,25 @@ namespace TreeDiagramAndTreeList
         public List<TreeDiagramItem> itemList = new List<TreeDiagramItem>();
     }
 
-    public class TreeDiagramItem : MonoBehaviour
+    public class TreeDiagramItem : MonoBehaviour, IPointerClickHandler
     {
+        public string id;
         public Text nameText;
         public GameObject front;
         public GameObject rear;
         public Image _BorderImage;
         public Color backgroundPressed;
         public bool isExpanded;
-        public bool isSelected;
 
-        public void OnSelect() => isSelected = true;
+        public void OnPointerClick(PointerEventData eventData) => OnSelect();
+
+        public void OnSelect()
+        {
+            Type manager = StandInAssets.FindType("LanteMex.Anatomy.TreeDiagramUIManager");
+            object instance = manager.GetProperty("Instance").GetValue(null);
+            manager.GetField("id").SetValue(instance, id);
+            manager.GetMethod("SetPrimaryLanguage").Invoke(instance, null);
+            manager.GetMethod("SetSecondaryLanguage").Invoke(instance, null);
+        }
     }
 }

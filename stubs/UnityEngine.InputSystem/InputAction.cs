@@ -1,6 +1,8 @@
 // Stand-in for the Input System's InputAction and InputAction.CallbackContext: a named action whose phases
-// (started, performed, canceled) are raised by StandInPerform/StandInCancel; no device is read.
+// (started, performed, canceled) are raised by StandInPerform/StandInCancel, or by name (StandInActuate/StandInRelease, as the
+// control bound to it would, e.g. from the host's `call`); no device is read.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem
 {
@@ -17,8 +19,16 @@ namespace UnityEngine.InputSystem
 
         public bool enabled { get; private set; }
 
+        private static readonly List<InputAction> s_enabled = new List<InputAction>();
+
+        static InputAction() => UnityPlayer.Resetting += s_enabled.Clear;
+
         public void Enable()
         {
+            if (!enabled)
+            {
+                s_enabled.Add(this);
+            }
             enabled = true;
         }
 
@@ -26,6 +36,25 @@ namespace UnityEngine.InputSystem
         {
             StandInCancel();
             enabled = false;
+            s_enabled.Remove(this);
+        }
+
+        // Actuates every enabled action of this name with the value (x, y): a pointer delta, a scroll, a pressed button.
+        public static void StandInActuate(string name, float x = 0, float y = 0)
+        {
+            foreach (InputAction action in s_enabled.FindAll(a => a.name == name))
+            {
+                action.StandInPerform(new Vector2(x, y));
+            }
+        }
+
+        // Releases the control bound to every enabled action of this name.
+        public static void StandInRelease(string name)
+        {
+            foreach (InputAction action in s_enabled.FindAll(a => a.name == name))
+            {
+                action.StandInCancel();
+            }
         }
 
         public TValue ReadValue<TValue>() where TValue : struct

@@ -349,6 +349,7 @@ namespace LanteMex.Anatomy
                 {
                     _pivotController = pivotController;
                 });
+                yield return _PlayerController.GetComponent<PcZoomController>().InitializeFeature();
                 yield break;
             }
 
