@@ -1,6 +1,7 @@
 // Stand-in for the Input System's InputAction and InputAction.CallbackContext: a named action whose phases
-// (started, performed, canceled) are raised by StandInPerform/StandInCancel; no device is read. InputSystem.ListEnabledActions
-// lists the actions enabled now (the player's input finds an action there by name).
+// (started, performed, canceled) are raised by StandInPerform/StandInCancel, or by name (StandInActuate/StandInRelease, as the
+// control bound to it would, e.g. from the host's `call`); no device is read. InputSystem.ListEnabledActions lists the actions
+// enabled now (the player's input finds an action there by name).
 using System;
 using System.Collections.Generic;
 
@@ -33,6 +34,24 @@ namespace UnityEngine.InputSystem
             StandInCancel();
             enabled = false;
             InputSystem.s_Enabled.Remove(this);
+        }
+
+        // Actuates every enabled action of this name with the value (x, y): a pointer delta, a scroll, a pressed button.
+        public static void StandInActuate(string name, float x = 0, float y = 0)
+        {
+            foreach (InputAction action in InputSystem.s_Enabled.FindAll(a => a.name == name))
+            {
+                action.StandInPerform(new Vector2(x, y));
+            }
+        }
+
+        // Releases the control bound to every enabled action of this name.
+        public static void StandInRelease(string name)
+        {
+            foreach (InputAction action in InputSystem.s_Enabled.FindAll(a => a.name == name))
+            {
+                action.StandInCancel();
+            }
         }
 
         public TValue ReadValue<TValue>() where TValue : struct
