@@ -277,7 +277,7 @@ public class DicomNetCoordinator : MonoBehaviour
         }
 
         //Master
-        else if (string.IsNullOrEmpty(DICOMModuleManager.Instance.DICOMInfoHolder._Volume._GlobalDataset.DatasetName))
+        else if (string.IsNullOrEmpty(DICOMModuleManager.Instance.DICOMInfoHolder._Volume._GlobalDataset?.DatasetName))
         {
             TesterLogger.Log("NO DICOM FOR RESTORE");
             DicomNetCheckSync();

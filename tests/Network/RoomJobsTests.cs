@@ -66,8 +66,7 @@ namespace Program.Tests.Network
         {
             Assert.Matches(@"\[Photon\] NetValuesTransfer to #2 'Dan': 6800, \{Status=False", output);
             Assert.Matches(@"\[Photon\] NetValuesTransfer to #2 'Dan': 6000, \{Order=", output);
-            // With no scan open, the DICOM host's restore for a joiner throws (DicomNetCoordinator.cs:280), not this job.
-            Assert.DoesNotContain("[Exception]", Regex.Replace(output, @"\[Exception\] System.NullReferenceException[^\n]*\n\s*at DicomNetCoordinator.DicomRestore", ""));
+            Assert.DoesNotContain("[Exception]", output);
         }
 
         [Fact]

@@ -82,11 +82,11 @@ namespace Program.Tests.Tools
         {
             await using HostRun run = await HostRun.Create(services: true);
             string output = run.Start("frames 400", "click LS26", "frames 300", "click MM0419", "frames 600", "click Tools", "frames 30",
-                "click MM198", "frames 5", "click (icon I0065)", "frames 5", "ui", "click #16", "frames 5", "ui");
+                "click MM198", "frames 5", "click (icon I0065)", "frames 5", "ui", "click #17", "frames 5", "ui");
 
             Assert.DoesNotContain("(_ColorPreset)", HostRun.Screen(output, 0));
             string picked = HostRun.Screen(output, 1);
-            Assert.Equal(new[] { "[16]" }, Regex.Matches(picked, @"(\[\d+\]) toggle \(_ColorPreset\(Clone\)\) on").Select(m => m.Groups[1].Value));
+            Assert.Equal(new[] { "[17]" }, Regex.Matches(picked, @"(\[\d+\]) toggle \(_ColorPreset\(Clone\)\) on").Select(m => m.Groups[1].Value));
             Assert.DoesNotContain("[Exception]", output);
         }
     }
