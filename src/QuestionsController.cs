@@ -24,6 +24,7 @@ public class CurrentAnswerInfo
     public void ApplyAnswer(string id)
     {
         _AnswerId = id;
+        _AnswerIsCorrect = false;
 
         if (_Question.DistractorCorrect.Contains(','))
         {

@@ -79,6 +79,7 @@ public class QuizController : IFeature<QuizController>
                         question._Question = xmlQuestion;
 
                         _availableQuestions.Add(question);
+                        break;
                     }
             }
         }
@@ -358,6 +359,7 @@ public class QuizController : IFeature<QuizController>
             if (!string.IsNullOrEmpty(_cachedParts[IndexOfLastStoredObject]))
             {
                 QuizModuleManager.Instance._AnatomyDataManager._SpawnedParts[_cachedParts[IndexOfLastStoredObject]]._PartGameObject.SetActive(true);
+                QuizModuleManager.Instance._AnatomyDataManager._SpawnedParts[_cachedParts[IndexOfLastStoredObject]]._PartStateData._IsHidden = false;
                 _cachedParts.Remove(_cachedParts[IndexOfLastStoredObject]);  //Sets the last active game object
             }
 
