@@ -1038,9 +1038,10 @@ public class ExamVerseUIController : PanelBase, IFeature<ExamVerseUIController>
         }
 
         _ExamversePanel._TrueFalseGameobjects.Clear();
-        // The type strings must match exactly. Any other type leaves all answer areas hidden. The
-        // casts throw InvalidCastException if _Value is not the matching class.
-        if (questionData._Value.question_type == "Multiple choice (MCQ)")
+        // Multiple-choice data (MCQ and EMQ) draws its options; the other type strings must match
+        // exactly. Any other type leaves all answer areas hidden. The casts throw
+        // InvalidCastException if _Value is not the matching class.
+        if (questionData._Value is MultipleChoiseQuestionData)
         {
             SetMultiselectionOption((MultipleChoiseQuestionData)questionData._Value);
         }
