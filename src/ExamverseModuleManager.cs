@@ -291,11 +291,11 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
                _examUIController._EnableNoInternetText?.Invoke(true);
                Tester.Error(error, "red");
 
-               // With no connection, only downloaded quizzes are listed. They are shown as
-               // non-practice and carry no quiz data.
+               // With no connection, only downloaded quizzes are listed, with their stored quiz data.
                foreach (int id in _downloadedQuizzes.Keys)
                {
-                   _examUIController._CreateExamVerseItem?.Invoke(id, 0, null);
+                   QuizData quizData = LoadQuiz(id)._QuizData;
+                   _examUIController._CreateExamVerseItem?.Invoke(id, quizData.is_practice, quizData);
                }
 
                _examUIController._SortAssessmentItems?.Invoke();
