@@ -118,6 +118,17 @@ namespace Program.Tests.Assets
             return Host.Player.Ui();
         }
 
+        // I0109 uploads the first listed file not yet in the cloud: each upload is waited for before the next click.
+        private static void UploadTwo(string fileType)
+        {
+            for (int count = 1; count <= 2; count++)
+            {
+                Run("frames 60", "click (icon I0109)");
+                Frames(() => AppManager.Instance._UserAssetsManager.EnumarateCloudFilesByType(fileType).Cast<object>().Count() == count);
+            }
+            Run("frames 60");
+        }
+
         [Fact]
         public void UploadedFilesAreListedOnceAtTheNextLoginAndSharedScenesArriveWithTheirNotes()
         {
@@ -139,8 +150,10 @@ namespace Program.Tests.Assets
             Run("frames 400", "click LS26", "call LanteMex.AppManager.SetLicenceType Premium 1 1 user", "frames 600");
             SignIn(Ann);
             // The panel was filled at the lobby, before the sign-in: choosing a tab lists the files again (#8 is the DICOM files tab).
-            string[] uploadTwo = { "frames 60", "click (icon I0109)", "frames 60", "click (icon I0109)", "frames 60" };
-            Run(new[] { "click MM0459", "frames 60", "click MM0461" }.Concat(uploadTwo).Append("click #8").Concat(uploadTwo).ToArray());
+            Run("click MM0459", "frames 60", "click MM0461");
+            UploadTwo("anatomy_scene");
+            Run("click #8");
+            UploadTwo("dicom_file");
 
             SignIn(Ann);
             string scans = Run("click MM0461", "frames 30", "click #8", "frames 60"), scenes = Run("click MM0461", "frames 60");
@@ -161,7 +174,7 @@ namespace Program.Tests.Assets
                 Assert.Equal("<SceneImageData><_SceneName>" + received._Name + " notes</_SceneName></SceneImageData>", File.ReadAllText(received._ResoursesPath));
             }
             Assert.Equal(2, hashes.Length);
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.False(log.ToString().Contains("[Exception]"), log.ToString());
         }
     }
 }
