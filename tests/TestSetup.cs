@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Program.Tests.CollectionsByName", "Tests")]
 
 namespace Program.Tests
 {
@@ -25,5 +29,13 @@ namespace Program.Tests
         {
             UnityEngine.UnityPlayer.Reset();
         }
+    }
+
+    // The tests that load the main scene in this process (UserCloudFilesTests, DicomToolsSceneTests) share the project's
+    // static singletons, which keep what the first load gave them: the classes run in name order, the same every time.
+    public sealed class CollectionsByName : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            testCollections.OrderBy(c => c.DisplayName, System.StringComparer.Ordinal);
     }
 }
