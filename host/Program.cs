@@ -207,10 +207,8 @@ namespace Host
 
         static void Press(string name)
         {
-            var action = UnityEngine.InputSystem.InputSystem.ListEnabledActions().FirstOrDefault(a => string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
-            if (action == null) { Console.WriteLine("! no enabled input action: " + name); return; }
-            action.StandInPerform();
-            action.StandInCancel();
+            UnityEngine.InputSystem.InputAction.StandInActuate(name);
+            UnityEngine.InputSystem.InputAction.StandInRelease(name);
         }
 
         // call Type.Method [ARG...]: the words are parsed by the parameter types (string, int, bool, enum; a missing optional

@@ -1,7 +1,6 @@
 // Stand-in for the Input System's InputAction and InputAction.CallbackContext: a named action whose phases
 // (started, performed, canceled) are raised by StandInPerform/StandInCancel, or by name (StandInActuate/StandInRelease, as the
-// control bound to it would, e.g. from the host's `call`); no device is read. InputSystem.ListEnabledActions lists the actions
-// enabled now (the player's input finds an action there by name).
+// control bound to it would, e.g. from the host's `press` or `call`); no device is read.
 using System;
 using System.Collections.Generic;
 
@@ -20,11 +19,15 @@ namespace UnityEngine.InputSystem
 
         public bool enabled { get; private set; }
 
+        private static readonly List<InputAction> s_Enabled = new List<InputAction>();
+
+        static InputAction() => UnityPlayer.Resetting += s_Enabled.Clear;
+
         public void Enable()
         {
             if (!enabled)
             {
-                InputSystem.s_Enabled.Add(this);
+                s_Enabled.Add(this);
             }
             enabled = true;
         }
@@ -33,13 +36,13 @@ namespace UnityEngine.InputSystem
         {
             StandInCancel();
             enabled = false;
-            InputSystem.s_Enabled.Remove(this);
+            s_Enabled.Remove(this);
         }
 
         // Actuates every enabled action of this name with the value (x, y): a pointer delta, a scroll, a pressed button.
         public static void StandInActuate(string name, float x = 0, float y = 0)
         {
-            foreach (InputAction action in InputSystem.s_Enabled.FindAll(a => a.name == name))
+            foreach (InputAction action in s_Enabled.FindAll(a => a.name == name))
             {
                 action.StandInPerform(new Vector2(x, y));
             }
@@ -48,7 +51,7 @@ namespace UnityEngine.InputSystem
         // Releases the control bound to every enabled action of this name.
         public static void StandInRelease(string name)
         {
-            foreach (InputAction action in InputSystem.s_Enabled.FindAll(a => a.name == name))
+            foreach (InputAction action in s_Enabled.FindAll(a => a.name == name))
             {
                 action.StandInCancel();
             }
@@ -100,21 +103,6 @@ namespace UnityEngine.InputSystem
             {
                 return _action == null ? default : _action.ReadValue<TValue>();
             }
-        }
-    }
-
-    public static class InputSystem
-    {
-        internal static readonly List<InputAction> s_Enabled = new List<InputAction>();
-
-        static InputSystem()
-        {
-            UnityPlayer.Resetting += s_Enabled.Clear;
-        }
-
-        public static List<InputAction> ListEnabledActions()
-        {
-            return new List<InputAction>(s_Enabled);
         }
     }
 }

@@ -4,16 +4,13 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
+using static Program.Tests.Anatomy.AnatomyTests;
 
 namespace Program.Tests.Anatomy
 {
     // The anatomy module's Scenes, Topographic and 360 video panels (issue 20), from the lobby as a guest (tile MM0419).
     public class AnatomyPanelsTests
     {
-        private static readonly string[] Open = { "frames 400", "click LS26", "frames 300", "click MM0419", "frames 600" };
-
-        private static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
-
         // The Scenes toggle shows note MM0442 to users who cannot write questions; MM0276 saves as (MM0331, name, MM0294),
         // then the tag list (MM0173 keeps the chosen tags).
         private static readonly string[] OpenScenes = { "click Scenes", "frames 30", "click Ok", "frames 30" };
@@ -21,10 +18,6 @@ namespace Program.Tests.Anatomy
         private static string[] SaveAs(string name, params string[] tags) =>
             new[] { "click MM0276", "frames 10", "type \"\" " + name, "click MM0294", "frames 10" }
                 .Concat(tags.Select(t => "click " + t)).Concat(new[] { "click MM0173", "frames 60" }).ToArray();
-
-        // The parts of a saved scene, in id order.
-        private static string Parts(HostRun run, string name) => string.Join(" ", XElement.Load(Path.Combine(run.DataDir, "persistent", "User", "Scenes", name))
-            .Elements("_PartStateData").Select(p => (string)p.Element("_Id")).OrderBy(p => p));
 
         // The list of scene buttons and the buttons under each, as `ui` shows them.
         private static string SceneList(string screen) =>
@@ -59,7 +52,7 @@ namespace Program.Tests.Anatomy
 
             Assert.Matches("\\[4\\] toggle \\(icon I0026\\) on(.|\n)*\\[7\\] toggle \\(icon I0026\\) on", HostRun.Screen(output, 0));
             Assert.Matches("\\[4\\] toggle \\(icon I0026\\) off(.|\n)*\\[7\\] toggle \\(icon I0026\\) off", HostRun.Screen(output, 1));
-            Assert.Equal("N01000001 N01000002 N01000003 N01000004 N01000005", Parts(run, "S"));
+            Assert.Equal("N01000001 N01000002 N01000003 N01000004 N01000005", Parts(Scene(run, "S")));
             Assert.DoesNotContain("[Exception]", output);
         }
 

@@ -14,21 +14,21 @@ namespace Program.Tests.Anatomy
     {
         private static readonly string[] Open = { "frames 400", "click LS26", "frames 300", "click MM0419", "frames 600" };
 
-        private static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
+        internal static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
 
         // MM0442 is the note the Scenes toggle shows to users who cannot write questions; MM0276 saves as, MM0173 keeps
         // no category.
-        private static string[] SaveScene(string name) =>
+        internal static string[] SaveScene(string name) =>
             new[] { "click Scenes", "frames 30", "click Ok", "frames 5", "click MM0276", "frames 10", "type \"\" " + name, "click MM0294", "frames 10", "click MM0173", "frames 60" };
 
         private static readonly string[] PickSternum = { "type MM0055 N010000", "frames 5", "click N01000003", "frames 60" };
         private static readonly string[] PickCranium = { "type MM0055 N010000", "frames 5", "click N01000001", "frames 60" };
 
-        private static XElement Scene(HostRun run, string name) =>
+        internal static XElement Scene(HostRun run, string name) =>
             XElement.Load(Path.Combine(run.DataDir, "persistent", "User", "Scenes", name));
 
         // The saved parts in id order, "faded" appended to a faded one.
-        private static string Parts(XElement scene) => string.Join(" ", scene.Elements("_PartStateData")
+        internal static string Parts(XElement scene) => string.Join(" ", scene.Elements("_PartStateData")
             .Select(p => (string)p.Element("_Id") + ((bool)p.Element("_IsFaded") ? " faded" : "")).OrderBy(p => p));
 
         private static async Task<XElement> SavedAfter(params string[] commands)

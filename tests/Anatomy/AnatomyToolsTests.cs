@@ -15,23 +15,16 @@ namespace Program.Tests.Anatomy
 
         private static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
 
-        private static readonly string[] SaveScene =
-            { "click Scenes", "frames 30", "click Ok", "frames 5", "click MM0276", "frames 10", "type \"\" S", "click MM0294", "frames 10", "click MM0173", "frames 60" };
-
-        // The saved (shown) parts in id order, "faded" appended to a faded one.
-        private static string Parts(HostRun run) => string.Join(" ", XElement.Load(Path.Combine(run.DataDir, "persistent", "User", "Scenes", "S"))
-            .Elements("_PartStateData").Select(p => (string)p.Element("_Id") + ((bool)p.Element("_IsFaded") ? " faded" : "")).OrderBy(p => p));
-
         // MM0038 fades the picked part; clicked again (off), it fades it back in.
         [Fact]
         public async Task FadeAndUnfadeActOnEachPickedPart()
         {
             await using HostRun run = await HostRun.Create(services: true);
             string output = run.Start(After(new[] { "click N01000003", "frames 60", "click MM0038", "frames 60", "click N01000001", "frames 60",
-                "click MM0038", "frames 60", "click MM0038", "frames 60", "ui" }.Concat(SaveScene).ToArray()));
+                "click MM0038", "frames 60", "click MM0038", "frames 60", "ui" }.Concat(AnatomyTests.SaveScene("S")).ToArray()));
 
             Assert.Contains("toggle \"MM0038\" off", HostRun.Screen(output));
-            Assert.Equal("N01000001 N01000002 N01000003 faded N01000004 N01000005", Parts(run));
+            Assert.Equal("N01000001 N01000002 N01000003 faded N01000004 N01000005", AnatomyTests.Parts(AnatomyTests.Scene(run, "S")));
             Assert.DoesNotContain("[Exception]", output);
         }
 
@@ -42,10 +35,10 @@ namespace Program.Tests.Anatomy
         {
             await using HostRun run = await HostRun.Create(services: true);
             string output = run.Start(After(new[] { "click Tools", "frames 30", "click (icon I0026)", "frames 30", "click Tools", "frames 30",
-                "click N01000003", "frames 60", "click N01000001", "frames 60", "ui", "click MM0036", "frames 60" }.Concat(SaveScene).ToArray()));
+                "click N01000003", "frames 60", "click N01000001", "frames 60", "ui", "click MM0036", "frames 60" }.Concat(AnatomyTests.SaveScene("S")).ToArray()));
 
             Assert.Contains("PartToolsPanel:\n    \"Selected Parts : 2\"", HostRun.Screen(output));
-            Assert.Equal("N01000002 N01000004 N01000005", Parts(run));
+            Assert.Equal("N01000002 N01000004 N01000005", AnatomyTests.Parts(AnatomyTests.Scene(run, "S")));
             Assert.DoesNotContain("[Exception]", output);
         }
 
@@ -55,7 +48,7 @@ namespace Program.Tests.Anatomy
         {
             await using HostRun run = await HostRun.Create(services: true);
             string output = run.Start(After(new[] { "click N01000001", "frames 60", "click MM212", "frames 60", "click L0100001", "frames 30",
-                "click L0100002", "frames 30", "ui", "click MM212", "frames 60", "ui" }.Concat(SaveScene).ToArray()));
+                "click L0100002", "frames 30", "ui", "click MM212", "frames 60", "ui" }.Concat(AnatomyTests.SaveScene("S")).ToArray()));
 
             Assert.Matches("toggle \"MM212\" on\n.*toggle \"L0100001\" off\n.*toggle \"L0100002\" on", HostRun.Screen(output, 0));
             Assert.Contains("toggle \"MM212\" off", HostRun.Screen(output, 1));

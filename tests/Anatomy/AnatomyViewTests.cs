@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
+using static Program.Tests.Anatomy.AnatomyTests;
 
 namespace Program.Tests.Anatomy
 {
@@ -13,11 +14,7 @@ namespace Program.Tests.Anatomy
     // the skin. The mouse is the Input System stand-in's, driven by action name (README, "Run").
     public class AnatomyViewTests
     {
-        private static readonly string[] Open = { "frames 400", "click LS26", "frames 300", "click MM0419", "frames 600" };
-
         private const string Input = "call UnityEngine.InputSystem.InputAction.";
-
-        private static string[] After(params string[] commands) => Open.Concat(commands).ToArray();
 
         // The diagram's tree (Assets/Prefabs/Modules/Anatomy.prefab.json) lists its items by their name ids; a picked item
         // shows its title (primary, then secondary language) and its description; Systems leaves the diagram.
