@@ -93,7 +93,19 @@ namespace Host
         }
 
         // ---- the screen ----
-        static bool Hidden(GameObject go) => !go.activeInHierarchy || go.GetComponent<CanvasGroup>() is CanvasGroup g && g.alpha < 0.01f;
+        // As the engine draws it: a group's alpha hides what it holds, up to a group that ignores its parents.
+        static bool Hidden(GameObject go)
+        {
+            if (!go.activeInHierarchy) return true;
+            for (Transform t = go.transform; t != null; t = t.parent)
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (g.alpha < 0.01f) return true;
+                    if (g.ignoreParentGroups) return false;
+                }
+            return false;
+        }
 
         public static string Ui()
         {
@@ -112,7 +124,12 @@ namespace Host
         static void Walk(Transform t, StringBuilder sb, int depth, bool inControl = false)
         {
             var go = t.gameObject;
-            if (Hidden(go)) return;
+            if (!go.activeInHierarchy) return;
+            if (Hidden(go))
+            {
+                foreach (Transform child in t) Walk(child, sb, depth, inControl);
+                return;
+            }
             string pad = new string(' ', 2 * depth);
             var control = go.GetComponent<Selectable>();
             if (control != null && (control is Button || control is Toggle || control is InputField || control is Dropdown || control is Slider))

@@ -103,6 +103,28 @@ namespace Program.Tests.Network
             AssertHost(HostMutesAndGivesPrivileges(run, Dicom));
         }
 
+        // The room info panel's "-" (#info) and the chat panel's (#chat): each hides its panel's body and leaves its header
+        // and "-" shown (the header's group ignores the panel's), and a second click brings the body back.
+        [Theory]
+        [InlineData("anatomy", 30, 33)]
+        [InlineData("dicom", 15, 18)]
+        public async Task TheRoomAndChatPanelsMinimiseToTheirHeadersAndRestore(string module, int info, int chat)
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start((module == "anatomy" ? Anatomy : Dicom).Concat(new[] { "click Network", "frames 10" }).Concat(CreateLiver)
+                .Concat(new[] { "type \"Enter Message\" hello", "click MM0137", "frames 5", $"click #{info}", "frames 30", "ui", $"click #{info}",
+                    "frames 30", $"click #{chat}", "frames 30", "ui", $"click #{chat}", "frames 30", "ui" }).ToArray());
+
+            string infoMinimised = HostRun.Screen(output, 0), chatMinimised = HostRun.Screen(output, 1), restored = HostRun.Screen(output, 2);
+            Assert.Matches($"\"Liver\"\n\\s*\\[{info}\\] toggle \"-\" on\n", infoMinimised);
+            Assert.DoesNotContain("(You)", infoMinimised);
+            Assert.Matches($"\"MM0136\"\n\\s*\\[{chat}\\] toggle \"-\" on\n", chatMinimised);
+            Assert.DoesNotContain(":</color> hello", chatMinimised);
+            Assert.Contains("(You)", chatMinimised);
+            Assert.Matches($"toggle \"-\" off\n(.|\n)*\"User\\d+ \\(You\\)\"(.|\n)*\\[{chat}\\] toggle \"-\" off\n(.|\n)*:</color> hello", restored);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
         // #12 is the exit button (I0092); MM0176 confirms. The second create happens in a reopened module.
         [Fact]
         public async Task UltrasoundExitLeavesTheRoomAndANewRoomCanBeCreated()
