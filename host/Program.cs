@@ -98,12 +98,11 @@ namespace Host
         {
             if (!go.activeInHierarchy) return true;
             for (Transform t = go.transform; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (!g.enabled) continue;
-                    if (g.alpha < 0.01f) return true;
-                    if (g.ignoreParentGroups) return false;
-                }
+            {
+                if (!(t.GetComponent<CanvasGroup>() is CanvasGroup g) || !g.enabled) continue;
+                if (g.alpha < 0.01f) return true;
+                if (g.ignoreParentGroups) return false;
+            }
             return false;
         }
 
