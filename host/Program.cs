@@ -99,7 +99,7 @@ namespace Host
             if (!go.activeInHierarchy) return true;
             for (Transform t = go.transform; t != null; t = t.parent)
             {
-                if (!(t.GetComponent<CanvasGroup>() is CanvasGroup g) || !g.enabled) continue;
+                if (!(t.GetComponent<CanvasGroup>() is CanvasGroup g)) continue;
                 if (g.alpha < 0.01f) return true;
                 if (g.ignoreParentGroups) return false;
             }
