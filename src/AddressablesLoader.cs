@@ -80,6 +80,11 @@ public static class AddressablesLoader
             });
 			
 			yield return new WaitUntil(()=> task.IsCompleted);
+			if (task.IsFaulted)
+			{
+				Debug.LogException(task.Exception);
+				onError?.Invoke($"Addressable path not found: {path}");
+			}
         }
         else
         {
