@@ -271,6 +271,12 @@ public class AnatomyQuestionManager : IFeatureWithDependencies<AnatomyQuestionMa
         {
             anatomyQuestionData = _LocalFiles[questionName].GetFileXML<AnatomyQuestionData>();
         }
+        if (anatomyQuestionData == null)
+        {
+            TesterLogger.Log("No local question data for " + questionName);
+            onComplete?.Invoke();
+            return;
+        }
 
         // For desktop and tablet always reset the parts so they follow the defaults for each data set.
         if (AppManager.Instance._IsDesktop || AppManager.Instance._IsTablet)
