@@ -106,6 +106,7 @@ public class ArManager : MonoBehaviour, IFeature
 
     public IEnumerator DestroyFeature(Action onComplete = null, Action onSuccess = null, Action onError = null)
     {
+        if (s_IsArEnabled) ToggleAR(false);
         s_IsArEnabled = false;
         _modelIsPlaced = false;
         CameraController.s_Instance._CameraRef = _mainCamera;
