@@ -208,8 +208,8 @@ public class AvatarController : MonoBehaviour
         yield return null;
     }
     /// <summary>
-    /// Waits one frame per destroyed avatar. The dictionary is cleared only after the loop, so it
-    /// is not changed during enumeration. Clearing AvatarObjectsToSync stops Update sending until
+    /// Waits one frame per destroyed avatar. Each avatar is taken out of the dictionary before it
+    /// is destroyed, so no enumeration spans a wait. Clearing AvatarObjectsToSync stops Update sending until
     /// the next room join.
     /// </summary>
     public IEnumerator ClearNetAvatars()
@@ -217,8 +217,10 @@ public class AvatarController : MonoBehaviour
         //Loop through and destroy all avatars, clear dictionary
         if (AllNetAvatars.Count>0)
         {
-            foreach (KeyValuePair<string, NetAvatar> netavatar in AllNetAvatars)
+            while (AllNetAvatars.Count > 0)
             {
+                KeyValuePair<string, NetAvatar> netavatar = AllNetAvatars.First();
+                AllNetAvatars.Remove(netavatar.Key);
                 netavatar.Value.StopAllCoroutines();
                 Destroy(netavatar.Value.AvatarMainObj);
                 yield return new WaitForEndOfFrame();
