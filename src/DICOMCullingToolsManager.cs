@@ -223,19 +223,19 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
 
 		if (infoRef._VolumeScene._SlicingEnabled)
 		{
-			SetCurrentSlicingPlane((SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle);
-			_activeSlicingPlanes[(SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle].transform.localPosition = infoRef._VolumeScene._SlicingPanelPosition;
+			SetCurrentSlicingPlane(AppManager.Instance._IsVR ? _CurrentPlaneAngle : (SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle);
+			_activeSlicingPlanes[_CurrentPlaneAngle].transform.localPosition = infoRef._VolumeScene._SlicingPanelPosition;
 			SetSlicePosition?.Invoke(infoRef._VolumeScene._SliceAngle, infoRef._VolumeScene._SlicingPanelPosition);
 
 			if (AppManager.Instance._IsVR)
 			{
-				_activeSlicingPlanes[(SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle].transform.localRotation = infoRef._VolumeScene._SlicingPanelRotation;
+				_activeSlicingPlanes[_CurrentPlaneAngle].transform.localRotation = infoRef._VolumeScene._SlicingPanelRotation;
 			}
 
             // Copies the pose actually applied back into the global scene info, which may be a
             // different object from infoRef.
-            DICOMInfoHolder._GlobalInfo._VolumeScene._SlicingPanelPosition = _activeSlicingPlanes[(SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle].transform.localPosition;
-            DICOMInfoHolder._GlobalInfo._VolumeScene._SlicingPanelRotation = _activeSlicingPlanes[(SlicingPlaneAngle)infoRef._VolumeScene._SliceAngle].transform.localRotation;
+            DICOMInfoHolder._GlobalInfo._VolumeScene._SlicingPanelPosition = _activeSlicingPlanes[_CurrentPlaneAngle].transform.localPosition;
+            DICOMInfoHolder._GlobalInfo._VolumeScene._SlicingPanelRotation = _activeSlicingPlanes[_CurrentPlaneAngle].transform.localRotation;
         }
 
 		if (infoRef._VolumeScene._CutoffEnabled)
@@ -647,7 +647,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
 
             ResetSlice_VR();
 
-            SetCurrentSlicingPlane((SlicingPlaneAngle)DICOMInfoHolder._GlobalInfo._VolumeScene._SliceAngle);
+            SetCurrentSlicingPlane(_CurrentPlaneAngle);
 
             // Existing bindings are removed first so that setting up again does not leave
             // duplicate handlers on the input actions.
