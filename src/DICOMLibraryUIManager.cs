@@ -263,18 +263,6 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
         if (!onInitialization)
         {
             DICOMLibraryManager.AddDICOMToLibrary(assetFile, newDICOMButton, thumbnail);
-            // A scan that is already uploaded starts with the toggle on, set without notify so no
-            // upload is triggered. Its icon is switched to the red unshare icon to match.
-            if (!wasShared && DICOMLibraryManager._UploadedFiles.ContainsKey(assetFile._Name))
-            {
-                toggle.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
-                toggle.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
-                toggle.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
-                if (AppManager.Instance._IsDesktop)
-                {
-                    shareButton = CreateShareButton(newDICOMButton, DICOMLibraryManager._UploadedFiles[assetFile._Name].unique_hash);
-                }
-            }
         }
         else
         {
@@ -282,6 +270,19 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
             // name would throw. Buttons added later go through AddDICOMToLibrary instead.
             _InitializedDICOMButtons.Add(assetFile._Name, newDICOMButton);
             _InitializedDICOMThumbnails.Add(assetFile._Name, thumbnail);
+        }
+
+        // A scan that is already uploaded starts with the toggle on, set without notify so no
+        // upload is triggered. Its icon is switched to the red unshare icon to match.
+        if (!wasShared && DICOMLibraryManager._UploadedFiles.ContainsKey(assetFile._Name))
+        {
+            toggle.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
+            toggle.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
+            toggle.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
+            if (AppManager.Instance._IsDesktop)
+            {
+                shareButton = CreateShareButton(newDICOMButton, DICOMLibraryManager._UploadedFiles[assetFile._Name].unique_hash);
+            }
         }
     }
 
@@ -482,6 +483,11 @@ public class DICOMLibraryUIManager : IFeature<DICOMLibraryUIManager>
         {
             foreach (KeyValuePair<string, FileData> uploadedFile in DICOMLibraryManager._UploadedFiles)
             {
+                if (AppManager.Instance._UserAssetsManager.LocalAssetFileExists(uploadedFile.Key, "dicom_file"))
+                {
+                    continue;
+                }
+
                 yield return CreateUploadedDICOMButton(uploadedFile.Value);
             }
         }
