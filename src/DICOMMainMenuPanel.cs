@@ -9,7 +9,7 @@ public class DICOMMainMenuPanel : PanelBase
     /// Falls back to _ToggleContainer when no secondary container is set. The fallback is stored in
     /// the field, so later reads return the same object.
     /// </summary>
-    public Transform _SecondaryContainer { get { return _secondaryContainer ?? (_secondaryContainer = _ToggleContainer); } }
+    public Transform _SecondaryContainer { get { return _secondaryContainer != null ? _secondaryContainer : (_secondaryContainer = _ToggleContainer); } }
 
     public RectTransform _MinimizeMainBarArrowPosition;
 
@@ -21,7 +21,7 @@ public class DICOMMainMenuPanel : PanelBase
     /// <summary>
     /// Same fallback, to _ToggleRect.
     /// </summary>
-    public RectTransform _SecondaryButtonRect { get { return _secondaryButtonRect ?? (_secondaryButtonRect = _ToggleRect); } }
+    public RectTransform _SecondaryButtonRect { get { return _secondaryButtonRect != null ? _secondaryButtonRect : (_secondaryButtonRect = _ToggleRect); } }
 
     public Image _ArrowBackground;
     public Image _PanelBackground;
