@@ -93,6 +93,11 @@ public class DICOMManipulation : MonoBehaviour, IFeature
 
         ShowDICOM();
 
+        if (volume == null)
+        {
+            yield break;
+        }
+
         // The true flag makes the search include an inactive camera left from an earlier call.
         // Only if none exists is one made from the prefab under the volume.
         if(volume.gameObject.GetComponentInChildren<Camera>(true) == null)
