@@ -563,25 +563,25 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
         if (!onInitialization)
         {
             DICOMScenesManager.AddSceneToLibrary(sceneAssetFile, newSceneButton);
-            if (!wasShared && DICOMScenesManager._UploadedScenes.ContainsKey(sceneAssetFile._Name))
-            {
-                // With notification off no listener runs, so the on-state icon and colour are
-                // applied by hand to match the already uploaded state.
-                uploadSceneButton.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
-                uploadSceneButton.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
-                uploadSceneButton.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
-
-                if (AppManager.Instance._IsDesktop)
-                {
-                    shareButton = CreateShareButton(newSceneButton, DICOMScenesManager._UploadedScenes[sceneAssetFile._Name].unique_hash);
-                }
-            }
         }
         else
         {
             // Add throws if two local files share a name.
             this._InitializedSceneButtons.Add(sceneAssetFile._Name, newSceneButton);
             this._InitializedSceneThumbnails.Add(sceneAssetFile._Name, metadata.Thumbnail);
+        }
+        if (!wasShared && DICOMScenesManager._UploadedScenes.ContainsKey(sceneAssetFile._Name))
+        {
+            // With notification off no listener runs, so the on-state icon and colour are
+            // applied by hand to match the already uploaded state.
+            uploadSceneButton.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
+            uploadSceneButton.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
+            uploadSceneButton.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
+
+            if (AppManager.Instance._IsDesktop)
+            {
+                shareButton = CreateShareButton(newSceneButton, DICOMScenesManager._UploadedScenes[sceneAssetFile._Name].unique_hash);
+            }
         }
 
         // Runs for every button, including each one built at start-up.
@@ -1023,22 +1023,22 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
             if (!onInitialization)
             {
                 DICOMScenesManager.AddPresetToLibrary(presetAssetFile, newPresetButton);
-                if (!wasShared && DICOMScenesManager._UploadedPresets.ContainsKey(presetAssetFile._Name))
-                {
-                    uploadPresetButton.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
-                    uploadPresetButton.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
-                    uploadPresetButton.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
-
-                    if (AppManager.Instance._IsDesktop)
-                    {
-                        shareButton = CreateShareButton(newPresetButton, DICOMScenesManager._UploadedPresets[presetAssetFile._Name].unique_hash);
-                    }
-                }
             }
             else
             {
                 // Add throws if two local presets share a name.
                 _InitializedPresetButtons.Add(presetAssetFile._Name, newPresetButton);
+            }
+            if (!wasShared && DICOMScenesManager._UploadedPresets.ContainsKey(presetAssetFile._Name))
+            {
+                uploadPresetButton.GetComponent<MenuToggleInfo>()._Toggle.SetIsOnWithoutNotify(true);
+                uploadPresetButton.GetComponent<MenuToggleInfo>()._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0132");
+                uploadPresetButton.GetComponent<MenuToggleInfo>()._Icon.color = Color.red;
+
+                if (AppManager.Instance._IsDesktop)
+                {
+                    shareButton = CreateShareButton(newPresetButton, DICOMScenesManager._UploadedPresets[presetAssetFile._Name].unique_hash);
+                }
             }
         }
 
@@ -1130,7 +1130,11 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
                         LoadingUIManager.Instance.CloseLoadingScreen();
                         });
                     },
-                    null);
+                    delegate (string error)
+                    {
+                        LoadingUIManager.Instance.CloseLoadingScreen();
+                        DialogueUIManager.Instance.OpenOkDialogue(error);
+                    });
                 },
                 _DICOMPresetsPanel._PresetButtonRect,
                 delegate (ItemButtonInfo buttonInfo)
@@ -1484,7 +1488,7 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
 
                         // _IsVR was stored at save time, so scenes from the other mode stay
                         // hidden.
-                        if((theMetadata._IsVR == AppManager.Instance._IsVR) && uploadedFile.Key != PlayerRegistry.GetDicomRestoreScene())
+                        if((theMetadata._IsVR == AppManager.Instance._IsVR) && uploadedFile.Key != PlayerRegistry.GetDicomRestoreScene() && !this.DICOMScenesManager.SceneFileAlreadySaved(uploadedFile.Key))
                         {
                             CreateUploadedSceneButton(this.DICOMScenesManager._UploadedScenes[uploadedFile.Key], theMetadata);
                         }
@@ -1517,6 +1521,11 @@ public class DICOMScenesUIListeners : IFeature<DICOMScenesUIListeners>
         {
             foreach (var uploadedFile in this.DICOMScenesManager._UploadedPresets)
             {
+                if (this.DICOMScenesManager.PresetFileAlreadySaved(uploadedFile.Key))
+                {
+                    continue;
+                }
+
                 // Yielding the IEnumerator runs it as a nested coroutine and waits for it, so each
                 // server preset finishes before the next one starts.
                 yield return CreateUploadedPresetButton(uploadedFile.Value);
