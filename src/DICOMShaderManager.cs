@@ -53,6 +53,7 @@ public class DICOMShaderManager : IFeature
         var _newInfo = info != null ? info : DICOMInfoHolder._GlobalInfo;
         // Applies the mode directly rather than through SetRenderingMode, so no network message is
         // sent.
+        _currentRenderingMode = _newInfo._VolumePreset._RenderMode;
         CoroutineInvoker.Instance.StartCoroutine(SetActiveRenderingMode(_newInfo._VolumePreset._RenderMode));
 
         SetVolumeRenderMode?.Invoke(_newInfo._VolumePreset._RenderMode);
