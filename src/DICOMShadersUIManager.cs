@@ -401,6 +401,18 @@ public class DICOMShadersUIManager : IFeature<DICOMShadersUIManager>
     public IEnumerator DestroyFeature(System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null)
     {
         _ShadersColoredElements.Clear();
+        if (_DICOMShadersPanel != null)
+        {
+            if (_DICOMShadersPanel._DensitySlider != null)
+            {
+                _DICOMShadersPanel._DensitySlider.onValueChanged.RemoveAllListeners();
+            }
+            if (_DICOMShadersPanel._TissueFilterSlider != null)
+            {
+                _DICOMShadersPanel._TissueFilterSlider.onValueChanged.RemoveAllListeners();
+                _DICOMShadersPanel._TissueFilterSlider.onValueMaxChanged.RemoveAllListeners();
+            }
+        }
         // Clearing the instance makes the next Instance call build a new manager, which must be
         // initialized again.
         instance = null;
