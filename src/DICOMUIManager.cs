@@ -155,6 +155,10 @@ public class DICOMUIManager : MonoBehaviour, IFeature
 		// Dictionary.Add, which throws on a duplicate key.
 		_LeftPanelToggles = new Dictionary<string, Toggle>();
 		_LeftPanelButtons = new Dictionary<string, Button>();
+		_menuToggleListeners.Clear();
+		_menuButtonListeners.Clear();
+		_menuToggleCallbackListeners.Clear();
+		_menuButtonCallbackListeners.Clear();
 
 		// The menu must be built before the lookups below. The _LeftPanelToggles indexers throw
 		// KeyNotFoundException for any toggle the menu did not create.
