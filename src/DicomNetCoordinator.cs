@@ -352,7 +352,11 @@ public class DicomNetCoordinator : MonoBehaviour
         LoadingUIManager.Instance.OpenLoadingScreen(false, "", "");
 
         // An empty hash ends the coroutine here without downloading or setting a flag.
-        if (UniqueHash == "") yield break;
+        if (UniqueHash == "")
+        {
+            LoadingUIManager.Instance.CloseLoadingScreen();
+            yield break;
+        }
 
         // Set before the download starts so a second load waits for this one.
         isLoadingHostsFile = true;
