@@ -1327,6 +1327,7 @@ public class ExamVerseUIController : PanelBase, IFeature<ExamVerseUIController>
         _ExamversePanel._QuizReferenciesPanel._QuestionsText.text = questionData.question_body_text;
         // The timer on this panel is shown only during assessment quizzes.
         _ExamversePanel._QuizReferenciesPanel._TimerHolder.gameObject.SetActive(_isCurrentQuizAssessment);
+        ReinitialiseAppQuestionButtons();
         var incrementIndex = 0;
 
         foreach (var item in questionData.answers)
