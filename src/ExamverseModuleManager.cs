@@ -417,7 +417,6 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
             quizFileData = new QuizFileData();
             quizFileData._QuizData = _fetchedQuestions[quizID];
             quizFileData._QuestionDataArray = questions;
-            onSuccess?.Invoke();
         },
         (string error) =>
         {
@@ -701,7 +700,19 @@ public class ExamverseModuleManager : MonoBehaviour, IFeature<ExamverseModuleMan
         // skipped. Answers that fail stay in the list.
         for (int i = _questionDataToPost.Count-1; i >= 0; i--)
         {
-            await PostAnswerForQuestion(_questionDataToPost[i]);
+            if (await PostAnswerForQuestion(_questionDataToPost[i], (string error) => { errorMessage = error; }))
+            {
+                somethingWentWrong = true;
+            }
+        }
+
+        // The quiz is submitted as completed only once every answer has been posted.
+        if (somethingWentWrong)
+        {
+            _tries++;
+            onError?.Invoke(errorMessage, _tries);
+            onComplete?.Invoke();
+            return false;
         }
 
         await Task.Delay(100);
