@@ -123,6 +123,9 @@ public class IglooController : Singleton<IglooController>, IFeatureWithDependenc
 
     public IEnumerator DestroyFeature(Action onComplete = null, Action onSuccess = null, Action onError = null)
     {
+        //Interaction:
+        _CanInteract = false;
+
         //Dependencies:
         ConditionToBlockSelection = null;
         OnForceDeselect = null;
@@ -160,6 +163,10 @@ public class IglooController : Singleton<IglooController>, IFeatureWithDependenc
         if (HelperFunctions.IsPointerOverUIElement(
             HelperFunctions.GetEventSystemRaycastResults(), LayerMask.NameToLayer("UI")))
         {
+            if (_currentHoverable != null && _currentHoverable._IsHovered)
+            {
+                HandleHoverEnd(_currentHoverable);
+            }
             ClearInterfaces();
             return;
         }
@@ -200,6 +207,8 @@ public class IglooController : Singleton<IglooController>, IFeatureWithDependenc
             _isHittingThisFrame = false;
             // TryHover runs before ClearInterfaces with _isHittingThisFrame false, so the last
             // hoverable receives its hover end before the references are dropped.
+            _lastHoverable = _currentHoverable;
+            _currentHoverable = null;
             TryHover();
 
             ClearInterfaces();
@@ -442,6 +451,11 @@ public class IglooController : Singleton<IglooController>, IFeatureWithDependenc
                     //Disable for lymph nodes
                     if (hit.transform.gameObject.GetComponent<BonemapSelect>()._SubfeatureId.StartsWith("LN"))
                     {
+                        if (_labelPanel._IsActive == true)
+                        {
+                            _labelPanel.SetPanelActive(false);
+                        }
+
                         return;
                     }
 
