@@ -172,6 +172,11 @@ public class LanguageUIController : PanelBase, IFeature<LanguageUIController>
             if(li!=null)
                 Destroy(li.gameObject);
         }
+        foreach (var element in _languageColoredElements)
+        {
+            if(element!=null)
+                Destroy(element.gameObject);
+        }
         // Both lists are emptied so a later InitializeFeature starts from scratch.
         _languageColoredElements.Clear();
         _LanguageUIItems.Clear();

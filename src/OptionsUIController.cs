@@ -35,6 +35,14 @@ public class OptionsUIController : PanelBase, IFeature<OptionsUIController>
 
     public IEnumerator DestroyFeature(System.Action onComplete = null, System.Action onSuccess = null, System.Action onError = null)
     {
+        foreach (UIInfoBase element in _optionsColoredElements)
+        {
+            if (element != null)
+            {
+                Destroy(element.gameObject);
+            }
+        }
+        _optionsColoredElements.Clear();
         yield return null;
     }
 

@@ -98,6 +98,13 @@ public class ThemeUIController : PanelBase, IFeature<ThemeUIController>
                 Destroy(item);
             }
         }
+        foreach (UIInfoBase element in _themeColoredElements)
+        {
+            if (element != null)
+            {
+                Destroy(element.gameObject);
+            }
+        }
         _themeItems.Clear();
         _themeColoredElements.Clear();
         IsInitialized = false;
