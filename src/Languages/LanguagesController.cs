@@ -121,6 +121,7 @@ namespace Languages
 
         private void CheckDownloadedLanguages(List<string> AvailableLanguages, Action oncomplete = null)
         {
+            AvailableLanguages.RemoveAll(string.IsNullOrWhiteSpace);
             for (int i = 0; i < AvailableLanguages.Count; i++)
             {
                 Language temp2 = new Language();
