@@ -42,10 +42,7 @@ namespace Languages
                 {
                     if (PlayerPrefs.GetInt("LanguageVersion_" + i.ToString()) == Convert.ToInt16(LanguagesController.Languages[i].LanguageVersion))
                         Tester.PrintString("SAME LANGUAGE VERSION", "white");
-                }
-                else
-                {
-                    if (PlayerPrefs.GetInt("LanguageVersion_" + i.ToString()) < Convert.ToInt16(LanguagesController.Languages[i].LanguageVersion))
+                    else if (PlayerPrefs.GetInt("LanguageVersion_" + i.ToString()) < Convert.ToInt16(LanguagesController.Languages[i].LanguageVersion))
                     {
                         Tester.PrintString("DIFFERENT LANGUAGE VERSION", "white");             
                         LanguagesToDownload.Add(LanguagesController.Languages[i]);
