@@ -726,13 +726,13 @@ namespace LanteMex.Anatomy
         }
 
         /// <summary>
-        /// Turns on multiselection first, so each OnSelect below adds to the selection. Nothing is
-        /// despawned or spawned when no part is spawned yet.
+        /// Turns on multiselection first, so each OnSelect below adds to the selection. Listed parts
+        /// that are not spawned yet are spawned, even when no part is spawned yet.
         /// </summary>
         public void DisplaySelectedParts(List<string> ids)
         {
             PartToolsManager.s_SelectionController.ToggleMultiSelection(true);//Select multiselection bydefault                 
-            if (_SpawnedParts.Count != 0)
+            if (_SpawnedParts.Count != 0 || ids.Count != 0)
             {
                 // Walks by index from the end because DespawnPart removes entries during the loop.
                 // A foreach over the dictionary would throw.
