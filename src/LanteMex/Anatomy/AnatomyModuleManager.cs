@@ -474,14 +474,14 @@ namespace LanteMex.Anatomy
         }
 
         /// <summary>
-        /// Applies a grab or release from another user. A grab uses Add, so it throws if the part
-        /// is already recorded as held. A release of an unknown id does nothing.
+        /// Applies a grab or release from another user. A grab records the given user as the
+        /// holder, replacing any earlier holder. A release of an unknown id does nothing.
         /// </summary>
         public void OnNetworkGrab(bool isGrabbed, string objectID, string userID)
         {
             if (isGrabbed)
             {
-                _grabbedObjects.Add(objectID, userID);
+                _grabbedObjects[objectID] = userID;
             }
             else
             {
