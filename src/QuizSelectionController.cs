@@ -119,13 +119,16 @@ public class QuizSelectionController     {
         float _zPadding = 2;
         Vector3 _totalObjectSize = new Vector3();
         Collider _collider=null;
-        // The bounds start as a zero-size box at the model holder, so that point is always inside
-        // the framed volume.
+        // The bounds start as a zero-size box at the model holder and are replaced by the first
+        // selected part's bounds, so only the parts are framed.
         Bounds bounds = new Bounds(QuizModuleManager.Instance._ModelHolder.transform.position,Vector3.zero);
         foreach (GameObject part in _selectedObjects)
         {
             _collider = part.GetComponent<Collider>();
-            bounds.Encapsulate(_collider.bounds);
+            if (part == _selectedObjects[0])
+                bounds = _collider.bounds;
+            else
+                bounds.Encapsulate(_collider.bounds);
         }
         // This uses half extents (max minus center), while single framing uses the full size.
         // Example with a 60° FOV and a size of 2: half is 1, so distance is 1.73 + 0.99, about

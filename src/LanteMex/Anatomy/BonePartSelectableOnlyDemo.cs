@@ -191,8 +191,8 @@ namespace LanteMex.Anatomy
                 Vector3 maxBounds = new Vector3();
                 Collider collider = null;
                 int counter = 0;
-                // The bounds start as a zero-size box at the model holder, so the result always
-                // includes that point even if the parts lie elsewhere.
+                // The bounds start as a zero-size box at the model holder and are replaced by the
+                // first selected part's bounds, so only the parts are framed.
                 var bounds = new Bounds(AnatomyModuleManager.Instance._ModelHolder.transform.position, Vector3.zero);
 
 
@@ -200,7 +200,10 @@ namespace LanteMex.Anatomy
                 {
                     // Every selected object must have a Collider.
                     collider = obj.GetComponent<Collider>();
-                    bounds.Encapsulate(collider.bounds);
+                    if (counter == 0)
+                        bounds = collider.bounds;
+                    else
+                        bounds.Encapsulate(collider.bounds);
                     counter++;
                 }
                 maxBounds = bounds.max - bounds.center;
