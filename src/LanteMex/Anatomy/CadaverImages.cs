@@ -187,7 +187,10 @@ namespace LanteMex.Anatomy
         {
             foreach(CadaverInfo cadaverinfo in _cadaverImagesDict.Values)
             {
-                Addressables.Release(cadaverinfo.spriteHandle);
+                if (cadaverinfo.spriteHandle.IsValid())
+                {
+                    Addressables.Release(cadaverinfo.spriteHandle);
+                }
             }
             foreach(UIInfoBase obj in _spawnedCadaverImages)
             {
