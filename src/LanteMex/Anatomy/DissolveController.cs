@@ -20,6 +20,7 @@ namespace LanteMex.Anatomy
         /// </summary>
         private HashSet<Material> _materials = new HashSet<Material>();
         private Vector3 _lastFramePosition;
+        private Quaternion _lastFrameRotation;
         private bool _OverideIdleCheck;
 
         public bool _IsActive
@@ -136,9 +137,9 @@ namespace LanteMex.Anatomy
                 return;
             }
             
-            // Only position is compared, so a pure rotation is not written unless the idle check
-            // is overridden.
-            if (_lastFramePosition == transform.position && !_OverideIdleCheck) 
+            // Position and rotation are compared, so an unmoved transform is not written unless the
+            // idle check is overridden.
+            if (_lastFramePosition == transform.position && _lastFrameRotation == transform.rotation && !_OverideIdleCheck) 
             {
                 return;
                 
@@ -161,6 +162,7 @@ namespace LanteMex.Anatomy
 
            
             _lastFramePosition = transform.position;
+            _lastFrameRotation = transform.rotation;
             // The override lasts for a single write.
             _OverideIdleCheck = false;
         }
