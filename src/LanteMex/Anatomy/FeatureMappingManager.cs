@@ -238,12 +238,14 @@ namespace LanteMex.Anatomy
                 subfeatureids = list,
                 featureMode = featuremapmode
             };
-            // On a duplicate id the first entry stays, and SetUpFeatList below then walks that
-            // registered object.
-            if (!_FeatureMapObjects.ContainsKey(gameObject.name[..9]))
+            // On a duplicate id the earlier map is deleted and replaced by this one, and the part
+            // keeps its feature map flag.
+            if (_FeatureMapObjects.ContainsKey(gameObject.name[..9]))
             {
-                _FeatureMapObjects.Add(gameObject.name[..9], featuremap);
+                DeleteFeatureMap(gameObject.name[..9]);
+                SetPartIsFeatureMap(gameObject.name[..9]);
             }
+            _FeatureMapObjects.Add(gameObject.name[..9], featuremap);
             // This must run after the Add, because SetUpFeatList reads the map from
             // _FeatureMapObjects.
             SetUpFeatList(gameObject.name[..9], featuremapmode);
