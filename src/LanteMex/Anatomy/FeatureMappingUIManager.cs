@@ -671,7 +671,7 @@ namespace LanteMex.Anatomy
             _DisplaySubfeaturesofSelectedFeatureMapId = null;
             _DisplaySelectedSubfeature = null;
 
-            _FeatureMapDict.Clear();
+            _FeatureMapDict = new Dictionary<string, FeatureMapAsset>();
             // The next access to Instance then builds a fresh manager with an empty map
             // dictionary.
             _instance = null;
