@@ -830,7 +830,7 @@ namespace LanteMex.Anatomy
         {
             float startTime = Time.time;
 
-            Quaternion source = transform.rotation;
+            Quaternion source = s_MovableObject.rotation;
 
             while (Time.time < startTime + OverTime)
             {
@@ -839,7 +839,7 @@ namespace LanteMex.Anatomy
                 yield return null;
             }
 
-            transform.rotation = TargetRot;
+            s_MovableObject.rotation = TargetRot;
         }
 
         private IEnumerator SmoothScaleObjectEnum()
