@@ -119,6 +119,7 @@ namespace LanteMex.Anatomy
             if (s_Instance != null)
             {
                 Destroy(this);
+                return;
             }
 
             s_Instance = this;

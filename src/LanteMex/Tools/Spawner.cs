@@ -40,7 +40,8 @@ namespace LanteMex.Tools
         {
             if (s_Instance != null)
                 Destroy(this);
-            s_Instance = this;
+            else
+                s_Instance = this;
         }
 
         public IEnumerator InitializeFeature(Action onComplete = null, Action onSuccess = null, Action onError = null)
