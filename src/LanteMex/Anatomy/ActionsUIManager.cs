@@ -726,6 +726,11 @@ namespace LanteMex.Anatomy
                 // would make the Add throw.
                 CoroutineInvoker.Instance.StartCoroutine(LoadAddressablesRemote.LoadAssetsByList<Sprite>(_actionThumbnailsAddressables[textAsset.name]._Address, (handle) =>
                 {
+                    if (actionButton == null)
+                    {
+                        Addressables.Release(handle);
+                        return;
+                    }
                     actionButton.GetComponent<ItemButtonInfo>()._Foreground.sprite = handle.Result;
                     _currentHandleSprites.Add(textAsset.name, handle);
                 }));

@@ -640,6 +640,11 @@ namespace LanteMex.Anatomy
             CoroutineInvoker.Instance.StartCoroutine(LoadAddressablesRemote.LoadAssetsByList<Sprite>(_regionalThumbnailsAddressables[xml.name]._Address,
                 (AsyncOperationHandle<Sprite> handle) =>
                 {
+                    if (regionalButton == null)
+                    {
+                        Addressables.Release(handle);
+                        return;
+                    }
                     regionalButton.GetComponent<ItemButtonInfo>()._Foreground.sprite = handle.Result;
                     _currentHandleSprites.Add(xml.name, handle);
                 }));
