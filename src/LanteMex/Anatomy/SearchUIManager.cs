@@ -362,7 +362,7 @@ namespace LanteMex.Anatomy
                     AnatomyModuleManager.Instance.ModelUIManager.SetLoadingScreenActive(true);
                     if (item.IsPart())
                     {
-                        DisplayPartsOnSearch(new List<string> { "N" + item.Id });
+                        DisplayPartsOnSearch(new List<string> { partIdForSearch });
                         // The local display runs first, so search still works offline. Only the
                         // broadcast needs the network.
                         if (!NetworkManager.Instance.CheckNet(false))
@@ -389,6 +389,10 @@ namespace LanteMex.Anatomy
                             List<string> valueList = new List<string>();
                             AnatomyModuleManager.Instance.AnatomyDataManager.ShowTheSelectedObjectList(dataname, keyList, valueList);
                             DisplayPartsOnSearch(valueList);
+                        }
+                        else
+                        {
+                            AnatomyModuleManager.Instance.ModelUIManager.SetLoadingScreenActive(false);
                         }
 
                         if (!NetworkManager.Instance.CheckNet(false))
@@ -554,6 +558,10 @@ namespace LanteMex.Anatomy
                     List<string> valueList = new List<string>();
                     AnatomyModuleManager.Instance.AnatomyDataManager.ShowTheSelectedObjectList(dataname, keyList, valueList);
                     DisplayPartsOnSearch(valueList);
+                }
+                else
+                {
+                    AnatomyModuleManager.Instance.ModelUIManager.SetLoadingScreenActive(false);
                 }
             }
         }
