@@ -65,6 +65,7 @@ namespace LanteMex.Anatomy
         public void OnGrab(Transform controller)
         {
             _yPos = _parentTransform.position.y;
+            _yRot = _systemTransform.eulerAngles.y;
             _IsGrabed = true;
             _grabbingController = controller;
             _parentTransform.parent = _grabbingController;
@@ -149,6 +150,7 @@ namespace LanteMex.Anatomy
                 // stays in its group unchanged.
                 if (_assignedGroup != null)
                 {
+                    _systemTransform.parent = _assignedGroup.transform;
                     return;
                 }
 
