@@ -640,6 +640,7 @@ namespace LanteMex.Anatomy
             else
             {
                 Tester.PrintString("SceneName was empty", "white");
+                _isLoading = false;
                 return;
             }
 
@@ -1256,6 +1257,7 @@ namespace LanteMex.Anatomy
             if (_LocalFiles.ContainsKey(sceneName))
             {
                 _LocalFiles.Remove(sceneName);
+                _sceneNames.Remove(sceneName);
                 AppManager.Instance._UserAssetsManager.DeleteLocalAssetFile(sceneName, _currentFileType);
                 onComplete?.Invoke();
             }
@@ -1391,6 +1393,7 @@ namespace LanteMex.Anatomy
             AppManager.Instance._UserAssetsManager.DownloadFile(_RemoteFiles[sceneName], assetfile =>
             {
                 _LocalFiles.Add(sceneName, assetfile);
+                _sceneNames.Add(sceneName);
                 onSuccess?.Invoke();
                 LoadingUIManager.Instance.CloseLoadingScreen();
             },
