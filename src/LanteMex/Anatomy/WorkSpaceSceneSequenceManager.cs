@@ -142,7 +142,8 @@ namespace LanteMex.Anatomy
         public void SaveSequence()
         {
             _SelectectedSequenceForEdit.SaveSequenceToDisk();
-            _workSpaceSceneSequences.Add(_SelectectedSequenceForEdit);
+            if (!_workSpaceSceneSequences.Contains(_SelectectedSequenceForEdit))
+                _workSpaceSceneSequences.Add(_SelectectedSequenceForEdit);
             EndEditSequence();
         }       
 
