@@ -210,9 +210,10 @@ namespace LanteMex
                 }
                 else
                 {
-                    // Phones switch to element 0 of _AndroidPhoneAndTabComponents. Tablets keep
-                    // the components assigned in the inspector.
-                    _CurrentProductComponents = _AndroidPhoneAndTabComponents[0];
+                    // Phones switch to element 0 of _iOSPhoneAndTabComponents on iOS and of
+                    // _AndroidPhoneAndTabComponents otherwise. Tablets keep the components
+                    // assigned in the inspector.
+                    _CurrentProductComponents = _ProductType == ProductType.ios ? _iOSPhoneAndTabComponents[0] : _AndroidPhoneAndTabComponents[0];
                     Screen.orientation = ScreenOrientation.Portrait;
                 }
             }
