@@ -365,6 +365,8 @@ namespace LanteMex.DevelopmentTools
             // 创建 ARGB32 RenderTexture
             RenderTexture rt = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.ARGB32);
             Rect rect = new Rect(0, 0, width, height);
+            try
+            {
 
             // 设置相机渲染到 RenderTexture
             RenderTexture.active = rt;
@@ -384,6 +386,9 @@ namespace LanteMex.DevelopmentTools
             // 编码并保存
             byte[] bytes = screenshot.EncodeToPNG();
             File.WriteAllBytes(savePath, bytes);
+            }
+            finally
+            {
 
             // 恢复相机和渲染状态
             cam.clearFlags = savedClearFlags;
@@ -395,6 +400,7 @@ namespace LanteMex.DevelopmentTools
             // A Texture2D is a native engine object and is not freed by garbage collection, so
             // each call destroys its own.
             Destroy(screenshot);
+            }
             ToastMessageUIManager.Instance.ShowToastMessage("Saved at: " + savePath);
         }
 
@@ -536,6 +542,7 @@ namespace LanteMex.DevelopmentTools
 
                 // Copy the deserialized values to this instance
                 ModelPosition = result.ModelPosition;
+                Dissect = result.Dissect;
                 ModelRotation = result.ModelRotation;
                 CameraPosition = result.CameraPosition;
                 Parts = result.Parts;
