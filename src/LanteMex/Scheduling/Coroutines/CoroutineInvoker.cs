@@ -72,19 +72,22 @@ namespace LanteMex.Scheduling.Coroutines {
                 _coroutineFeatureThreadsCollectionToModify[threadNumber].Add(feature);
             }
             else {
+                threadNumber = _coroutineFeatureThreads.Count;
                 _coroutineFeatureThreads.Add(new List<Feature>() { feature });
                 _coroutineFeatureThreadsCollectionToModify.Add(new List<Feature>() { feature });
             }
+            List<Feature> runningFeatures = _coroutineFeatureThreadsCollectionToModify[threadNumber];
 
             StartCoroutine(
                 feature.InitializeFeature(() => {
-                    _coroutineFeatureThreadsCollectionToModify[threadNumber].Remove(feature);
+                    runningFeatures.Remove(feature);
                     // When a thread's last feature finishes, both of its lists are removed and
                     // onEndExecution fires. Higher thread indexes then shift down by one.
-                    if(_coroutineFeatureThreadsCollectionToModify[threadNumber].Count == 0){
-                        _coroutineFeatureThreads[threadNumber].Clear();
-                        _coroutineFeatureThreadsCollectionToModify.RemoveAt(threadNumber);
-                        _coroutineFeatureThreads.RemoveAt(threadNumber);
+                    int currentThread = _coroutineFeatureThreadsCollectionToModify.IndexOf(runningFeatures);
+                    if(runningFeatures.Count == 0 && currentThread >= 0){
+                        _coroutineFeatureThreads[currentThread].Clear();
+                        _coroutineFeatureThreadsCollectionToModify.RemoveAt(currentThread);
+                        _coroutineFeatureThreads.RemoveAt(currentThread);
                         onEndExecution?.Invoke();
                     }
                 })
