@@ -113,8 +113,6 @@ namespace LanteMex.Tools
         //create and assigen the Sat Texture
         public void GenerateSatTexture()
         {
-            Huetexture = new Texture2D(TextureWidth, TextureHeight, TextureFormat.ARGB32, false);
-
             for (int i = 0; i < TextureWidth; i++)
             {
                 // The strip is drawn at the current hue and brightness, so it has to be redrawn
