@@ -546,7 +546,7 @@ namespace LanteMex.Tools
 
 
             if (_paintHolder != null) UnityEngine.Object.Destroy(_paintHolder);
-            if (_distanceHolder != null) UnityEngine.Object.Destroy(_distanceHolder);
+            _distanceHolder = null;
 
             if (AppManager.Instance._IsVR)
             {
@@ -616,7 +616,7 @@ namespace LanteMex.Tools
                 // SetIsOnWithoutNotify keeps each panel toggle's handler from firing and sending
                 // the change again. The toggle is inverted from its current state, not set from
                 // visibility.
-                ToggleToolInstancesVisibility(_ActiveTool, visibility);
+                ToggleToolInstancesVisibility(tooltype, visibility);
 
 
                 if (tooltype == ToolType.Paint)
