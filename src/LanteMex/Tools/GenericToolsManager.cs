@@ -112,6 +112,7 @@ namespace LanteMex.Tools
             if (s_Instance != null)
             {
                 Destroy(this);
+                return;
             }
             s_Instance = this;
         }
@@ -985,6 +986,9 @@ namespace LanteMex.Tools
             // looked up on that object.
             yield return CoroutineInvoker.Instance.StartCoroutine(_ToolsHolder.GetComponent<Spawner>().DestroyFeature());
             _DissolveManager = null;
+            foreach (GameObject disolve in _DisolveTools)
+                if (disolve != null) Destroy(disolve);
+            _DisolveTools.Clear();
             if (AppManager.Instance._IsVR && VRControllerManager.Instance != null)
             {
                 VRControllerManager.Instance.XRInputModalityManager.trackedHandModeStarted.RemoveListener(ChangeVRModalityToHands);
