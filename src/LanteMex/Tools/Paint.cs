@@ -379,6 +379,7 @@ namespace LanteMex.Tools
                 paintInfoRestore.UpdatePaintPoints();
 
                 _toolInstanceData._Paintings.Add(paintInfoRestore);
+                _ToolsInstances.Add(newPaint);
             }
 
             // The saved selected colour is restored only inside a Photon room when the
