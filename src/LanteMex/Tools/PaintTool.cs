@@ -92,7 +92,7 @@ namespace LanteMex.Tools
         /// <summary>
         /// Every drawn line is a child of the holder, so all of them are destroyed with it.
         /// </summary>
-        private void OnDisable()
+        private void OnDestroy()
         {
             if (LineHolder != null)
             {
@@ -242,6 +242,8 @@ namespace LanteMex.Tools
                     return;
                 }
             }
+            if (NeedsNewLine)
+                return;
             Vector3 thePaintPos = new Vector3();
             if (!AppManager.Instance._IsVR)
             {
@@ -300,7 +302,7 @@ namespace LanteMex.Tools
         {
             if (AppManager.Instance._AppModule != AppModule.Ultrasound)
             {
-                if (!GenericToolsManager.ToolBlocker)
+                if (add && !GenericToolsManager.ToolBlocker)
                     return;
             }
 
