@@ -228,6 +228,9 @@ namespace LanteMex.Tools
 
             _ToolsColoredElements.Clear();
             _toolsTranslationIDs.Clear();
+            _sizeButtons.Clear();
+            _densityButtons.Clear();
+            _brushSizeButtons.Clear();
 
             // Assigning null drops every subscriber of _ResetExplodeValue, not only the one added
             // in SetupExplodeUI.
@@ -1048,9 +1051,10 @@ namespace LanteMex.Tools
                         { "value", GenericToolsManager.CurrentToolBrushSize },
                         { "Order", NetworkManager.IncStateCounter() }
                     };
-                    // Spur brush size changes are also sent as action 3100.
+                    // Spur brush size changes are sent as action 3200, the same code Paint uses
+                    // for brush size.
                     NetworkManager.OnModeAction?.Invoke(
-                        3100,
+                        3200,
                         data
                     );
                 }
