@@ -258,14 +258,14 @@ namespace LanteMex.Ultrasound
             {
                 // Parts whose names contain N15 or N14 keep their shader. They go to layer 12 with
                 // dissolve turned off.
-                if (!item.name.Contains("N15"))
+                if (!item.name.Contains("N15") && !item.name.Contains("N14"))
                 {
                     if (!item.name.Contains("N14"))
                     {
                         // Reading material gives this renderer its own copy, so the sharedMaterial
                         // writes after it affect only this part.
                         item.GetComponent<Renderer>().material.shader = NewShader;
-                        float ranpr = UnityEngine.Random.Range(0, 1);
+                        float ranpr = UnityEngine.Random.Range(0f, 1f);
                         // 2000 is Unity's Geometry queue.
                         item.GetComponent<Renderer>().sharedMaterial.renderQueue = 2000;
                         item.GetComponent<Renderer>().sharedMaterial.SetFloat("_CapIntensity", ranpr);
