@@ -39,7 +39,7 @@ namespace LanteMex.Utilities.Web
         public string first_page_url;
         public int from;
         public int last_page;
-        public int last_page_url;
+        public string last_page_url;
         public string next_page_url;
         public string path;
         public int per_page;
