@@ -50,6 +50,8 @@ public class ModelTransformInteractionControllerMobile : ModelTransformInteracti
         else
         {
             Destroy(this);
+            onComplete?.Invoke();
+            yield break;
         }
 
         // Registers with the manager of the active module. Other modules get no registration.
