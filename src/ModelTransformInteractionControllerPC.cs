@@ -206,12 +206,20 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
     /// </summary>
     private void OnStopRotate()
     {
+        bool wasRotating = _IsRotating;
+        if (wasRotating)
+        {
+            _IsRotating = false;
+            PlayerManager manager = IglooManager.instance.PlayerManager;
+            manager.enabled = true;
+        }
+
         if (GenericToolsManager.ToolBlocker)
         {
             return;
         }
 
-        if (!NetworkManager.Instance.CheckNet(false) || !_IsRotating)
+        if (!NetworkManager.Instance.CheckNet(false) || !wasRotating)
         {
             return;
         }
@@ -225,10 +233,6 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
             {"Order", NetworkManager.IncStateCounter()}
         };
         NetworkManager.OnModeAction?.Invoke(600, data, null);
-
-        _IsRotating = false;
-        PlayerManager manager = IglooManager.instance.PlayerManager;
-        manager.enabled = true;
     }
 
     /// <summary>
