@@ -31,7 +31,10 @@ public class NetworkManager : Photon.MonoBehaviour, IFeature
     private void Awake()
     {
         if (_instance != null)
+        {
             Destroy(this);
+            return;
+        }
 
         _instance = this;
     }
@@ -218,7 +221,7 @@ public class NetworkManager : Photon.MonoBehaviour, IFeature
 
         if (isTrueMaster)
         {
-            PhotonNetwork.room.CustomProperties["CurrentDicom"] = PhotonNetwork.player.CustomProperties["LoadedDicom"];
+            UpdateDicomRoomCurrentProperties(PhotonNetwork.player.CustomProperties["LoadedDicom"] as string);
         }
 
         TesterLogger.Log("CURRENT NET ROOM DICOM: " + PhotonNetwork.room.CustomProperties["CurrentDicom"]);
