@@ -110,8 +110,8 @@ public class ArManager : MonoBehaviour, IFeature
         s_IsArEnabled = false;
         _modelIsPlaced = false;
         CameraController.s_Instance._CameraRef = _mainCamera;
-        HelperFunctions.ClearAction(OnArEnabled);
-        HelperFunctions.ClearAction(OnArDisabled);
+        OnArEnabled = null;
+        OnArDisabled = null;
         yield return null;
     }
 }

@@ -29,6 +29,7 @@ public class NotesInputField : InputField
     public void RemoveAllOnRectTransformDimensionsChangeActions()
     {
         HelperFunctions.ClearAction(onRectTransformDimensionsChange);
+        onRectTransformDimensionsChange = null;
     }
 
     protected override void OnDestroy()
