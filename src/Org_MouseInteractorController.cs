@@ -63,6 +63,10 @@ public class Org_MouseInteractorController : Org_InteractorController, IFeature<
     {
         if (HelperFunctions.IsPointerOverUIElement(HelperFunctions.GetEventSystemRaycastResults(), LayerMask.NameToLayer("UI")))
         {
+            if (_currentHoverable != null && _currentHoverable._IsHovered)
+            {
+                HandleHoverEnd(_currentHoverable);
+            }
             ClearInterfaces();
             return;
         }
@@ -130,6 +134,7 @@ public class Org_MouseInteractorController : Org_InteractorController, IFeature<
             _isHittingThisFrame = false;
             // TryHover runs before ClearInterfaces, so the hoverable from the last hit can still
             // receive its end call.
+            _lastHoverable = _currentHoverable;
             TryHover();
             ClearInterfaces();
             _currentInteractable = null;
