@@ -461,6 +461,10 @@ public class OrganonSerialization :MonoBehaviour
     {
         Tester.Log("DESE", "white");
         ToolArtifactGroup tag = new ToolArtifactGroup();
+        if (input.Length == 0)
+        {
+            return tag;
+        }
 
         ToolArtifactGroupsMem = input;
 
@@ -544,7 +548,7 @@ public class OrganonSerialization :MonoBehaviour
         short ln = (short)(psd._Id.Substring(1, psd._Id.Length - 1).Length + 4 + 4 + 3 * 4 + 3 * 4 + 4 + 4 + 4);
         foreach (ToolArtifact ta in psd._toolArtifacts)
         {
-            ln += (short)(4 + 4 + ta._PartId.Length + 3 * 4 * 3 + 5 * 4 + ta._ArtId.Length + 4 + 4);
+            ln += (short)(4 + 4 + ta._PartId.Length + 3 * 4 * 4 + 5 * 4 + ta._ArtId.Length + 4 + 4);
         }
         Array.Resize<byte>(ref PartStateDataMem, ln);
         lock (PartStateDataMem)
