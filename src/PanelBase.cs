@@ -153,7 +153,7 @@ public class PanelBase : MonoBehaviour, IPanel
         // without fading.
         Action OnEnd = () =>
 		{
-			if(CloseGameObject == true)
+			if(CloseGameObject == true && _isActive == false)
 			{
                 _CanvasGroup.gameObject.SetActive(false);
 			}
