@@ -510,8 +510,10 @@ public class PartToolsUIManager : MonoBehaviour
 
         if (AppManager.Instance._IsPhone)
         {
-            // On phone the info row is hidden, since its toggles were placed in the functions row.
-            _partToolsPanel.PartToolsInfoToggles.SetActive(false);
+            // On phone the info row is hidden, since its toggles were placed in the functions row;
+            // it stays active so its ToggleGroup keeps the info toggles exclusive.
+            _partToolsPanel.PartToolsInfoToggles.transform.localScale = Vector3.zero;
+            _partToolsPanel.PartToolsInfoToggles.AddComponent<LayoutElement>().ignoreLayout = true;
             UpdateBonemapsToggles += UpdateInfoTogglesList;
         }
 
