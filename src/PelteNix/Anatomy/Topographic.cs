@@ -255,12 +255,14 @@ namespace PelteNix.Anatomy
                        if (value)
                        {
                            ModelUIManager.s_Instance.SetLoadingScreenActive(true);
+                           bool anySpawned = false;
                            // Switching on spawns the shared variant ("xyz0k") and, for the current
                            // sex, "xyzMk" or "xyzFk". Each is spawned only if it is defined.
                            string topographicId = id.Substring(0, 3) + "0" + panelid;
                            if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicId))
                            {
                                ActivateSubsystem(topographicId);
+                               anySpawned = true;
                            }
                            if (AnatomyModuleManager.Instance.SystemsManager.SystemGender == Gender.MALE)
                            {
@@ -268,6 +270,7 @@ namespace PelteNix.Anatomy
                                if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicMaleId))
                                {
                                    ActivateSubsystem(topographicMaleId);
+                                   anySpawned = true;
                                }
                            }
                            else if (AnatomyModuleManager.Instance.SystemsManager.SystemGender == Gender.FEMALE)
@@ -276,7 +279,12 @@ namespace PelteNix.Anatomy
                                if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicFemaleId))
                                {
                                    ActivateSubsystem(topographicFemaleId);
+                                   anySpawned = true;
                                }
+                           }
+                           if (!anySpawned)
+                           {
+                               ModelUIManager.s_Instance.SetLoadingScreenActive(false);
                            }
                        }
                        else
@@ -533,10 +541,12 @@ namespace PelteNix.Anatomy
             if (value)
             {
                 ModelUIManager.s_Instance.SetLoadingScreenActive(true);
+                bool anySpawned = false;
                 string topographicId = id.Substring(0, 3) + "0" + panelid;
                 if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicId))
                 {
                     ActivateSubsystem(topographicId);
+                    anySpawned = true;
                 }
                 if (AnatomyModuleManager.Instance.SystemsManager.SystemGender == Gender.MALE)
                 {
@@ -544,6 +554,7 @@ namespace PelteNix.Anatomy
                     if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicMaleId))
                     {
                         ActivateSubsystem(topographicMaleId);
+                        anySpawned = true;
                     }
                 }
                 else if (AnatomyModuleManager.Instance.SystemsManager.SystemGender == Gender.FEMALE)
@@ -552,7 +563,12 @@ namespace PelteNix.Anatomy
                     if (AnatomyDataManager.Instance._SubSystemInfos.ContainsKey(topographicFemaleId))
                     {
                         ActivateSubsystem(topographicFemaleId);
+                        anySpawned = true;
                     }
+                }
+                if (!anySpawned)
+                {
+                    ModelUIManager.s_Instance.SetLoadingScreenActive(false);
                 }
             }
             else
