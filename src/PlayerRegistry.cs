@@ -81,10 +81,8 @@ public static class PlayerRegistry
 
     public static void SetScreenSize(int width, int height)
     {
-        if (!PlayerPrefs.HasKey("MinimizedWidth"))
-            PlayerPrefs.SetInt("MinimizedWidth", width);
-        if (!PlayerPrefs.HasKey("MinimizedHeight"))
-            PlayerPrefs.SetInt("MinimizedHeight", height);
+        PlayerPrefs.SetInt("MinimizedWidth", width);
+        PlayerPrefs.SetInt("MinimizedHeight", height);
     }
 
     public static int GetScreenWidth()
