@@ -337,7 +337,7 @@ public class QuizModuleManager : MonoBehaviour, IFeature<QuizModuleManager>
         }
         else
         {
-            _ModelHolder.GetComponent<ModelTransformInteractionControllerMobile>().DestroyFeature();
+            CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(_ModelHolder.GetComponent<ModelTransformInteractionControllerMobile>().DestroyFeature()));
         }
 
         LanguagesController.Instance._SetPrimaryLanguage -= ChangeQuizLang;
