@@ -911,6 +911,10 @@ public class QuizUIController : IFeature<QuizUIController>
             {
                 _questionreferencies._QuestionsButtons[i]._Button.targetGraphic.color = Color.red;
             }
+            else
+            {
+                _questionreferencies._QuestionsButtons[i]._Button.targetGraphic.color = AppManager.Instance._ThemeManager._CurrentTheme._LabelButtonColors.normalColor;
+            }
             _questionreferencies._QuestionsButtons[i]._LabelText.GetComponent<ScrollingText_Legacy>().Initialize();
         }
 
