@@ -86,12 +86,18 @@ public class ScreenNoteLinePanel : MonoBehaviour, IDragHandler, IEventSystemHand
 
 	public Vector3 GetHitPointPos(RaycastHit hit)
 	{
-		var mesh = hit.transform.GetComponent<MeshFilter>().sharedMesh;
+		var meshFilter = hit.transform.GetComponent<MeshFilter>();
+		// Without a MeshFilter or a MeshCollider hit, the hit point in local space is used.
+		if (meshFilter == null || hit.triangleIndex < 0)
+		{
+			return hit.transform.InverseTransformPoint(hit.point);
+		}
+		var mesh = meshFilter.sharedMesh;
 		var vertices = mesh.vertices;		
 		var triangle = mesh.triangles;
 
 		// Returns the first vertex of the hit triangle in mesh local space, not the exact hit
-		// point. hit.triangleIndex is only set for MeshCollider hits, so the target needs a
+		// point. hit.triangleIndex is only set for MeshCollider hits, so this path needs a
 		// MeshCollider and a MeshFilter.
 		return vertices[triangle[hit.triangleIndex * 3]];
 
