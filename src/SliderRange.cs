@@ -433,8 +433,8 @@ public class SliderRange : Selectable, IDragHandler, IInitializePotentialDragHan
 			// value as 1 - n.
 			if (this.reverseValue)
 			{
-				zero[(int)this.axis] = 1f - this.normalizedValue;
-				one[(int)this.axis] = 1f - this.normalizedValueMax;
+				zero[(int)this.axis] = 1f - this.normalizedValueMax;
+				one[(int)this.axis] = 1f - this.normalizedValue;
 			}
 			else
 			{
