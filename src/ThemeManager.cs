@@ -58,10 +58,10 @@ public class ThemeManager : IFeature
             _UIThemes.Add(theme._Name, theme);
         }
     
-        if (PlayerPrefs.HasKey("SelectedTheme"))
+        if (PlayerPrefs.HasKey("SelectedTheme") && !string.IsNullOrEmpty(PlayerPrefs.GetString("SelectedTheme")))
         {
 
-            // An empty saved name leaves _CurrentTheme unchanged.
+            // An empty saved name is treated as nothing saved.
             if (!string.IsNullOrEmpty(PlayerPrefs.GetString("SelectedTheme")))
             {
                 if (_UIThemes.ContainsKey(PlayerPrefs.GetString("SelectedTheme")))
@@ -78,7 +78,7 @@ public class ThemeManager : IFeature
         }
         else
         {
-            // With nothing saved, the first entry of _UIThemes is used; the theme list must not be
+            // With nothing or an empty name saved, the first entry of _UIThemes is used; the theme list must not be
             // empty.
             List<UITheme> list = _UIThemes.Values.ToList();
 
