@@ -118,7 +118,8 @@ public class ToolsManagerTester : MonoBehaviour, IFeature
 
 	public void ToggleColorPicker(bool enabled)
 	{
-		_GetColorPicker?.Invoke().gameObject.SetActive(enabled);
+		var colorPicker = _GetColorPicker?.Invoke();
+		if (colorPicker != null) colorPicker.gameObject.SetActive(enabled);
 	}
 
 	public void HandleToolDICOM(PointerEventData eventData)
