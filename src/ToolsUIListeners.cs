@@ -186,7 +186,31 @@ public class ToolsUIListeners : MonoBehaviour, IFeature
     {
         if(_ActivateDrawModeButton != null)
         {
-            ToolsManager.ToggleToolMode(ToolMode.DrawMode);
+            UIButtonVisualsManager.instance.AddNewModeSubButton(SubModeButtons.MainMode.Tools, _ActivateDrawModeButton, true);
+            _ActivateDrawModeButton.GetComponent<Button>().onClick.AddListener(() => {
+                UIButtonVisualsManager.instance.ExitHoverAllSubModeButtons(SubModeButtons.MainMode.Tools);
+                ToolsManager.ToggleToolMode(ToolMode.DrawMode);
+                UIButtonVisualsManager.instance.SelectModeSubButton(SubModeButtons.MainMode.Tools, _ActivateDrawModeButton);
+            });
+
+            if(_ActivateDrawModeButton.TryGetComponent(out EventTrigger evTriggerOpenToolModesMenu))
+            {
+                evTriggerOpenToolModesMenu.AddPointerEventTrigger(EventTriggerType.PointerEnter, () => {
+                    UIButtonVisualsManager.instance.HoverButton(_ActivateDrawModeButton);
+                });       
+                evTriggerOpenToolModesMenu.AddPointerEventTrigger(EventTriggerType.PointerExit, () => {
+                    UIButtonVisualsManager.instance.ExitHoverSubButton(SubModeButtons.MainMode.Tools, _ActivateDrawModeButton, true, ToolsManager._ActiveModes[ToolMode.DrawMode]);
+                });
+            }
+            else
+            {
+                _ActivateDrawModeButton.AddComponent<EventTrigger>().AddPointerEventTrigger(EventTriggerType.PointerEnter, () => {
+                    UIButtonVisualsManager.instance.HoverButton(_ActivateDrawModeButton);
+                });       
+                _ActivateDrawModeButton.GetComponent<EventTrigger>().AddPointerEventTrigger(EventTriggerType.PointerExit, () => {
+                    UIButtonVisualsManager.instance.ExitHoverSubButton(SubModeButtons.MainMode.Tools, _ActivateDrawModeButton, true, ToolsManager._ActiveModes[ToolMode.DrawMode]);
+                });
+            }
         }
     }
 
@@ -264,6 +288,8 @@ public class ToolsUIListeners : MonoBehaviour, IFeature
         return new ColorBlock()
         {
             highlightedColor = _SelectionColor,
+            pressedColor = _SelectionColor,
+            selectedColor = Color.white,
             normalColor = Color.white,
             disabledColor = Color.gray,
             colorMultiplier = 1.0f,
