@@ -158,6 +158,7 @@ namespace VRKeyboard.Utils
             {
                 gameObject.SetActive(false);
             }
+            this.TargetinputText = newInput;
         }
 
         public void GenerateInput(string s)
