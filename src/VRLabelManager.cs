@@ -49,6 +49,13 @@ public class VRLabelManager : MonoBehaviour, IFeature<VRLabelManager>
             Destroy(_hoverLabel.gameObject);
         }
 
+        foreach (VrLabelController vrLabelController in _spawnedLabels.Values)
+        {
+            if (vrLabelController != null)
+            {
+                Destroy(vrLabelController.gameObject);
+            }
+        }
         _spawnedLabels.Clear();
         s_instance = null;
         yield return null;
