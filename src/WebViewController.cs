@@ -227,7 +227,8 @@ public class WebViewController : PanelBase
                             window.vuplex.postMessage('CONTROLS_INITIALIZED');
                         }
 						
-						function submitted(){
+						function submitted(e){
+							e.preventDefault();
 							window.vuplex.postMessage('QUERRY_'+document.getElementById('query').value);
 						}
 
@@ -549,6 +550,8 @@ public class WebViewController : PanelBase
             {
                 MinimizeBrowser(false);
                 AdjustMinimizeVisuals?.Invoke();
+                _WebMainView.enabled = true;
+                _WebTopControls.enabled = true;
             }
             SetFavoritePanelStatus(status);
         }, positionInCanvas: _favoritePanelTogglePosition, callbackOnToggle: (toggleinfo) =>
