@@ -357,7 +357,8 @@ public class WebViewManager : MonoBehaviour, IFeature<WebViewManager>
                             window.vuplex.postMessage('CONTROLS_INITIALIZED');
                         }
 						
-						function submitted(){
+						function submitted(e){
+							e.preventDefault();
 							window.vuplex.postMessage('QUERRY_'+document.getElementById('query').value);
 						}
 
