@@ -92,9 +92,9 @@ public class WindowScaler : MonoBehaviour, IDragHandler, IBeginDragHandler
         Vector2 localPointerPosition;
         if (RectTransformUtility.ScreenPointToLocalPointInRectangle(DragAreaInternal, data.position, data.pressEventCamera, out localPointerPosition))
         {
-            // Compares the screen pointer in pixels against the area's sizeDelta, and ignores
-            // points right of that width or below the screen bottom.
-            if (data.position.x > DragAreaInternal.sizeDelta.x || data.position.y < 0)
+            // Compares the local pointer against the area's rect, and ignores
+            // points right of the area or below its bottom.
+            if (localPointerPosition.x > DragAreaInternal.rect.xMax || localPointerPosition.y < DragAreaInternal.rect.yMin)
             {
                 return;
             }
