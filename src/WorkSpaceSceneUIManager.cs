@@ -109,6 +109,10 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
 
     private bool _hasAssetManagement;
 
+    private UnityEngine.Events.UnityAction<bool> _openPanelListener;
+
+    private UnityEngine.Events.UnityAction<bool> _questionPanelListener;
+
     /// <summary>
     /// Private constructor for the WorkSpaceSceneUIManager
     /// </summary>
@@ -219,13 +223,13 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         // This listener is added before the one below, so on every change the panel is opened or
         // closed first and the question-panel check runs after.
         parentModule.ModelUIManager._LeftPanelToggles[FunctionsIds.Scenes.ToString()].
-            onValueChanged.AddListener(new UnityEngine.Events.UnityAction<bool>
+            onValueChanged.AddListener(_openPanelListener = new UnityEngine.Events.UnityAction<bool>
                 (new System.Action<bool>(OpenWorkSpaceScenePanel)));
 
         GameObject sceneToggle = parentModule.ModelUIManager._LeftPanelToggles[FunctionsIds.Scenes.ToString()].gameObject;
 
         parentModule.ModelUIManager._LeftPanelToggles[FunctionsIds.Scenes.ToString()].
-            onValueChanged.AddListener(new UnityEngine.Events.UnityAction<bool>
+            onValueChanged.AddListener(_questionPanelListener = new UnityEngine.Events.UnityAction<bool>
                 (status => 
                 {
                     if (AppManager.Instance._ExamverseCanCreateQuestion)
@@ -739,6 +743,15 @@ public class WorkSpaceSceneUIManager : IFeature<WorkSpaceSceneUIManager>
         // These are cleared so the scene manager no longer calls into this instance after
         // teardown.
         _workSpaceSceneManager.onFileLoaded = null;
+
+        _toggleToClose.onValueChanged.RemoveListener(_openPanelListener);
+        _toggleToClose.onValueChanged.RemoveListener(_questionPanelListener);
+
+        if (_hasAssetManagement)
+        {
+            AssetsAPIManager.Instance._SessionAPI.OnNewTokenSet -= _workSpaceSceneManager.ReFindAllSceneFilesRemote;
+            AssetsAPIManager.Instance._SessionAPI.OnTokenRemoved -= _workSpaceSceneManager.LogoutOfRemoteScenes;
+        }
 
         _workSpaceSceneManager = null;
 

@@ -46,6 +46,11 @@ namespace UnityEngine.Events
             _calls.Add(call);
         }
 
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            _calls.Remove(call);
+        }
+
         public void RemoveAllListeners()
         {
             _calls.Clear();
