@@ -77,6 +77,7 @@ namespace Host
             {
                 case "": return;
                 case "frames": UnityPlayer.RunFrames(rest == "" ? 1 : int.Parse(rest)); return;
+                case "wait": Thread.Sleep(int.Parse(rest)); return;
                 case "ui": Console.Write(Ui()); return;
                 case "click": Click(rest); return;
                 case "type": TypeText(rest); return;
@@ -87,7 +88,7 @@ namespace Host
                 case "press": Press(rest); return;
                 case "quit": UnityPlayer.Quit(); return;
                 default:
-                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | pick PATH | press ACTION | quit");
+                    if (!verb.StartsWith("#")) Console.WriteLine("? frames N | wait MS | ui | click X | type FIELD TEXT | choose OPTION | slide SLIDER VALUE | call Type.Method ARGS | pick PATH | press ACTION | quit");
                     return;
             }
         }
