@@ -29,9 +29,12 @@ namespace UnityEngine.Networking
         static readonly HttpClient s_client = new HttpClient(new SocketsHttpHandler { UseCookies = false }) { Timeout = TimeSpan.FromSeconds(100) };
         static readonly AutoResetEvent s_arrived = new AutoResetEvent(false);
         static int s_inFlight;
+        static readonly List<UnityWebRequest> s_unseen = new List<UnityWebRequest>();
 
         // Simulated frames take no time: a frame waits for the replies in flight (up to 10 s), so a run takes the same
-        // frames every time, however long the local services take to answer.
+        // frames every time, however long the local services take to answer. Code that awaits a request polls isDone
+        // on a real-time delay (100 ms), so once a polled request is done and its poller has not seen it yet, a frame
+        // also waits (up to 150 ms) for that poll to come back to the main loop.
         static UnityWebRequest()
         {
             UnityPlayer.FrameStarted += () =>
@@ -39,7 +42,18 @@ namespace UnityEngine.Networking
                 var until = DateTime.UtcNow.AddSeconds(10);
                 while (Volatile.Read(ref s_inFlight) > 0 && DateTime.UtcNow < until)
                     s_arrived.WaitOne(TimeSpan.FromMilliseconds(50));
+                while (!UnityPlayer.HasPosted)
+                {
+                    lock (s_unseen)
+                    {
+                        s_unseen.RemoveAll(r => DateTime.UtcNow - r._doneAt > TimeSpan.FromMilliseconds(150));
+                        if (s_unseen.Count == 0)
+                            break;
+                    }
+                    Thread.Sleep(2);
+                }
             };
+            UnityPlayer.Resetting += () => { lock (s_unseen) s_unseen.Clear(); };
         }
 
         readonly string _url;
@@ -58,7 +72,23 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
-        public bool isDone => _done;
+        bool _polled;
+        DateTime _doneAt;
+
+        public bool isDone
+        {
+            get
+            {
+                if (!_done)
+                    _polled = true;
+                else if (_polled)
+                {
+                    _polled = false;
+                    lock (s_unseen) s_unseen.Remove(this);
+                }
+                return _done;
+            }
+        }
         public float downloadProgress => _done ? 1f : _down;
         public float uploadProgress => _done ? 1f : _up;
 
@@ -186,6 +216,11 @@ namespace UnityEngine.Networking
             if (downloadHandler != null && _outcome.body != null)
                 downloadHandler._data = _outcome.body;
             _done = true;
+            if (_polled)
+            {
+                _doneAt = DateTime.UtcNow;
+                lock (s_unseen) s_unseen.Add(this);
+            }
             _operation.Complete();
         }
 

@@ -34,6 +34,7 @@ namespace UnityEngine
         }
 
         internal static void Post(Action a) => _posted.Enqueue(a);
+        internal static bool HasPosted => !_posted.IsEmpty;
 
         // As in the player, an await in the project's code resumes on the main loop (the next frame).
         sealed class MainThreadContext : System.Threading.SynchronizationContext
