@@ -69,6 +69,16 @@ namespace Program.Tests.Anatomy
         }
 
         [Fact]
+        public async Task TheSettingsClosedAndOpenedAgainWhileFadingStayOpen()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string screen = HostRun.Screen(run.Start(After("click Settings", "frames 30", "click Settings", "click Settings", "frames 30", "ui")));
+
+            Assert.Contains("toggle \"Settings\" on", screen);
+            Assert.Contains("MenuUiController:", screen);
+        }
+
+        [Fact]
         public async Task APartPickedFromTheSearchShowsItsNameItsPlaceAndItsInfo()
         {
             await using HostRun run = await HostRun.Create(services: true);
@@ -124,6 +134,17 @@ namespace Program.Tests.Anatomy
 
             Assert.Equal("N01000001 N01000002", Parts(scene));
             Assert.Equal("0 1.5 -3.2", string.Join(" ", scene.Element("_ModelCameraPosition").Elements().Select(e => e.Value)));
+        }
+
+        [Fact]
+        public async Task SwitchingTheRegionalSystemBeforeItsPicturesLoadListsTheLastSystem()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(After("click Regional", "frames 60", "click S03", "frames 30", "click S01", "click S03", "frames 30", "ui"));
+
+            Assert.Contains("button \"R0300001\"", HostRun.Screen(output));
+            Assert.Contains("toggle \"S03\" on", HostRun.Screen(output));
+            Assert.DoesNotContain("[Exception]", output);
         }
 
         [Fact]
@@ -199,6 +220,14 @@ namespace Program.Tests.Anatomy
             Assert.Matches("\\[52\\] button \\(icon I0004\\)\n    \\[53\\] button \\(icon I0004\\) \\(not interactable\\)", HostRun.Screen(output, 0));
             Assert.Contains("\"2\"", HostRun.Screen(output, 1));
             Assert.Equal("0.2", (string)Scene(run, "S").Element("_ExplosionLevel"));
+        }
+
+        [Fact]
+        public async Task ResetWhileThePartsExplodeBringsThemBack()
+        {
+            XElement scene = await SavedAfter("click Tools", "frames 30", "click MM0402", "frames 30", "click #52", "click Reset", "frames 120");
+
+            Assert.Equal("0", (string)scene.Element("_ExplosionLevel"));
         }
 
         [Fact]

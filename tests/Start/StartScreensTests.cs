@@ -47,6 +47,18 @@ namespace Program.Tests.Start
             Assert.DoesNotContain("[Exception]", first + next);
         }
 
+        [Fact]
+        public async Task AnEmptySavedThemeStartsWithTheFirstTheme()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            File.WriteAllText(Path.Combine(run.DataDir, "playerprefs.json"), "{ \"SelectedTheme\": \"\" }");
+            string output = run.Start(InMenu("ui"));
+
+            Assert.Contains("== Login(Clone)", HostRun.Screen(output));
+            Assert.Contains("toggle \"Blue\" on", HostRun.Screen(output));
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
         // High is MM0435; the saved level (0 high, 1 low) is what SetQuality applied and what the next panel shows.
         [Fact]
         public async Task LowThenHighQualityApplyFromTheLoginAndTheModuleOptions()
