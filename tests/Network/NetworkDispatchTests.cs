@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using LanteMex.Ultrasound;
+using Program.Tests.Anatomy;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +42,18 @@ namespace Program.Tests.Network
             Assert.Equal(sender.transform.position, receiver.transform.position);
             Assert.True(Quaternion.Angle(sender.transform.rotation, receiver.transform.rotation) < 0.01f);
             Assert.Same(values, net.AllSteps[code]);
+        }
+
+        // 10300 is another player's grab or release of an anatomy part: a later grab by a third player takes the part over.
+        [Fact]
+        public async Task AGrabOfAPartAnotherPlayerHoldsTakesThePartOver()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(AnatomyTests.After("call NetworkManager.NetValuesTransfer 10300 isGrabbed=true PartID=N01000001 UserID=u2",
+                "call NetworkManager.NetValuesTransfer 10300 isGrabbed=true PartID=N01000001 UserID=u3", "frames 5"));
+
+            Assert.DoesNotContain("\n! ", output);
+            Assert.DoesNotContain("[Exception]", output);
         }
     }
 }

@@ -179,6 +179,33 @@ namespace Program.Tests.Network
             Assert.DoesNotContain("[Exception]", output);
         }
 
+        // 9000 is the host's DICOM file for the room; with no file hash there is nothing to load.
+        [Fact]
+        public async Task ALoadWithNoFileHashClosesTheLoadingScreenInDicom()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(Dicom.Concat(new[] { "call NetworkManager.NetValuesTransfer 9000 UniqueHash=\"\" Order=1", "frames 10", "ui" }).ToArray());
+
+            string screen = HostRun.Screen(output);
+            Assert.Contains("== DICOMModule(Clone)", screen);
+            Assert.DoesNotContain("LoadingCanvas", screen);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
+        // MM199 is Spur and I0065 opens its settings; #21 steps its brush size (MM193) up.
+        [Fact]
+        public async Task TheSpurBrushSizeReachesTheOtherPlayerAsABrushSizeInAnatomy()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(Anatomy.Concat(new[] { "click Network", "frames 10" }).Concat(CreateLiver).Concat(new[]
+            {
+                DanJoins, "frames 10", "click Tools", "frames 30", "click MM199", "frames 5", "click (icon I0065)", "frames 5", "click #21", "frames 5",
+            }).ToArray());
+
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 3200, {value=0.095, Order=", output);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
         // The host's restore for a player who joins later: probe pose, model pose and the depth set before.
         [Fact]
         public async Task ALateJoinerGetsTheDepthAndPoseInUltrasound()
