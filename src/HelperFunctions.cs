@@ -17,12 +17,12 @@ public static class HelperFunctions
     /// parameterless overload passes NameToLayer's index. Returns true on the first result on that
     /// layer, and false for an empty list.
     /// </summary>
-    public static bool IsPointerOverUIElement(List<RaycastResult> eventSystemRaysastResults, LayerMask _uILayer)
+    public static bool IsPointerOverUIElement(List<RaycastResult> eventSystemRaycastResults, LayerMask _uILayer)
     {
-        for (var index = 0; index < eventSystemRaysastResults.Count; index++)
+        for (var index = 0; index < eventSystemRaycastResults.Count; index++)
         {
-            var curRysastResult = eventSystemRaysastResults[index];
-            if (curRysastResult.gameObject.layer == _uILayer)
+            var curRaycastResult = eventSystemRaycastResults[index];
+            if (curRaycastResult.gameObject.layer == _uILayer)
                 return true;
         }
         

@@ -49,7 +49,7 @@ public class PcZoomController : ZoomController, IFeature<PcZoomController>
     /// </summary>
     private void SetInput()
     {
-        InputManager.SetMouseWeelAxisAction(OnZoom);
+        InputManager.SetMouseWheelAxisAction(OnZoom);
         
     }
     #endregion

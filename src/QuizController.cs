@@ -35,7 +35,7 @@ public class QuizController : IFeature<QuizController>
     public string[] _DifficultyOptions { get; private set; }
 
     public List<string> _SelectedSystems { get { return _selectedSystems; } }
-    #region callBsck nounts
+    #region Callbacks
     public Action<int> OnSelectedSystemsUpdated;
     public Action<CurrentAnswerInfo> OnQuestionSelected;
     public Action<List<String>> ShowQuizResultsOnModel;

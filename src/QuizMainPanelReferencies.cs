@@ -27,7 +27,7 @@ public class QuizMainPanelReferencies : PanelBase
     public RectTransform ExitRect; //Exit button Reference Transform
     public RectTransform _AnalyticsButtonRect;
     public RectTransform _SystemToggleRect;
-    public GameObject _QuizSystemToggglesParent;
+    public GameObject _QuizSystemTogglesParent;
     public GameObject _StartQuiz;
     public GameObject ExitButton; //Exit button GameObject
     public GameObject _ShowOptions;

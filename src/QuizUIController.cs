@@ -274,7 +274,7 @@ public class QuizUIController : IFeature<QuizUIController>
             // otherwise and reading _Label then throws.
             string text = AppManager.Instance._UIData._SystemFunctions.Find(x => x._FunctionID == system)._Label;
             AppUIManager.Instance.CreateMenuToggle(AppManager.Instance._UIData._MenuTogglePrefab,
-                _quizMainPanelReferencies._QuizSystemToggglesParent.transform,
+                _quizMainPanelReferencies._QuizSystemTogglesParent.transform,
                 icon, text, ItemStatus.Active,  (status) =>
                 {
                     if (status)

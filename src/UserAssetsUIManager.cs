@@ -452,15 +452,15 @@ public class UserAssetsUIManager : PanelBase
             {
                 if (entry._IsLocal)
                 {
-                    _items[i].SetByAssetFile(entry._AssetFile, (asssetfile, oncomplete) =>
+                    _items[i].SetByAssetFile(entry._AssetFile, (assetfile, oncomplete) =>
                     {
-                        DeleteLocalEntry(asssetfile, oncomplete);
-                    }, (asssetfile) =>
+                        DeleteLocalEntry(assetfile, oncomplete);
+                    }, (assetfile) =>
                     {
-                        UploadEntry(asssetfile);
-                    }, (image, asssetfile) =>
+                        UploadEntry(assetfile);
+                    }, (image, assetfile) =>
                     {
-                        SetLocalThumbnail(image, asssetfile);
+                        SetLocalThumbnail(image, assetfile);
                     });
                 }
                 else if(entry._IsRemote)
@@ -738,16 +738,16 @@ public class UserAssetsUIManager : PanelBase
             _UploadIcon = uploadOrDownloadButton._Icon;
         }
 
-        public void SetByAssetFile(AssetFile asssetfile, System.Action<AssetFile, System.Action> deleteAction, System.Action<AssetFile> uploadAction, System.Action<Image, AssetFile> setThumbnail)
+        public void SetByAssetFile(AssetFile assetFile, System.Action<AssetFile, System.Action> deleteAction, System.Action<AssetFile> uploadAction, System.Action<Image, AssetFile> setThumbnail)
         {
-            _LabelText.text = asssetfile._Name;
+            _LabelText.text = assetFile._Name;
 
             _DeleteButton._Button.onClick.RemoveAllListeners();
             _DeleteButton._Button.onClick.AddListener(() =>
             {
                 DialogueUIManager.Instance.OpenYesNoDialogue(LanguagesController.Instance.ReturnTranslationofId("MM0462"), () =>
                 {
-                    deleteAction?.Invoke(asssetfile, () => { });
+                    deleteAction?.Invoke(assetFile, () => { });
                 }, () => { }, null, "MM0301");
             });
 
@@ -756,7 +756,7 @@ public class UserAssetsUIManager : PanelBase
             _UpDownButton._Button.onClick.RemoveAllListeners();
             _UpDownButton._Button.onClick.AddListener(() =>
             {
-                uploadAction?.Invoke(asssetfile);
+                uploadAction?.Invoke(assetFile);
             });
 
             _UpDownButton._Icon.sprite = AppUIManager.Instance.GetWhiteIcon("I0109");
@@ -768,7 +768,7 @@ public class UserAssetsUIManager : PanelBase
             _UploadIcon.color = Color.white;
             _UpDownButton._Button.interactable = true;
 
-            setThumbnail?.Invoke(_Thumbnail, asssetfile);
+            setThumbnail?.Invoke(_Thumbnail, assetFile);
         }
 
         public void SetByFileData(FileData fileData, System.Action<FileData, System.Action> deleteAction, System.Action<FileData> downloadAction, System.Action<Image, FileData> setThumbnail)

@@ -330,8 +330,8 @@ namespace LanteMex.Anatomy
             RectTransform controlsPanelRect = actionControlsPanel.GetComponent<RectTransform>();
             // Open lifts the panel by the main menu panel's height; closed puts it its own height
             // below zero. With a 120 menu and a 200 panel, open y is 120 and closed y is -200.
-            float endgPosition = status ? CanvasUIReferencesHolder.s_Instance._MainMenuPanel.GetComponent<RectTransform>().rect.height : -controlsPanelRect.rect.height;
-            yield return LerpFunctions.LerpFloat(controlsPanelRect.anchoredPosition.y, endgPosition, 0.4f, (floatValue) =>
+            float endPosition = status ? CanvasUIReferencesHolder.s_Instance._MainMenuPanel.GetComponent<RectTransform>().rect.height : -controlsPanelRect.rect.height;
+            yield return LerpFunctions.LerpFloat(controlsPanelRect.anchoredPosition.y, endPosition, 0.4f, (floatValue) =>
                 {
                     controlsPanelRect.anchoredPosition = new Vector3(controlsPanelRect.anchoredPosition.x, floatValue);
                 }
@@ -344,8 +344,8 @@ namespace LanteMex.Anatomy
             RectTransform controlsPanelRect = actionControlsPanel.GetComponent<RectTransform>();
             // With arrow 40, controls 200 and menu 120, open y is 40 and closed y is 40+200+120 =
             // 360.
-            float endgPosition = status ? arrowRootRect.rect.height : arrowRootRect.rect.height + controlsPanelRect.rect.height + CanvasUIReferencesHolder.s_Instance._MainMenuPanel.GetComponent<RectTransform>().rect.height;
-            yield return LerpFunctions.LerpFloat(arrowRootRect.anchoredPosition.y, endgPosition, 0.4f, (floatValue) =>
+            float endPosition = status ? arrowRootRect.rect.height : arrowRootRect.rect.height + controlsPanelRect.rect.height + CanvasUIReferencesHolder.s_Instance._MainMenuPanel.GetComponent<RectTransform>().rect.height;
+            yield return LerpFunctions.LerpFloat(arrowRootRect.anchoredPosition.y, endPosition, 0.4f, (floatValue) =>
                 {
                     arrowRootRect.anchoredPosition = new Vector3(arrowRootRect.anchoredPosition.x, floatValue);
                 }
@@ -401,8 +401,8 @@ namespace LanteMex.Anatomy
             RectTransform arrowRootRect = _actionsPanel._MinimizeBackground;
             RectTransform actionsPanelRect = _actionsPanel.GetComponent<RectTransform>();
             // With a 60-wide background and a 300-wide panel, open x is -30 and closed x is -330.
-            float endgPosition = status ? -arrowRootRect.sizeDelta.x / 2 : -(arrowRootRect.sizeDelta.x / 2 + actionsPanelRect.rect.width);
-            yield return LerpFunctions.LerpFloat(arrowRootRect.anchoredPosition.x, endgPosition, 0.4f, (floatValue) =>
+            float endPosition = status ? -arrowRootRect.sizeDelta.x / 2 : -(arrowRootRect.sizeDelta.x / 2 + actionsPanelRect.rect.width);
+            yield return LerpFunctions.LerpFloat(arrowRootRect.anchoredPosition.x, endPosition, 0.4f, (floatValue) =>
                 {
                     arrowRootRect.anchoredPosition = new Vector3(floatValue, arrowRootRect.anchoredPosition.y);
                 }
@@ -472,12 +472,12 @@ namespace LanteMex.Anatomy
             {
                 AnatomyModuleManager.Instance.ActionsManager.PlayPauseAnimation(status);
                 if (!NetworkManager.Instance.CheckNet(false)) { return; }
-                var playPAuseDICT = new Dictionary<string, object>()
+                var playPauseDICT = new Dictionary<string, object>()
                 {
                     { "Status", status },
                     { "Order", NetworkManager.IncStateCounter()}
                 };
-                NetworkManager.OnModeAction?.Invoke(6600, playPAuseDICT, null);
+                NetworkManager.OnModeAction?.Invoke(6600, playPauseDICT, null);
             }, actionControlsPanel.ActionPlayToggle, (toggleInfo) =>
             {
                 toggleInfo._Checkmark.gameObject.SetActive(false); // To activate when stop functionality is disabled

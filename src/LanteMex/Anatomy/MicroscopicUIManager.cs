@@ -87,11 +87,11 @@ namespace LanteMex.Anatomy
                     // Each entry is "key;address". An entry with no ';' fails at index 1, and Add
                     // throws on a duplicate key, which keeps the first entry. Both cases are
                     // logged and skipped.
-                    string[] keytAndValue = path.Split(";"); 
+                    string[] keyAndValue = path.Split(";"); 
 
                     try
                     {
-                        _microThumbnailsAddressables.Add(keytAndValue[0], new AddressableItem(keytAndValue[0], keytAndValue[1])); 
+                        _microThumbnailsAddressables.Add(keyAndValue[0], new AddressableItem(keyAndValue[0], keyAndValue[1])); 
                     }
                     catch (Exception e)
                     {

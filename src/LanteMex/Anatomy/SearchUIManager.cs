@@ -355,7 +355,7 @@ namespace LanteMex.Anatomy
                     partIdForSearch = "N" + item.Id;
                 }
 
-                GameObject entryButttton = AppUIManager.Instance.CreatePartToolButton(searchPanel._ButtonsContent, () =>
+                GameObject entryButton = AppUIManager.Instance.CreatePartToolButton(searchPanel._ButtonsContent, () =>
                 {
                     // The loading screen goes off in the completion callback of DisplayParts
                     // inside DisplayPartsOnSearch.
@@ -415,7 +415,7 @@ namespace LanteMex.Anatomy
                 {
                     _ColoredElements.Add(partbuttoninfo);
                 });
-                _searchButtons.Add(entryButttton);
+                _searchButtons.Add(entryButton);
             }
             if (!AppManager.Instance._IsVR)
             {

@@ -318,7 +318,7 @@ namespace LanteMex.Anatomy
         {
             s_MultiSelectionEnabled = false;
             _SingleSelectionGender = ChangeGenderOfSelectedPart;
-            _MultiSelectionGender = ChangeMultiseLectionGenderParts;
+            _MultiSelectionGender = ChangeMultiSelectionGenderParts;
             KeepSingleSelectionId = KeepGenderId;
             KeepMultiSelectionIds = KeepGenderIds;
 
@@ -352,7 +352,7 @@ namespace LanteMex.Anatomy
         /// the counterparts are spawned. Unspawned ids are skipped, and the queue is always
         /// emptied.
         /// </summary>
-        private void ChangeMultiseLectionGenderParts()
+        private void ChangeMultiSelectionGenderParts()
         {
             TesterLogger.Log(oppositegenderids.Count.ToString(), "white");
             if (oppositegenderids.Count > 0)
@@ -436,8 +436,8 @@ namespace LanteMex.Anatomy
                         // replaces it.
                         if (!string.IsNullOrEmpty(AnatomyDataManager.Instance._PartInfos[_selectedpartIds[i]]._OppositeGenderId))
                         {
-                            var opittt = AnatomyDataManager.Instance._PartInfos[_selectedpartIds[i]]._OppositeGenderId;
-                            oppositegenderids.Add(opittt);
+                            var oppositeGenderId = AnatomyDataManager.Instance._PartInfos[_selectedpartIds[i]]._OppositeGenderId;
+                            oppositegenderids.Add(oppositeGenderId);
 
 
 

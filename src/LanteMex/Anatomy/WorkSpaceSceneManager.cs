@@ -595,7 +595,7 @@ namespace LanteMex.Anatomy
         /// <summary>
         /// Does nothing when the name is already indexed.
         /// </summary>
-        public void AddSceneToLocalFIles(string sceneName)
+        public void AddSceneToLocalFiles(string sceneName)
         {
             if (!_LocalFiles.ContainsKey(sceneName))
             {

@@ -441,7 +441,7 @@ namespace LanteMex.Input
         /// <summary>
         /// Performed phase of WheelAxis. Callers read the scroll value from the callback context.
         /// </summary>
-        public static ActionHolder SetMouseWeelAxisAction(Action<InputAction.CallbackContext> action)
+        public static ActionHolder SetMouseWheelAxisAction(Action<InputAction.CallbackContext> action)
         {
             if (IsInputMapNull(_mouseInputMap) || IsActionSubscribingToWrongAppVersion(false))
             {

@@ -65,7 +65,7 @@ namespace LanteMex.RTI
         /// <summary>
         /// Zwraca wszystkie ścieżki AssetDatabase.LoadAssetAtPath<SO>([ścież do scriplable])
         /// </summary>
-        public string[] GetProgileScriptablePaths()
+        public string[] GetProfileScriptablePaths()
         {
             // Unlike Length, this throws if ProfileNames is null. Paths keep list order, and an
             // empty list gives an empty array.

@@ -421,12 +421,12 @@ namespace LanteMex.Tools
             NetworkManager.OnModeAction?.Invoke(9900, Data);
         }
 
-        public void SetPaintColor(Color pinColor)
+        public void SetPaintColor(Color paintColor)
         {
             Tester.Log($"CHANGE COLOR", "white");
-            GetTool<Paint>()?.ChangeColor(pinColor);
+            GetTool<Paint>()?.ChangeColor(paintColor);
             if (!NetworkManager.Instance.CheckNet()) return;
-            Dictionary<string, object> Data = new Dictionary<string, object> { { "Change", 0 }, { "ToolType", ToolType.Paint }, { "Color", pinColor }, { "Order", NetworkManager.IncStateCounter() } };
+            Dictionary<string, object> Data = new Dictionary<string, object> { { "Change", 0 }, { "ToolType", ToolType.Paint }, { "Color", paintColor }, { "Order", NetworkManager.IncStateCounter() } };
             NetworkManager.OnModeAction?.Invoke(9900, Data);
         }
 

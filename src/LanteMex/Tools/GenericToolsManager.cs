@@ -910,7 +910,7 @@ namespace LanteMex.Tools
                     // shows a toast and completes.
                     if (asset._FileType == (AppManager.Instance._IsVR ? "anatomy_sceneVR" : "anatomy_scene"))
                     {
-                        AnatomyModuleManager.Instance.WorkSpaceSceneManager.AddSceneToLocalFIles(asset._Name);
+                        AnatomyModuleManager.Instance.WorkSpaceSceneManager.AddSceneToLocalFiles(asset._Name);
 
                         AnatomyModuleManager.Instance.WorkSpaceSceneManager.onNewFileCreated?.Invoke(asset._Name);
 

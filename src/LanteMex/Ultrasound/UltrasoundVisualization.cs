@@ -35,7 +35,7 @@ namespace LanteMex.Ultrasound {
 
         public RenderTexture ReflectionsTextureProj;
         public RenderTexture SpeckleTextureProj;
-        public RenderTexture ShadowTexturePorj;
+        public RenderTexture ShadowTextureProj;
         public RenderTexture FinalTextureProj;
         public RenderTexture OriginalTextureProj;
         public RenderTexture TempDiffProj;

@@ -207,9 +207,9 @@ namespace VRKeyboard.Utils
             {
                 item.GetComponent<Button>().colors = themeButtonColor;
                 item.key.color = theme._FontColor;
-                if (item.TryGetComponent<Shift>(out Shift SHiftComponent))
+                if (item.TryGetComponent<Shift>(out Shift shiftComponent))
                 {
-                    SHiftComponent.subscript.color = theme._ButtonColors.selectedColor;
+                    shiftComponent.subscript.color = theme._ButtonColors.selectedColor;
                 }
 
             }

@@ -11,7 +11,7 @@ namespace LanteMex.RTI.Settings
         /// _FullPath is relative to a Resources folder and has no extension. The result is null if
         /// no asset of type T is found there.
         /// </summary>
-        public T LoadScriptableRecources<T>() where T : ScriptableObject
+        public T LoadScriptableResources<T>() where T : ScriptableObject
         {
             return Resources.Load<T>(_FullPath);
         }
