@@ -78,7 +78,7 @@ public class ColorSchemeNode : MonoBehaviour, IDragHandler, IDropHandler, IBegin
         // Sends the whole serialised transfer function plus the current node's alpha and data
         // value. Each finished drag takes the next state counter value.
         Dictionary<string, object> CKData = new Dictionary<string, object>{ { "DicomTF1", TF }, { "isNode", true }, { "NodeAlpha", _DICOMColorManager._CurrentNode._ControlNode.Value.alphaPoint.alphaValue }, { "NodeHU", _DICOMColorManager._CurrentNode._ControlNode.Value.colorPoint.dataValue }, { "NodeIndex", _NodeIndex }, { "Order", NetworkManager.IncStateCounter() } };
-        NetworkManager.OnModeAction?.Invoke(9200, CKData, null);
+        NetworkManager.OnModeAction?.Invoke(MirrorDICOMFunction.DICOM_TF1_COLOR, CKData, null);
     }
 
     public void OnPointerDown(PointerEventData eventData)

@@ -425,7 +425,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
             { "Order", NetworkManager.IncStateCounter() },
         };
 
-        NetworkManager.OnModeAction?.Invoke(8800, dict, null);
+        NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.CutoffTool, dict, null);
     }
 
 	//USED FOR TOOLS UI
@@ -450,7 +450,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
             { "Order", NetworkManager.IncStateCounter() },
         };
 
-        NetworkManager.OnModeAction?.Invoke(8800, dict, null);
+        NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.CutoffTool, dict, null);
     }
 
 	//USED FOR TOOLS UI
@@ -474,7 +474,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
             { "Order", NetworkManager.IncStateCounter() },
         };
 
-        NetworkManager.OnModeAction?.Invoke(8800, dict, null);
+        NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.CutoffTool, dict, null);
     }
 
     private void ResetCutOff()
@@ -544,7 +544,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
                 { "Order", NetworkManager.IncStateCounter() },
             };
 
-            NetworkManager.OnModeAction?.Invoke(8800, dict, null);
+            NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.CutoffTool, dict, null);
         };
 
 		OnResetSlice += () =>
@@ -838,7 +838,7 @@ public class DICOMCullingToolsManager : IFeature<DICOMCullingToolsManager>
             { "Order", NetworkManager.IncStateCounter() },
         };
 
-        NetworkManager.OnModeAction?.Invoke(8700, dict, null);
+        NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.SlicingTool, dict, null);
     }
 
     private void SetupCullingToolsBackend_Desktop()

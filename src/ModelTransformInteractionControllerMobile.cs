@@ -217,7 +217,7 @@ public class ModelTransformInteractionControllerMobile : ModelTransformInteracti
         parameters.Add("Rotation", this.transform.rotation);
         parameters.Add("rotPosition", this.transform.position);
         parameters.Add("Order", NetworkManager.IncStateCounter());
-        NetworkManager.OnModeAction?.Invoke(600, parameters, null);
+        NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendRotationChange, parameters, null);
         netcounter = 0;
     }
 
@@ -262,7 +262,7 @@ public class ModelTransformInteractionControllerMobile : ModelTransformInteracti
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         parameters.Add("Position", this.transform.position);
         parameters.Add("Order", NetworkManager.IncStateCounter());
-        NetworkManager.OnModeAction?.Invoke(500, parameters, null);
+        NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendPositionChange, parameters, null);
         netcounter = 0;
 
     }

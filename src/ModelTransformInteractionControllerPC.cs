@@ -177,7 +177,7 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
             {"Position", position },
             {"Order", NetworkManager.IncStateCounter()}
         };
-        NetworkManager.OnModeAction?.Invoke(500, data, null);
+        NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendPositionChange, data, null);
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
             {"rotPosition", transform.position },
             {"Order", NetworkManager.IncStateCounter()}
         };
-        NetworkManager.OnModeAction?.Invoke(600, data, null);
+        NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendRotationChange, data, null);
     }
 
     /// <summary>
@@ -330,7 +330,7 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
                     {"rotPosition", transform.position },
                     {"Order", NetworkManager.IncStateCounter()}
                 };
-                NetworkManager.OnModeAction?.Invoke(600, data, null);
+                NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendRotationChange, data, null);
                 netcounter = 0;
             }
         }
@@ -365,7 +365,7 @@ public class ModelTransformInteractionControllerPC : ModelTransformInteractionCo
                     {"Position", position },
                     {"Order", NetworkManager.IncStateCounter()}
                 };
-                NetworkManager.OnModeAction?.Invoke(500, data, null);
+                NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendPositionChange, data, null);
 
                 netcounter = 0;
             }

@@ -424,7 +424,7 @@ namespace LanteMex.Anatomy
                 // 12 results give 370, with scrolling for the rest.
                 if (ids.Count >= MAX_ITEMS)
                 {
-                    buttonsrect.y = ITEM_BUTTON_HEIGHT * 10;
+                    buttonsrect.y = ITEM_BUTTON_HEIGHT * MAX_ITEMS;
                     
                 }
                 else

@@ -418,7 +418,7 @@ namespace LanteMex.Tools
             GetTool<Pin>()?.ChangeColor(pinColor);
             if (!NetworkManager.Instance.CheckNet()) return;
             Dictionary<string, object> Data = new Dictionary<string, object> { { "Change", 0 }, { "ToolType", ToolType.Pin }, { "Color", pinColor }, { "Order", NetworkManager.IncStateCounter() } };
-            NetworkManager.OnModeAction?.Invoke(9900, Data);
+            NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.SetToolDataUpdate, Data);
         }
 
         public void SetPaintColor(Color paintColor)
@@ -427,7 +427,7 @@ namespace LanteMex.Tools
             GetTool<Paint>()?.ChangeColor(paintColor);
             if (!NetworkManager.Instance.CheckNet()) return;
             Dictionary<string, object> Data = new Dictionary<string, object> { { "Change", 0 }, { "ToolType", ToolType.Paint }, { "Color", paintColor }, { "Order", NetworkManager.IncStateCounter() } };
-            NetworkManager.OnModeAction?.Invoke(9900, Data);
+            NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.SetToolDataUpdate, Data);
         }
 
         public void SetDistanceColor(Color distanceColor)
@@ -435,7 +435,7 @@ namespace LanteMex.Tools
             GetTool<Distance>()?.ChangeColor(distanceColor);
             if (!NetworkManager.Instance.CheckNet()) return;
             Dictionary<string, object> Data = new Dictionary<string, object> { { "Change", 0 }, { "ToolType", ToolType.Distance }, { "Color", distanceColor }, { "Order", NetworkManager.IncStateCounter() } };
-            NetworkManager.OnModeAction?.Invoke(9900, Data);
+            NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.SetToolDataUpdate, Data);
         }
 
 

@@ -364,7 +364,7 @@ namespace LanteMex.Tools
                 { "Order", NetworkManager.IncStateCounter() }
             };
 
-            NetworkManager.OnModeAction?.Invoke(5700, data, null);
+            NetworkManager.OnModeAction?.Invoke((int)AnatomyAction.Explode, data, null);
         }
 
         public override void LoadTool(JObject toolSavedData)

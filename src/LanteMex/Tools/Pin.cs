@@ -421,7 +421,7 @@ namespace LanteMex.Tools
                     { "Order", NetworkManager.IncStateCounter() }
                 };
 
-                NetworkManager.OnModeAction?.Invoke(9900, data, null);
+                NetworkManager.OnModeAction?.Invoke(NetworkMessageIDs.SetToolDataUpdate, data, null);
             });
 
             _ToolsInstances.Add(newPin);

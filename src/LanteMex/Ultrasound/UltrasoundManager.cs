@@ -853,7 +853,7 @@ namespace LanteMex.Ultrasound
 
             if (!NetworkManager.Instance.CheckNet(false))
                 return;
-            NetworkManager.OnModeAction?.Invoke(8400, new Dictionary<string, object>()
+            NetworkManager.OnModeAction?.Invoke((int)ActionTypesEnum.ProbeMove, new Dictionary<string, object>()
             { {"ProbePos", ProbeHolder.transform.position }, { "ProbeRot", ProbeHolder.transform.rotation }, { "Order", NetworkManager.IncStateCounter() } }, null);
         }
         public void LoadAllProbePositions()
@@ -878,11 +878,11 @@ namespace LanteMex.Ultrasound
             // settings 0, 1 and 2. Each message takes the next state counter value.
             NetworkManager.OnModeAction?.Invoke(8500, new Dictionary<string, object>()
                 { {"ProbeMode", (int)CurrentProbeSettings.Probe }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
-            NetworkManager.OnModeAction?.Invoke(8400, new Dictionary<string, object>()
+            NetworkManager.OnModeAction?.Invoke((int)ActionTypesEnum.ProbeMove, new Dictionary<string, object>()
             { {"ProbePos", ProbeHolder.transform.position }, { "ProbeRot", ProbeHolder.transform.rotation }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
-            NetworkManager.OnModeAction?.Invoke(500, new Dictionary<string, object>()
+            NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendPositionChange, new Dictionary<string, object>()
                 { {"Position", _modelHolder.position }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
-            NetworkManager.OnModeAction?.Invoke(600, new Dictionary<string, object>()
+            NetworkManager.OnModeAction?.Invoke((int)ModelTransformRequestsEnum.SendRotationChange, new Dictionary<string, object>()
                 { {"Rotation", _modelHolder.rotation }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
             NetworkManager.OnModeAction?.Invoke(8600, new Dictionary<string, object>()
                 { {"ProbeSetting", 0 }, { "Value", _ultrasounduimanager.DepthSlider.value }, { "Order", NetworkManager.IncStateCounter() } }, NetworkManager.PlayerToRestore);
