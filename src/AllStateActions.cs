@@ -603,7 +603,7 @@ public class AllStateactions : MonoBehaviour
         }
         if (AppManager.Instance._AppModule == AppModule.Ultrasound)
         {
-            UltrasoundManager.Instance._systemsManager.ChangeModelGender((Gender)(((bool)nv["GenderState"]) ? Gender.MALE : Gender.FEMALE)); 
+            UltrasoundManager.Instance._systemsManager.ChangeModelGender(((bool)nv["GenderState"]) ? Gender.MALE : Gender.FEMALE); 
             UltrasoundManager.Instance.ChangeShader();
         }
     }

@@ -258,8 +258,7 @@ public class AnatomyQuestionManager : IFeatureWithDependencies<AnatomyQuestionMa
     private AnatomyQuestionMetaData SaveAnatomyQuestionMetaData(string fileName)
     {
         Texture2D screenshotForDisplay = GetTextureImage();
-        AnatomyQuestionMetaData anatomyQuestionMetaData = new AnatomyQuestionMetaData(fileName, screenshotForDisplay, null);
-        return anatomyQuestionMetaData;
+        return new AnatomyQuestionMetaData(fileName, screenshotForDisplay, null);
     }
 
     // Loads the body structures of the questions.

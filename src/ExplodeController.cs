@@ -323,7 +323,7 @@ public class ExplodeController : IFeature<ExplodeController>
 
         var data = new Dictionary<string, object>
         {
-            { "ExplodeValue", (float)_ExplodeValue},
+            { "ExplodeValue", _ExplodeValue},
             { "Order", NetworkManager.IncStateCounter() }
         };
         NetworkManager.OnModeAction?.Invoke((int)AnatomyAction.Explode, data, null);

@@ -8,21 +8,17 @@ public static class HUScaleTransform
 	/// </summary>
 	public static float NormalizedValue(float value_to_normalize, float minimum, float maximum)
 	{
-		float normalizedValue = (value_to_normalize - minimum) / ((maximum) - minimum);
-		return normalizedValue;
+		return (value_to_normalize - minimum) / ((maximum) - minimum);
 	}
 
 	public static float NormalizedValue(int value_to_normalize, int minimum, int maximum)
 	{
-		float val = (float)(value_to_normalize - minimum) / ((float)maximum - (float)minimum);
-
-		return val;
+		return (float)(value_to_normalize - minimum) / ((float)maximum - (float)minimum);
 	}
 
 	public static float NormalizedValue(float value_to_normalize, int minimum, int maximum)
 	{
-		float val = (value_to_normalize - minimum) / ((float)maximum - (float)minimum);
-		return val;
+		return (value_to_normalize - minimum) / ((float)maximum - (float)minimum);
 	}
 
 	/// <summary>
@@ -30,7 +26,6 @@ public static class HUScaleTransform
 	/// </summary>
 	public static float ReverseNormalization(float value_to_denormalize, float minimum, float maximum)
 	{
-		float denormalizedValue = (value_to_denormalize * (maximum - minimum)) + minimum;
-		return denormalizedValue;
+		return (value_to_denormalize * (maximum - minimum)) + minimum;
 	}
 }

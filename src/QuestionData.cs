@@ -98,9 +98,7 @@ public class QuestionData {
         // Unreadable image data leaves the placeholder texture in place instead of throwing.
         tex.LoadImage(stimulusBytes);
 
-        Sprite newSprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.one/2);
-
-        return newSprite;
+        return Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.one/2);
     }
 
 

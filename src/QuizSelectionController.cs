@@ -109,10 +109,7 @@ public class QuizSelectionController     {
        float _cameraViewSize = 2.0f * Mathf.Tan(0.5f * Mathf.Deg2Rad * CameraController.s_Instance._CameraRef.fieldOfView);
         float distance = _zPadding * objectMaxSize / _cameraViewSize;
         distance += 0.5f*objectMaxSize;
-        Vector3 pos = partcollider.bounds.center - (distance * CameraController.s_Instance._CameraRef.transform.forward);
-
-
-        return pos;
+        return partcollider.bounds.center - (distance * CameraController.s_Instance._CameraRef.transform.forward);
     }
     private Vector3  CalculateMultiselectionObjects(List<GameObject> _selectedObjects)
     {
@@ -139,10 +136,7 @@ public class QuizSelectionController     {
         float _cameraViewSize = 2.0f * Mathf.Tan(0.5f * Mathf.Deg2Rad * CameraController.s_Instance._CameraRef.fieldOfView);
         float _distance = _zPadding * objectMaxSize / _cameraViewSize;
         _distance += 0.99f * objectMaxSize;
-        Vector3 pos = bounds.center - (_distance * CameraController.s_Instance._CameraRef.transform.forward);
-
-
-        return pos;
+        return bounds.center - (_distance * CameraController.s_Instance._CameraRef.transform.forward);
     }
     public void DeselectSelectedPart()
     {

@@ -91,7 +91,7 @@ namespace UnityEngine.Video
             if (_paused) { _start = (double)Time.time - _pausedAt; _paused = false; return; }
             if (_playing) return;
             _playing = true;
-            _start = (double)Time.time;
+            _start = Time.time;
         }
 
         private void StartWhenPrepared(VideoPlayer source)

@@ -450,7 +450,7 @@ namespace LanteMex.Anatomy
                         _actionAnimators.Add(animator.name, animator.GetComponent<Animator>());
                     }
                 }, 
-                (Action<string>)null,
+                null,
                 (percent) =>
                 {
                     AnatomyModuleManager.Instance.ModelUIManager.SetBundleLoading($"Action animation rig");

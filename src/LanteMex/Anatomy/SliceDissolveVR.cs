@@ -128,10 +128,10 @@ public class SliceDissolveVR : DissolveController, IGrabbable
         // this instance.
         Dictionary<string, object> val = new Dictionary<string, object>
         {
-            { "PlaneActive", (object)_IsActive },
-            { "DisPlanePos", (object)_ActiveDissolvePlane.transform.position },
-            { "DisPlaneRot", (object)_ActiveDissolvePlane.transform.rotation },
-            { "Order", (object)NetworkManager.IncStateCounter() }
+            { "PlaneActive", _IsActive },
+            { "DisPlanePos", _ActiveDissolvePlane.transform.position },
+            { "DisPlaneRot", _ActiveDissolvePlane.transform.rotation },
+            { "Order", NetworkManager.IncStateCounter() }
         };
         NetworkManager.OnModeAction?.Invoke(7900, val);
     }

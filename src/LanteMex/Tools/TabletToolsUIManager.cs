@@ -143,7 +143,7 @@ namespace LanteMex.Tools
             // added.
             base.SetUpShareToolPanel();
             _shareToolPanel.gameObject.AddComponent<WindowDragger>().Initialize(ModelUIManager.s_Instance._Canvas.GetComponent<RectTransform>(),
-                ((Graphic)_shareToolPanel._ShareToolPanel).rectTransform, true, true);
+                _shareToolPanel._ShareToolPanel.rectTransform, true, true);
         }
 
     }
