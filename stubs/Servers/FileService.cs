@@ -1,5 +1,5 @@
 // Stand-in for the file service (license.files-service.example, storage.files-service.example, files.example): the
-// user's cloud files as UserAssetsManager reads them (../shared/survey/assets.md §2). Under /api/<app>/<collection>/
+// user's cloud files as UserAssetsManager reads them. Under /api/<app>/<collection>/
 // (medverse/files; examverse/questions has the same calls): list by e-mail, upload, delete by hash, view by hash.
 // The stored files are served, without auth, under /files/<app>_files/<path>; shared_files and scene_files are the
 // medverse files seen through the other prefixes the callers use. Everything is kept in <store>/files: one folder per

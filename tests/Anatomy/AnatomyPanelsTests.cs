@@ -8,7 +8,7 @@ using static Program.Tests.Anatomy.AnatomyTests;
 
 namespace Program.Tests.Anatomy
 {
-    // The anatomy module's Scenes, Topographic and 360 video panels (issue 20), from the lobby as a guest (tile MM0419).
+    // The anatomy module's Scenes, Topographic and 360 video panels, from the lobby as a guest (tile MM0419).
     public class AnatomyPanelsTests
     {
         // The Scenes toggle shows note MM0442 to users who cannot write questions; MM0276 saves as (MM0331, name, MM0294),

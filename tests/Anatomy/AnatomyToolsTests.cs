@@ -29,7 +29,6 @@ namespace Program.Tests.Anatomy
         }
 
         // The tools' multiselect toggle (the first one, icon I0010 shown as I0026), then two picks; MM0036 hides.
-        // Also issue 21 point 1.
         [Fact]
         public async Task TwoPartsPickedInMultiSelectAreHiddenTogether()
         {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Program.Tests.Quiz
 {
-    // The Examverse module from the lobby (issue 14), run through host/ as a guest. The exam list is asked for by the
+    // The Examverse module from the lobby, run through host/ as a guest. The exam list is asked for by the
     // user's email, which a guest has not: the service has no list for them and the module shows its no-connection label.
     public class ExamverseTests
     {

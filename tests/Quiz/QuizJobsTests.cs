@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.Quiz
 {
-    // The quiz, exam and question-authoring jobs of issue 23, run through host/ from the start. The quiz is opened as a
+    // The quiz, exam and question-authoring jobs, run through host/ from the start. The quiz is opened as a
     // guest with the lobby's own call; a part is picked with the part's own OnSelect, which takes the first active part of
     // the spawned regional (host/ has no 3D pointer), so hiding a part lets the next pick take the one after it. Examverse
     // asks the exam service by the e-mail on the login form, typed while the form is still up after the guest click. The

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests.Quiz
 {
-    // The quiz module from the lobby (issue 14) and its jobs (issue 11), run through host/ as a guest. The lobby's quiz
+    // The quiz module from the lobby and its jobs, run through host/ as a guest. The lobby's quiz
     // tile is not interactable, so the module is opened with the lobby's own call.
     public class QuizTests
     {
