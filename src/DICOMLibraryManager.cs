@@ -194,7 +194,7 @@ public class DICOMLibraryManager : IFeature
 
     public void DownloadThumbnail(FileData fileData, Action<byte[]> OnComplete, Action<string> OnError = null)
     {
-        AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, OnComplete, OnError, null, "http://files.example/files/shared_files/");
+        AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, OnComplete, OnError, null, "https://files.example/files/shared_files/");
     }
 
     public void OverwriteAndUploadDICOMFile(AssetFile assetFile, Action OnComplete, Action<string> OnError)

@@ -247,10 +247,13 @@ public class DICOMScenesManager : IFeature
             {
                 Tester.Error(errorUpload, "red");
                 OnError?.Invoke(errorUpload);
+                isUploadingDScene = false;
             },
             (string erronExistingFile) =>
             {
-                OnFileExists?.Invoke(erronExistingFile);
+                // Without a handler of its own, an existing file is reported as an error.
+                (OnFileExists ?? OnError)?.Invoke(erronExistingFile);
+                isUploadingDScene = false;
             },
             null)
         );
@@ -502,7 +505,7 @@ public class DICOMScenesManager : IFeature
 
     public void DownloadScenePresetThumbnail(FileData fileData, Action<byte[]> OnComplete, Action<string> OnError)
     {
-        AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, OnComplete, OnError, null,"http://files.example/files/shared_files/");
+        AppManager.Instance._UserAssetsManager.DownloadFileMetaData(fileData, OnComplete, OnError, null,"https://files.example/files/shared_files/");
     }
 
     public void DeleteSceneFromServer(string fileName, Action OnComplete, Action<string> OnError, bool isRestore = false)

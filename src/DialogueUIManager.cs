@@ -206,10 +206,9 @@ public class DialogueUIManager : PanelBase, IFeature
 
         _button2.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            // The callback runs before ResetDialogue. A dialogue opened from inside onOkClicked is
-            // therefore closed and loses its listeners straight away.
-            onOkClicked?.Invoke();
+            // ResetDialogue runs first, so a dialogue opened from inside onOkClicked stays open.
             ResetDialogue();
+            onOkClicked?.Invoke();
         } );
     }
 
@@ -250,16 +249,15 @@ public class DialogueUIManager : PanelBase, IFeature
 
         _button0.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            // The callback runs before the reset, so a dialogue opened from this callback is
-            // closed immediately.
-            onButton0Clicked?.Invoke();
+            // The reset runs before the callback, so a dialogue opened from it stays open.
             ResetDialogue();
+            onButton0Clicked?.Invoke();
         } );
 
         _button1.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            OnButton1Clicked?.Invoke();
             ResetDialogue();
+            OnButton1Clicked?.Invoke();
         });
     }
 
@@ -346,8 +344,8 @@ public class DialogueUIManager : PanelBase, IFeature
 
         _button1.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            onNoClicked?.Invoke();
             ResetDialogue();
+            onNoClicked?.Invoke();
         } );
     }
 
@@ -393,27 +391,27 @@ public class DialogueUIManager : PanelBase, IFeature
         // SetButtonTexts nor ResetDialogue sets it.
         SetButtonTexts(button0Text, button1Text, button2Text, button3Text, null);
 
-        // Every answer button runs its callback first and then resets, so a dialogue opened from a
-        // callback is closed right away.
+        // Every answer button resets first and then runs its callback, so a dialogue opened from a
+        // callback stays open.
         _button0.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            onButton0Clicked?.Invoke();
             ResetDialogue();
+            onButton0Clicked?.Invoke();
         } );
         _button2.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            onButton2Clicked?.Invoke();
             ResetDialogue();
+            onButton2Clicked?.Invoke();
         } );
         _button1.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            onButton1Clicked?.Invoke();
             ResetDialogue();
+            onButton1Clicked?.Invoke();
         } );
         _button3.GetComponent<ItemButtonInfo>()._Button.onClick.AddListener(() =>
         {
-            onButton3Clicked?.Invoke();
             ResetDialogue();
+            onButton3Clicked?.Invoke();
         } );
     }
 
@@ -452,8 +450,8 @@ public class DialogueUIManager : PanelBase, IFeature
             button.GetComponentInChildren<UnityEngine.UI.Text>().text = temp;
             button.GetComponent<Button>().onClick.AddListener(() =>
             {
-                onSelection?.Invoke(temp);
                 ResetDialogue();
+                onSelection?.Invoke(temp);
             } );
         }
     }

@@ -236,7 +236,7 @@ public static class HelperFunctions
         return string.Join("_", filename.Split(Path.GetInvalidFileNameChars()));
     }
 
-    public static void ClearAction(Action action)
+    public static void ClearAction(ref Action action)
     {
         if (action != null)
         {

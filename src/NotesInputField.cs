@@ -28,7 +28,7 @@ public class NotesInputField : InputField
 
     public void RemoveAllOnRectTransformDimensionsChangeActions()
     {
-        HelperFunctions.ClearAction(onRectTransformDimensionsChange);
+        HelperFunctions.ClearAction(ref onRectTransformDimensionsChange);
         onRectTransformDimensionsChange = null;
     }
 

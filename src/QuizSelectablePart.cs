@@ -314,12 +314,12 @@ public class QuizSelectablePart : MonoBehaviour, ISelectable, IGrabbable
                 }
             }
 
+            CancelInvoke("PartNetMoveSync");
             if (!NetworkManager.Instance.CheckNet(false))
             {
                 return;
             }
 
-            CancelInvoke("PartNetMoveSync");
 
             // One last send after cancelling gives peers the released pose with isGrabbed false.
             PartNetMoveSync();

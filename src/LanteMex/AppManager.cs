@@ -636,7 +636,8 @@ namespace LanteMex
             }
             else if (currentModule == AppModule.Lobby)
             {
-                TesterLogger.LogError("Missing lobby logout");
+                CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(LobbyUIManager.Instance.DestroyFeature()));
+                CoroutineInvoker.Instance.EnlistSequenceFeature(new Feature(LobbyManager.Instance.DestroyFeature(), _LoginManager.Logout));
             }
             else if(currentModule == AppModule.Login)
             {

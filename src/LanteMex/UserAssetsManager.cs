@@ -942,14 +942,14 @@ namespace LanteMex
 
                             List<IEnumerator> coroutines = new List<IEnumerator>()
                             {
-                                WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.file, fileBytes =>
+                                WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.file, fileBytes =>
                                 {
                                     fileData = fileBytes;
                                 }, error =>
                                 {
                                     
                                 }),
-                                WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.thumbnail, thumbnailBytes =>
+                                WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.thumbnail, thumbnailBytes =>
                                 {
                                     metaData = thumbnailBytes;
                                 }, error =>
@@ -960,7 +960,7 @@ namespace LanteMex
 
                             if (!string.IsNullOrEmpty(responce.data.additional_resources))
                             {
-                               coroutines.Add(WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.additional_resources, resoursesBytes =>
+                               coroutines.Add(WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.additional_resources, resoursesBytes =>
                                {
                                    resourcesData = resoursesBytes;
                                }, error =>
@@ -1024,13 +1024,13 @@ namespace LanteMex
                 {
                     List<IEnumerator> coroutines = new List<IEnumerator>()
                     {
-                        WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.file, fileBytes =>
+                        WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.file, fileBytes =>
                         {
                             fileDataBytes = fileBytes;
                         }, error =>
                         {
                         }),
-                        WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.thumbnail, thumbnailBytes =>
+                        WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.thumbnail, thumbnailBytes =>
                         {
                             metaDataBytes = thumbnailBytes;
                         }, error =>
@@ -1040,7 +1040,7 @@ namespace LanteMex
 
                     if (!string.IsNullOrEmpty(responce.data.additional_resources))
                     {
-                        coroutines.Add(WebUtilities.LoadFileFromLink("http://storage.files-service.example/files/medverse_files/" + responce.data.additional_resources, resoursesBytes =>
+                        coroutines.Add(WebUtilities.LoadFileFromLink("https://storage.files-service.example/files/medverse_files/" + responce.data.additional_resources, resoursesBytes =>
                         {
                             resourseDataBytes = resoursesBytes;
                         }, error =>
@@ -1068,12 +1068,12 @@ namespace LanteMex
                 }));
         }
 
-        public void DownloadFileMetaData(FileData fileData, Action<byte[]> OnSuccess, Action<string> OnError = null, Action OnComplete = null, string prefix = "http://storage.files-service.example/files/medverse_files/")
+        public void DownloadFileMetaData(FileData fileData, Action<byte[]> OnSuccess, Action<string> OnError = null, Action OnComplete = null, string prefix = "https://storage.files-service.example/files/medverse_files/")
         {
             CoroutineInvoker.Instance.StartCoroutine(WebUtilities.LoadFileFromLink(prefix + fileData.thumbnail, OnSuccess, OnError, OnComplete));
         }
         
-        public void DownloadFile(FileData fileData, Action<AssetFile> OnSuccess, Action<string> OnError = null, Action<string> OnNameExists = null, Action OnComplete = null, string prefix = "http://storage.files-service.example/files/medverse_files/")
+        public void DownloadFile(FileData fileData, Action<AssetFile> OnSuccess, Action<string> OnError = null, Action<string> OnNameExists = null, Action OnComplete = null, string prefix = "https://storage.files-service.example/files/medverse_files/")
         {
             byte[] fileDataBytes = null;
             byte[] metaDataBytes = null;

@@ -206,6 +206,23 @@ namespace Program.Tests.Network
             Assert.DoesNotContain("[Exception]", output);
         }
 
+        // 6200 is the host's part added to the multi-select list: a participant sees its toggle beside the part the host
+        // picked (900).
+        [Fact]
+        public async Task APartTheHostAddsToMultiSelectShowsItsToggleToAParticipantInAnatomy()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(Anatomy.Concat(new[]
+            {
+                OtherRoom("Bob", "Heart", 3), "click Network", "frames 130", "click MM0094", "frames 30",
+                "call NetworkManager.NetValuesTransfer 900 SelectItem=\"N01000001\" Order=3", "frames 60",
+                "call NetworkManager.NetValuesTransfer 6200 PartId=\"N01000003\" Order=5", "frames 10", "ui",
+            }).ToArray());
+
+            Assert.Contains("toggle \"N01000003\" off", HostRun.Screen(output));
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
         // The host's restore for a player who joins later: probe pose, model pose and the depth set before.
         [Fact]
         public async Task ALateJoinerGetsTheDepthAndPoseInUltrasound()

@@ -44,6 +44,16 @@ namespace Program.Tests.Start
             Assert.DoesNotContain("AnatomyModule(Clone)", screen);
         }
 
+        [Fact]
+        public async Task LogoutFromTheLobbyReturnsToTheLoginScreen()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string screen = HostRun.Screen(run.Start("frames 400", "click LS26", "frames 300", "call LanteMex.AppManager.LogoutFromModule", "frames 300", "ui"));
+
+            Assert.Contains("== Login(Clone)", screen);
+            Assert.DoesNotContain("LobbyCanvasPC(Clone)", screen);
+        }
+
         // Log out (MM220, confirmed) forgets the saved credentials: the next start has nothing to log in with.
         [Fact]
         public async Task LogoutForgetsTheSavedCredentials()

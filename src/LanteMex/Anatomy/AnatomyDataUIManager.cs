@@ -255,6 +255,8 @@ namespace LanteMex.Anatomy
             lineRenderer.GetComponent<SetTargetOnMultiSelection>()._LineRendererLeft = lineRendererPositionLeft;
             lineRenderer.GetComponent<SetTargetOnMultiSelection>()._LineRendererRight = lineRendererPositionRight;
 
+            button.SetActive(true);
+
             if (!NetworkManager.Instance.CheckNet(false)) return;
             Dictionary<string, object> data = new Dictionary<string, object>
             {
@@ -264,8 +266,6 @@ namespace LanteMex.Anatomy
             // Message 6200 tells other users in the session that this part was added to the
             // multi-select list.
             NetworkManager.OnModeAction?.Invoke(6200, data, null);
-
-            button.SetActive(true);
 
         }
 

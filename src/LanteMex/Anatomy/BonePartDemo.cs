@@ -280,12 +280,12 @@ namespace LanteMex.Anatomy
                 if (_partState != null)
                     _partState.SetPartTransform(transform);
             }
+            CancelInvoke("PartNetMoveSync");
             if (!NetworkManager.Instance.CheckNet(false))
             {
                 return;
             }
 
-            CancelInvoke("PartNetMoveSync");
             // One last sync after the repeating one stops, so peers receive the final pose with
             // isGrabbed false.
             PartNetMoveSync();

@@ -265,9 +265,10 @@ namespace LanteMex.Anatomy
         }
 
         /// <summary>
-        /// This list variant yields spawned children, which are gender-filtered and use
-        /// "N"-prefixed ids. It descends into unspawned children that have their own children.
-        /// Unspawned leaf children are skipped, and duplicates are not filtered.
+        /// This list variant yields spawned children, which are gender-filtered; their ids are
+        /// looked up with the "N" prefix but listed without it. It descends into unspawned
+        /// children that have their own children. Unspawned leaf children are skipped, and
+        /// duplicates are not filtered.
         /// </summary>
         public void SearchDataChild(string id, List<SearchItem> ids)
         {
@@ -288,7 +289,7 @@ namespace LanteMex.Anatomy
                         {
                             if (GenderPart(subId))
                             {
-                                ids.Add(new SearchItem("N" + subId.Trim()));
+                                ids.Add(new SearchItem(subId.Trim()));
                             }
                         }
                         else if (_anatomyDataManager._SpawnedParts
@@ -296,7 +297,7 @@ namespace LanteMex.Anatomy
                         {
                             if (GenderPart(subId))
                             {
-                                ids.Add(new SearchItem("N" + childrens[i].TrimStart()));
+                                ids.Add(new SearchItem(childrens[i].TrimStart()));
                             }
                         }
                         else if (_anatomyDataManager.DataIdChildrenDict.ContainsKey(subId.Trim()) &&

@@ -305,6 +305,10 @@ namespace LanteMex.Anatomy
             {
                 // The dissolve's grab is released before it is deregistered and destroyed.
                 _GroupDissolve.GetComponent<SliceDissolveVR>().OnGrabRelease();
+                // The static active plane goes back to the main plane, so its net sync does not
+                // read the destroyed one.
+                if (SliceDissolveVR._ActiveDissolvePlane == _GroupDissolve.GetComponent<SliceDissolveVR>())
+                    SliceDissolveVR._ActiveDissolvePlane = AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager._DissolveManager as SliceDissolveVR;
                 AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager
                 
                 ._DisolveTools.Remove(_GroupDissolve);

@@ -870,7 +870,7 @@ namespace LanteMex.Anatomy
 
                     onSceneMetadataXml?.Invoke(sceneMetadataXml);
                 }, error => { Debug.LogError(sceneName + "   FAILED TO LOAD REMOTE CONTENT"); },
-                null, "http://files.example/files/scene_files/");
+                null, "https://files.example/files/scene_files/");
         }
 
         public void LoadSceneImagesTool(string filename)
@@ -1401,7 +1401,7 @@ namespace LanteMex.Anatomy
             {
                 onError?.Invoke();
                 LoadingUIManager.Instance.CloseLoadingScreen();
-            }, null, null, "http://files.example/files/scene_files/");
+            }, null, null, "https://files.example/files/scene_files/");
         }
 
         public bool DeleteLocalOrRemote(string sceneName)

@@ -325,6 +325,7 @@ namespace LanteMex.Ultrasound
             {
                 // A true state means Male and false means Female.
                 UltrasoundManager.Instance._systemsManager.ChangeModelGender(state ? LanteMex.Anatomy.Gender.MALE : LanteMex.Anatomy.Gender.FEMALE);
+                UltrasoundManager.Instance.ChangeShader();
 
                 if (!NetworkManager.Instance.CheckNet(false))
                     return;
@@ -337,8 +338,6 @@ namespace LanteMex.Ultrasound
 
                 // Message 700 carries the gender state as a bool.
                 NetworkManager.OnModeAction?.Invoke(700, channeldata, null);
-
-                UltrasoundManager.Instance.ChangeShader();
             }, _ultrasoundReferencies.GenderToglRect, (MenuToggleInfo toggleinfo) =>
                 {
                     // After any change the checkmark takes the toggle's own normal colour. Until
