@@ -915,6 +915,14 @@ public class AllStateactions : MonoBehaviour
     private void SetPaintCreateLine(Dictionary<string, object> nv)
     {
         Tester.Log("SET PAINT CREATE LINE", "white");
+        if (AppManager.Instance._AppModule == AppModule.Ultrasound)
+        {
+            Vector3 color = (Vector3)nv["Cvalue"];
+            UltrasoundUITools.CurrentLineColor = new Color(color.x, color.y, color.z);
+            UltrasoundUITools.CurrentLineWidth = (float)nv["Bvalue"];
+            UltrasoundManager.Instance._ultrasoundUITools.paintTool.AddLineListener();
+            return;
+        }
 
         ModelUIManager.s_Instance.ToolsUIManager.ColorSelectListener((Vector3)nv["Cvalue"]);
         GenericToolsManager.CurrentToolBrushSize = (float)nv["Bvalue"];
@@ -925,6 +933,11 @@ public class AllStateactions : MonoBehaviour
     private void SetPaintAddPoint(Dictionary<string, object> nv)
     {
         Tester.Log("SET PAINT ADD POINT", "white");
+        if (AppManager.Instance._AppModule == AppModule.Ultrasound)
+        {
+            UltrasoundManager.Instance._ultrasoundUITools.paintTool.AddPointListener((Vector3)nv["PaintPoint"]);
+            return;
+        }
 
         AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager.paintTool.AddPointListener((Vector3)nv["PaintPoint"]);
     }
@@ -1195,6 +1208,11 @@ public class AllStateactions : MonoBehaviour
     private void SetPaintClear(Dictionary<string, object> nv)
     {
         Tester.Log("SET PAINT CLEAR", "white");
+        if (AppManager.Instance._AppModule == AppModule.Ultrasound)
+        {
+            UltrasoundManager.Instance._ultrasoundUITools.paintTool.ClearPaint();
+            return;
+        }
 
         AnatomyModuleManager.Instance.GetToolsManager()._GenericToolsManager.paintTool.ClearPaint();
     }

@@ -179,6 +179,23 @@ namespace Program.Tests.Network
             Assert.DoesNotContain("[Exception]", output);
         }
 
+        // The other player's line (3600: red, width 50), its point (3700) and a clear (6100); the next step of the width (#17)
+        // goes on from 50.
+        [Fact]
+        public async Task TheOtherPlayersLineTakesItsColourAndWidthInUltrasound()
+        {
+            await using HostRun run = await HostRun.Create(services: true);
+            string output = run.Start(UltrasoundTests.After(new[] { "click Network", "frames 10" }.Concat(CreateLiver).Concat(new[]
+            {
+                DanJoins, "frames 10", "call NetworkManager.NetValuesTransfer 3600 Cvalue=(1,0,0) Bvalue=50.0 Order=50",
+                "call NetworkManager.NetValuesTransfer 3700 PaintPoint=(1,2,3) Order=51", "call NetworkManager.NetValuesTransfer 6100 Order=52", "click MM0010", "frames 10", "click #17",
+            }).ToArray()));
+
+            Assert.Contains("[Photon] NetValuesTransfer to #2 'Dan': 3200, {value=60, Order=", output);
+            Assert.DoesNotContain("\n! ", output);
+            Assert.DoesNotContain("[Exception]", output);
+        }
+
         // 9000 is the host's DICOM file for the room; with no file hash there is nothing to load.
         [Fact]
         public async Task ALoadWithNoFileHashClosesTheLoadingScreenInDicom()

@@ -21,7 +21,8 @@ namespace Program.Tests.Ultrasound
             await using HostRun run = await HostRun.Create(services: true);
             // #12 is the exit button (I0092); MM0176 confirms the "Exit to Lobby?" dialogue.
             string output = run.Start(After("ui", "click #12", "frames 10", "click MM0176", "frames 300", "ui",
-                "call LanteMex.Ultrasound.UltrasoundManager.ChangeDepth 0.1", "call LobbyManager.OpenUltrasound", "frames 300", "ui"));
+                "call LanteMex.Ultrasound.UltrasoundManager.ChangeDepth 0.1", "call LanteMex.Ultrasound.UltrasoundUIManager.ChangeLinearRectSliderValues 0.1",
+                "call LobbyManager.OpenUltrasound", "frames 300", "ui", "call LanteMex.Ultrasound.UltrasoundUIManager.ChangeLinearRectSliderValues 0.1"));
 
             string open = HostRun.Screen(output, 0), closed = HostRun.Screen(output, 1);
             Assert.Contains("toggle \"MM246\" on", open);
@@ -29,6 +30,8 @@ namespace Program.Tests.Ultrasound
             Assert.Contains("== LobbyCanvasPC(Clone)", closed);
             Assert.DoesNotContain("UltrasoundModule", closed);
             Assert.Contains("! no instance of UltrasoundManager", output);
+            Assert.Contains("! no instance of UltrasoundUIManager", output);
+            Assert.DoesNotContain("\n! Object reference", output);
             Assert.Contains("slider DepthSlider = 0.1 of 0.05..0.2", HostRun.Screen(output, 2));
             Assert.DoesNotContain("[Exception]", output);
         }

@@ -450,8 +450,8 @@ namespace LanteMex.Tools
         }
         /// <summary>
         /// Builds a line for another participant's AddPaintLine. It sends nothing back and skips
-        /// the ToolBlocker and UI checks. It uses this client's current colour and width, not the
-        /// values in the event.
+        /// the ToolBlocker and UI checks. It uses this client's current colour and width, which the
+        /// receiver (SetPaintCreateLine) first sets from the event.
         /// </summary>
         public void AddLineListener()
         {

@@ -62,7 +62,7 @@ namespace LanteMex.Ultrasound
         private Dictionary<IncrementAdjustment, Button> _brushSizeButtons = new Dictionary<IncrementAdjustment, Button>();
         public static UltrasoundUIManager Instance
         {
-            get { return _instance ?? (_instance = new UltrasoundUIManager()); }
+            get { return _instance; }
         }
 
         #region initializers
@@ -70,6 +70,7 @@ namespace LanteMex.Ultrasound
         public IEnumerator InitializeFeature(Action onComplete = null, Action onSuccess = null, Action onError = null)
         {
             Tester.Log("init usui", "white");
+            _instance = this;
             UsOn.onClick.AddListener(() =>
             {
                 Tester.Log("SPAWN BODY", "white");
